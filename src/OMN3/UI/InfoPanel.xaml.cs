@@ -1,0 +1,35 @@
+using System;
+using Microsoft.Extensions.DependencyInjection;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using OMN2.Map;
+using OMN2.ViewModels;
+using OMN2.DataAccess;
+using System.Threading.Tasks;
+
+namespace OMN3.UI
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class InfoPanel : ContentPage
+    {
+
+
+        public InfoPanel()
+        {
+            InitializeComponent();
+
+            var statsViewModel = Startup.ServiceProvider.GetService<StatisticsViewModel>();
+            BindingContext = statsViewModel;
+            // The event is static, so every InfoPanel constructed adds its own handler.
+            GPXManager.RefreshGEInfo += RefreshInfoPanel;
+        }
+
+        private async Task RefreshInfoPanel()
+        {
+            var svm = Startup.ServiceProvider.GetService<StatisticsViewModel>();
+            // Setting ItemsSource here replaces the XAML binding to StatsCols, so afterwards the
+            // list shows only each refresh's result.
+            LstInfo.ItemsSource = await svm.GetStatsCols();
+        }
+    }
+}

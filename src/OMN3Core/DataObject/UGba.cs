@@ -1,0 +1,27 @@
+using Microsoft.WindowsAzure.MobileServices;
+using Newtonsoft.Json;
+using System;
+
+namespace OMN3Core.DataObject
+{
+    /// <summary>
+    /// Synced Gba bytes for one user and map type.
+    /// </summary>
+    public class UGba
+    {
+        [JsonProperty(PropertyName = "id")]
+        public string Id { get; set; }
+
+        [Version]
+
+        [JsonProperty(PropertyName = "version")]
+
+        public string Version { get; set; }
+
+        public int UserId { get; set; }
+        public int MapTypeId { get; set; }
+
+        public Byte[] Gba { get; set; }
+ 
+    }
+}

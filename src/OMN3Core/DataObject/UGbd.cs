@@ -1,0 +1,25 @@
+using Microsoft.WindowsAzure.MobileServices;
+using Newtonsoft.Json;
+using System;
+
+namespace OMN3Core.DataObject
+{
+    /// <summary>
+    /// Synced Gbd bytes for one user and map type.
+    /// </summary>
+    public class UGbd
+    {
+        [JsonProperty(PropertyName = "id")]
+        public string Id { get; set; }
+
+        [Version]
+
+        [JsonProperty(PropertyName = "version")]
+
+        public string Version { get; set; }
+        public int UserId { get; set; }
+        public int MapTypeId { get; set; }
+
+        public Byte[] Gbd { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+namespace OMN3Core.Helpers
+{
+    /// <summary>
+    /// Names spelt as they stand.
+    /// </summary>
+    public enum LatitudLocation
+    {
+        North,
+        South,
+        None
+    }
+
+    public enum LongitudLocation
+    {
+        East,
+        West,
+        None
+    }
+}

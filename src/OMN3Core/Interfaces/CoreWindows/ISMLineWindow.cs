@@ -1,0 +1,20 @@
+namespace OMN3Core.Interfaces.CoreWindows
+{
+    using System.Threading.Tasks;
+
+    /// <summary>
+    /// Line style window; save is async.
+    /// </summary>
+    public interface ISMLineWindow
+    {
+        Task Show();
+
+        void Close();
+
+        void Refresh();
+
+        void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e);
+
+        Task Save();
+    }
+}
