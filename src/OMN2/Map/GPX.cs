@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using OMN2.Models.Maps;
 using OMN3.Services;
 using OMN3.Util;
 using OMN3Core.OGrids;

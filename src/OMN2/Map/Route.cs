@@ -14,7 +14,6 @@ using OMN3Core.OGrids;
 using OMN3Core.Utils;
 using OMN3.Utils;
 using OMN2Core.GPX;
-using OMN3.Shared.Services;
 using omn3Functions.Shared.Suppot.Utils;
 
 namespace OMN2.Map

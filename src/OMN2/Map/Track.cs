@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
 using OMN2.Grids.GPs;
-using OMN2.Grids.OSGB;
 using OMN2.Models;
 using OMN2Core.GPX;
 using OMN3.Util;

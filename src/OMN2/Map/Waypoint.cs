@@ -14,11 +14,10 @@ using OMN3.Map;
 using OMN3.Util;
 using OMN3.ViewModels;
 using OMN3Core.Map;
-using OMN3Core.MvvmHelpersX;
 using OMN3Core.OGrids;
 using OMN3Core.Utils;
 using omn3Functions.Shared.Suppot.Utils;
-using Location = OMN3Core.Utils.Location;
+using Location = OMN3.Map.Location;
 
 namespace OMN2.Map {
     [System.SerializableAttribute()]
@@ -185,7 +184,7 @@ namespace OMN2.Map {
             set { _parentType = value; }
         }
         public async Task<OMN2Core.GPX.TreeNodeType> GetParentType() {
-            if (_parentType == OMN2Core.GPX.TreeNodeType.None) {
+            if (_parentType == OMN2Core.GPX.TreeNodeType.Nothing) {
                 _parentType = GPXManager.GetTreeNodeType(Id);
                 await StatsPropertyChanged();
             }

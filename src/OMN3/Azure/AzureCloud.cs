@@ -15,9 +15,6 @@ using OMN3Core.Utils;
 using OMN2.Map;
 using OMN2.Models;
 using OMN3.UI;
-using OMN2.Nuna;
-using OMN2.Helper;
-using OMN2.Interface;
 using Xamarin.Forms;
 
 namespace OMN3.Azure

@@ -11,7 +11,6 @@ using OMN2.Grids.GPs;
 using OMN2.Map;
 using OMN2.ViewModels;
 using OMN3;
-using OMN3.Data;
 using OMN3.Interfaces;
 using OMN3.macOS.Map;
 using OMN3.Map;
@@ -27,6 +26,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using TelreTra.OGrids;
 
 namespace OMN3.Controls
 {

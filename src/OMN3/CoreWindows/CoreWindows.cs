@@ -1,23 +1,17 @@
 using OMN3.Map;
 
 using OMN3.UI;
-using OMN3.UI.ViewModels;
 
 using OMN3Core;
 using OMN3Core.OGrids;
-using OMN3Core.QuadVectorTiles;
 using OMN3Core.Interfaces.CoreWindows;
-using OMN3Core.Navigation;
 
 using System;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using omn3Functions.Shared.Suppot.Utils;
-using Omn3PlatformRouter;
 using Newtonsoft.Json;
-using OMN3.Map.Interfaces;
-using OMN3.UI.CustomRenderer;
 using Plugin.Permissions;
 using Plugin.Geolocator;
 using Microsoft.Extensions.DependencyInjection;

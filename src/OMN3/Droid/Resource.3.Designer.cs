@@ -6,7 +6,6 @@ namespace OMN3.Droid {
 	/// <summary>
 	/// Class providing access to application resources.
 	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {
 		
 		public partial class Style {

@@ -5,7 +5,6 @@ using Android.App.Usage;
 using Android.Content;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using OMN3.Action;
 using OMN3Core.Interfaces;
 
 namespace OMN3.Helpers

@@ -12,6 +12,7 @@ using OMN3Core.OGrids;
 using SkiaSharp;
 
 using Xamarin.Forms;
+using TelreTra.OGrids;
 
 namespace OMN3.Interfaces
 {

@@ -2,10 +2,8 @@ using System.Xml.Serialization;
 using OMN2.Grids;
 using OMN2.Grids.GPs;
 using OMN3.Map;
-using OMN3Core.Enums;
 using OMN3Core.Interfaces;
 using OMN3Core.Models;
-using OMN3Core.OGrids.Enums;
 
 namespace OMN3.Models
 {

@@ -11,7 +11,6 @@ using OMN2.Grids.GPs;
 using OMN3Core.Interfaces;
 
 using OMN3.ViewModels;
-using OMN3.Settings;
 using OMN3.Utils;
 
 using omn3Functions.Shared.Suppot.Utils;

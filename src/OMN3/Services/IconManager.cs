@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using OMN3.MapControl.Layers.GDALGPX.Helpers;
 using OMN3Core.Utils;
 using OMN3Core.Models;
 using OMN3.Util;
@@ -14,7 +13,6 @@ using OMN3.Utils;
 using omn3Functions.Shared.Suppot.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
-using OMN3Core.Contracts;
 
 namespace OMN3.Services
 {

@@ -2,12 +2,12 @@ using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 
-using OMN3.Settings;
 using OMN3.ViewModels.MyMaps;
 using OMN3.Interfaces;
 
 using omn3Functions.Shared.Suppot.Utils;
 using OMN3Core.OGrids;
+using TelreTra.OGrids;
 
 [assembly: Xamarin.Forms.Dependency(typeof(OMN3.Services.PrintService))]
 namespace OMN3.Services

@@ -3,9 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using OMN3.ViewModels;
-using OMN3.Core.ViewModels;
-using OMN3.Shared.Business;
-using OMN3.ViewModels.Settings;
 using omn3Functions.Shared.Suppot.Utils;
 
 namespace OMN3.UI

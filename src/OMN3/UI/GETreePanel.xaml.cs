@@ -5,18 +5,8 @@ using OMN2Core.GPX;
 using System.Linq;
 using System.Collections.Generic;
 using OMN2.Map;
-using OMN2.Interfaces.Settings;
-using OMN3.Enumerations.Environment;
-using OMN3.Interfaces.DataInterfaces.Messaging;
-using OMN3.Messages.Shared;
 using Microsoft.Extensions.DependencyInjection;
-using OMN2.Interfaces;
-using OMN2.Messaging.Windows.Requests;
-using OMN3.Messages.Windows.Requests;
-using OMN3.Interfaces.GPXInterface;
-using OMN3.Messages.DataExplorer.Messages;
-using OMN3.Messages.DataExplorer.Events;
-using OMN3Core.Messaging.Shared.Messages;
+using Xamarin.Forms.Xaml;
 
 namespace OMN3.UI
 {

@@ -6,7 +6,6 @@ using OMN2.Map;
 using OMN2Core.GPX;
 using OMN3.Models;
 using OMN3.ViewModels;
-using OMN3.Views.PopUpLayout;
 using omn3Functions.Shared.Suppot.Utils;
 using Xamarin.Forms;
 using ListView = Xamarin.Forms.ListView;

@@ -6,7 +6,6 @@ using OMN3.ViewModels;
 using Xamarin.Essentials;
 using OMN3Core.Interfaces;
 using OMN3Core.Interfaces.CoreWindows;
-using OMN3.Services.Map;
 using omn3Functions.Shared.Suppot.Utils;
 
 namespace OMN3.UI

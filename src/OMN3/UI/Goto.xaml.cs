@@ -1,10 +1,6 @@
 using System;
 
-using NetworkAccess = OMN3.Net.NetworkAccess;
-using AppStrings = OMN3.Shared.Strings;
-using AppEnumerations = OMN3.Shared.Enumerations;
 
-using DB = OMN3.Shared.StaticDatabase;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;

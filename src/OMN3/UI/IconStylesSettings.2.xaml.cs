@@ -18,6 +18,10 @@ namespace OMN3.UI
         private const string LabelStyleKey = "LabelStylePrimary";
         private const string BackgroundColorKey = "PageBackgroundColor";
 
+        private Picker wpStylePicker, rtptPicker, rtptLinePicker, tkptPicker, tkptLinePicker;
+        private Switch SwRtIcon, SwTkIcon;
+        private Entry TxtDistance;
+
         /// <summary>
         /// Builds the page in code; the "No icon" switches bind TwoWay to the same flags that hide
         /// the icon, hide the name and disable the style picker through BooleanNegationConverter,

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using OMN2.Map;
 using OMN2.ViewModels;
-using OMN2.DataAccess;
 using System.Threading.Tasks;
 
 namespace OMN3.UI

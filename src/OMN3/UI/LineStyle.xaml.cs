@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using OMN3.Pages;
 using OMN3.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,11 +1,8 @@
 using System;
 using Xamarin.Essentials;
-using OMN3.Constants;
-using OMN3.Repository;
 using Xamarin.Forms;
 using OMN3.ViewModels;
 
-using OMN3.UI.Components;
 
 using Plugin.Permissions;
 using Xamarin.Forms.Xaml;

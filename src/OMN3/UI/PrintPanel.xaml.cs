@@ -7,13 +7,11 @@ using Microsoft.Extensions.DependencyInjection;
 
 using OMN3.Interfaces;
 using OMN3.macOS.Map;
-using OMN3.Models.Data;
 using OMN3.Utils;
 using OMN3.ViewModels;
 using OMN3.ViewModels.MyMaps;
 
 using OMN3Core.Interfaces;
-using OMN3Core.Models.Data;
 using OMN3Core.Utils;
 
 using omn3Functions.Shared.Suppot.Utils;

@@ -189,7 +189,7 @@ namespace OMN3.UI
          }
          catch (Xamarin.Essentials.FeatureNotSupportedException )
          {
-            await MessageBoxShared.ShowAsync("Please email us at support@melvatra.com. We answer all of our support emails and will get back to you as soon as we can.", "Email Support", MBoxButton.OK);
+            await MessageBoxShared.ShowAsync("Please email us at support@melvatra.com. We answer all of our support emails and will get back to you as soon as we can.", "Email Support");
             var parameters3 = new Dictionary<string, string>();
             parameters3["userId"] = $"{OMN3.Util.StaticSettings.UserId}";
             var fb = Startup.ServiceProvider.GetService<OMN3.Interfaces.IFirebaseService>();
@@ -197,7 +197,7 @@ namespace OMN3.UI
          }
          catch (Exception)
          {
-            await MessageBoxShared.ShowAsync("Please email us at support@melvatra.com. We answer all of our support emails and will get back to you as soon as we can.", "Email Support", MBoxButton.OK);
+            await MessageBoxShared.ShowAsync("Please email us at support@melvatra.com. We answer all of our support emails and will get back to you as soon as we can.", "Email Support");
             var parameters2 = new Dictionary<string, string>();
             parameters2["userId"] = $"{OMN3.Util.StaticSettings.UserId}";
             var fb = Startup.ServiceProvider.GetService<OMN3.Interfaces.IFirebaseService>();

@@ -1,4 +1,3 @@
-using OMN3.Resources;
 using OMN3.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

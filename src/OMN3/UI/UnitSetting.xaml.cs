@@ -1,4 +1,3 @@
-using OMN3.Resources.Languages;
 using OMN3.Util;
 using OMN3.ViewModels;
 using Xamarin.Forms;

@@ -9,7 +9,6 @@ using OMN2.Grids;
 using OMN2.Grids.GPs;
 using OMN3.Map;
 using OMN3.Models;
-using OMN3.Models.Map;
 using OMN3.ViewModels;
 using Forms9Patch;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,7 +18,6 @@ using OMN3Core.Interfaces;
 using OMN3Core.Interfaces.CoreWindows;
 using OMN3.Utils;
 using omn3Functions.Shared.Suppot.Interfaces;
-using OMN3WebClient.Interfaces;
 using OMN3Core.Utils;
 using SkiaSharp;
 
@@ -359,7 +357,7 @@ namespace OMN3.Util
         {
             // Any distance unit other than miles reads as not imperial.
             get { return (_staticSettingsXml.DistanceUnit == GDDistanceUnit.Miles); }
-            set { _staticSettingsXml.DistanceUnit = value ? GDDistanceUnit.Miles : GDDistanceUnit.Kilometres; }
+            set { _staticSettingsXml.DistanceUnit = value ? GDDistanceUnit.Miles : GDDistanceUnit.Km; }
         }
 
         /// <summary>
@@ -369,7 +367,7 @@ namespace OMN3.Util
         public static bool UnitsDistanceImperialInverted
         {
             get { return !(_staticSettingsXml.DistanceUnit == GDDistanceUnit.Miles); }
-            set { _staticSettingsXml.DistanceUnit = !value ? GDDistanceUnit.Miles : GDDistanceUnit.Kilometres; }
+            set { _staticSettingsXml.DistanceUnit = !value ? GDDistanceUnit.Miles : GDDistanceUnit.Km; }
         }
 
         public static bool UnitsHeightImperial

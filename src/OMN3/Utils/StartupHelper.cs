@@ -33,8 +33,7 @@ namespace OMN3.Utils
                 {
                     await Startup.ServiceProvider.GetService<ILoginWindow>().Show();
                     await MessageBoxShared.ShowAsync("OMN needs an internet connection on initial startup to obtain maps. OMN will now shutdown. Please check internet connectivity and try again.",
-                        "No Internet Connectivity.",
-                        MessageBoxButton.OK);
+                        "No Internet Connectivity.");
                     await Startup.ServiceProvider.GetService<IXFService>().FastShutDown();
                 }
             }
@@ -78,8 +77,7 @@ namespace OMN3.Utils
                 if (!loggedIn)
                 {
                     await MessageBoxShared.ShowAsync("OMN has failed to login to Melvatra Cloud. OMN will now shutdown.",
-                        "Login Failed",
-                        MessageBoxButton.OK);
+                        "Login Failed");
                     await Startup.ServiceProvider.GetService<IXFService>().FastShutDown();
                 }
 

@@ -1,5 +1,4 @@
 using Microsoft.Extensions.DependencyInjection;
-using OMN2.Annexe;
 using OMN2.Grids;
 using OMN2.Grids.GPs;
 using OMN2.Map;

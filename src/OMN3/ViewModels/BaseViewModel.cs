@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using OMN3CoreBase.Utils;
 using omn3Functions.Shared.Suppot.Utils;
 using Flurl;
 using Xamarin.Essentials;
@@ -13,6 +12,7 @@ using Plugin.InAppBilling;
 using OMN3Core.Models;
 using OMN3Core.Services;
 using System.Linq;
+using TelreTra.Services;
 
 namespace OMN3.ViewModels
 {

@@ -12,7 +12,6 @@ using OMN3Core.Find;
 using OMN3Core.Interfaces;
 using OMN3Core.Maps;
 using OMN3Core.Utils;
-using OMN3Core.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.Extensions.DependencyInjection;
-using OMN3.Action;
 using OMN3.Azure;
 using OMN3.Helpers;
 using OMN3.Services;

@@ -1,7 +1,6 @@
 using OMN3.Droid;
 using OMN3.Util;
 using OMN3Core.DataObject;
-using OMN3Core.Util;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

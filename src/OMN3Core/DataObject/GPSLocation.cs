@@ -3,9 +3,6 @@ using OMN3.Map;
 using OMN2;
 using OMN2.Grids.GPs;
 using omn3Functions.Shared.Suppot.Utils;
-using omn3Functions.Shared.Suppot.Extensions;
-using omn3Functions.Shared.Suppot.CommonTypes;
-using omn3Functions.Shared.Suppot.UserSettings;
 
 namespace OMN3Core.DataObject
 {

@@ -1,5 +1,4 @@
 using System;
-using OMN2.GPX;
 using OMN3.Map;
 using Realms;
 

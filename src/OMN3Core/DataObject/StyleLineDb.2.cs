@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using omn3Functions.Shared.DataObject;
 using OMN3.Interfaces;
 using OMN3.Util;
 

@@ -10,6 +10,7 @@ using OMN3;
 using Microsoft.Extensions.DependencyInjection;
 using omn3Functions.Shared.Suppot.Utils;
 using Microsoft.MapPoint;
+using TelreTra.OGrids;
 
 namespace OMN3Core.Map
 {

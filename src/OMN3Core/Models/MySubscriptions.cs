@@ -1,13 +1,10 @@
 using System;
 using omn3Functions.Shared.Suppot.DataObject;
 using System.Threading.Tasks;
-using omn3Functions.Shared.Suppot.Models;
 using System.Collections.ObjectModel;
 using XLabs.Ioc;
 using OMN3Core.Interfaces;
-using OMN3.Data;
 using OMN3.Util;
-using OMN3.Data.HttpServices;
 using omn3Functions.Shared.Suppot.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Essentials;

@@ -6,14 +6,9 @@ using System;
 using System.Threading.Tasks;
 using OMN3.Util;
 using Xamarin.Forms;
-using OMN3.Views.WelcomeViews;
-using OMN3.Model;
 using Microsoft.Extensions.DependencyInjection;
 using OMN3;
-using OMN3.ViewModel;
-using OMN3.DataObjects;
 using Plugin.CurrentActivity;
-using OMN3.View.WelcomeViews;
 using OMN3Core.Map;
 using static OMN3.Startup;
 

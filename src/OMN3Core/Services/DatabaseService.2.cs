@@ -17,13 +17,10 @@ using omn3Functions.Shared.Suppot.DataObject;
 using omn3Functions.Shared.Suppot.Utils;
 
 using OMN2.Map;
-using OMN3.App.OsClasses;
 using OMN3.Interfaces;
-using OMN3.DataObject;
 using OMN3.Util;
-using OMN3.Assets;
 
-using OMN3.App;
+using static OMN3.App;
 
 using OMN3.Services;
 
@@ -102,36 +99,6 @@ namespace OMN3Core.Services
         }
 
         /// <summary>
-        /// Removes the style line duplicates locked asynchronous.
-        /// </summary>
-        private async Task RemoveStyleLineDuplicatesLockedAsync()
-        {
-            // All lines will have the same name, so group by name...
-
-
-            var grp = this.CurrentStyleLines.GroupBy(u => u.StyleName).Where(u => u.Count() > 1);
-
-            foreach (var lre in grp)
-            {
-                // Remove all but one adding the deleted ones to the deleted styles...
-
-
-                foreach (var result in lre)
-                {
-                    // Keeps the first item in each name group and deletes the rest. The group
-                    // keeps its source order, so whichever comes first in CurrentStyleLines
-                    // survives.
-                    if (result == lre.FirstOrDefault())
-                    {
-                        continue;
-                    }
-
-                    await DeleteLineStyleLockedAsync(result);
-                }
-            }
-        }
-
-        /// <summary>
         /// Removes the duplicate line style, leaving the youngest.
         /// </summary>
         /// <param name="aID1">The first identifier.</param>
@@ -175,41 +142,6 @@ namespace OMN3Core.Services
             else
             {
                 await DeleteLineStyleLockedAsync(l1Result);
-            }
-        }
-
-        /// <summary>
-        /// Renames the icon duplicates locked asynchronous.
-        /// </summary>
-        private async Task RenameIconDuplicatesLockedAsync()
-        {
-            // All lines will have the same name, so group by name...
-
-
-            var grp = this.CurrentIcons.GroupBy(u => (u.IconName ?? "0").Substring(0, Math.Max(0, (u.IconName ?? "0").Length - 9))).Where(u => u.Count() > 1);
-
-            foreach (var lre in grp)
-            {
-                var results = lre.ToList();
-
-                // r holds one naming result per group member, in the same order as results, so
-                // r[i] matches the i-th item that the loop below walks.
-                var r = results.Select(u => CompareToCurrentNamingDBTemp(u.IconName)).ToList();
-
-
-                int i = 0;
-
-                foreach (var result in lre)
-                {
-                    // Every member tagged CurrentTimed triggers a removal of the older of the
-                    // group's first two entries, not of that member. With two or more such members
-                    // the same pair is passed again after one of them has already been deleted.
-                    if (r[i] == CompareToCurrentNamingEnum.CurrentTimed)
-                    {
-                        await RemoveDuplicateIconLockedAsync(lre.ToList()[0].Id, lre.ToList()[1].Id);
-                    }
-                    ++i;
-                }
             }
         }
 
@@ -433,34 +365,6 @@ namespace OMN3Core.Services
             catch (Exception lException)
             {
                 LoggingHelper.LogException(lException, string.Empty);
-            }
-        }
-
-        /// <summary>
-        /// Asynchronously remove waypoint style duplicates locked.
-        /// </summary>
-        private async Task RemoveStyleWpDuplicatesLockedAsync()
-        {
-            // All lines will have the same name, so group by name...
-
-            var grp = this.CurrentWpStyles.GroupBy(u => u.StyleName).Where(u => u.Count() > 1);
-
-            foreach (var lre in grp)
-            {
-                // Remove all but one adding the deleted ones to the deleted styles...
-
-
-                foreach (var result in lre)
-                {
-                    // Keeps the first waypoint style in each name group and deletes the others.
-                    // Which one survives depends only on the order of CurrentWpStyles.
-                    if (result == lre.FirstOrDefault())
-                    {
-                        continue;
-                    }
-
-                    await DeleteStyleWpLockedAsync(result);
-                }
             }
         }
 

@@ -5,7 +5,6 @@ using OMN3.Util;
 using OMN3Core.DataObject;
 using OMN3Core.Interfaces;
 using OMN3Core.Utils;
-using OMN3Core.Views;
 using omn3Functions.Shared.Suppot.DataObject;
 using omn3Functions.Shared.Suppot.Utils;
 using Polly;

@@ -2,7 +2,7 @@ using Android.Content;
 using Android.OS;
 using OMN2.Grids.Height;
 using OMN2.Map;
-using OMN3.App;
+using static OMN3.App;
 using OMN3.Droid.DataObject;
 using OMN3.Map;
 using OMN3.Util;

@@ -2,7 +2,6 @@ using System;
 using OMN2.Grids;
 using OMN2Core.Grids;
 using OMN3.Util;
-using OMN3Core.Extensions;
 using omn3Functions.Shared.Suppot.Utils;
 
 namespace OMN3Core.Utils

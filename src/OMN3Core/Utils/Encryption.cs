@@ -8,7 +8,6 @@ using Android.Views.Animations;
 using Android.Widget;
 
 using OMN3.Util;
-using OMN3.Data;
 
 using P42.Utils;
 

@@ -18,7 +18,6 @@ using OMN3Core.Interfaces;
 
 using OMN3;
 using OMN3.Util;
-using OMN3.Data;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace OMN3Core.Utils

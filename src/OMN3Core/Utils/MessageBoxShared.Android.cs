@@ -12,7 +12,6 @@ using Syncfusion.SfRadialMenu.XForms;
 using XLabs.Forms.Controls;
 using OMN3;
 using OMN3.Util;
-using OMN3.Data;
 using OMN2.Grids;
 using Java.Nio;
 using OMN3Core.Find;

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Xml;
 using Microsoft.WindowsAzure.MobileServices;
-using TelreTra.DataObject;
+using OMN3Core.Maps;
 
 namespace TelreTra.Maps
 {

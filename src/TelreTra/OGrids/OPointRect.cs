@@ -1,6 +1,7 @@
 using SkiaSharp;
 using System;
 using System.IO;
+using OMN3Core.OGrids;
 
 namespace TelreTra.OGrids
 {

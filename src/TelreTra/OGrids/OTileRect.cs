@@ -1,5 +1,6 @@
 using SkiaSharp;
 using System;
+using OMN3Core.OGrids;
 
 namespace TelreTra.OGrids
 {

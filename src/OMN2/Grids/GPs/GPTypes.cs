@@ -96,4 +96,24 @@ namespace OMN2.Grids.GPs
         /// </summary>
         IGP ConvertToGeneric(ref IGP targetPoint);
     }
+
+    /// <summary>
+    /// The stored type numbers of the grid points (objTypeValue / ObjType), from 101; GP reads
+    /// them back to pick the point class. 110 is an Irish grid point in the IFF layout, which
+    /// loads as an OSINatGrid point.
+    /// </summary>
+    public enum ObjType
+    {
+        gpNatGridUK = 101,
+        gpOSGB = 102,
+        gpOSGBLatLon = 103,
+        gpWGS84 = 104,
+        gpOSI = 105,
+        gpOSILatLon = 106,
+        gpOSINatGrid = 107,
+        gpLambert93 = 108,
+        gpUTM = 109,
+        gpOSINatGridIFF = 110,
+        gpSpherMerc = 111
+    }
 }

@@ -18,9 +18,7 @@ namespace OMN2Core.Utils.Zlib
             {
                 BinaryReader binaryReader = new BinaryReader(memoryStreamInput);
                 byte[] arrInput = binaryReader.ReadBytes((Int32)memoryStreamInput.Length);
-                // The output buffer is only as large as the input, so data that does not shrink is
-                // cut off at that size and cannot be restored in full.
-                byte[] arrOutput = new byte[arrInput.Length];
+                byte[] arrOutput = new byte[arrInput.Length + arrInput.Length / 100 + 64];
                 Deflater compresser = new Deflater(1);
                 compresser.SetInput(arrInput);
                 compresser.Finish();

@@ -6,6 +6,7 @@ using OMN3.Controls;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using OMN3Core.Find;
 
 [assembly: ExportRenderer(typeof(ExtendedButton), typeof(global::OMN3.Droid.Renderers.ExtendedButtonRenderer))]
 namespace OMN3.Droid.Renderers

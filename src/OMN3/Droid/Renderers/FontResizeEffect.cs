@@ -3,7 +3,7 @@ using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
-[assembly: ExportEffect(typeof(OMN3.Droid.Renderers.FontResizeEffect), nameof(FontResizeEffect))]
+[assembly: ExportEffect(typeof(OMN3.Droid.Renderers.FontResizeEffect), nameof(OMN3.Droid.Renderers.FontResizeEffect))]
 namespace OMN3.Droid.Renderers
 {
     /// <summary>

@@ -68,4 +68,18 @@ namespace OMN3.ViewModels.MyMaps
 		[NotNull]
 		public Type BaseType { get; }
 	}
+
+	/// <summary>
+	/// Marks an attribute whose targets are used implicitly, with the given targets.
+	/// </summary>
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.GenericParameter)]
+	public sealed class MeansImplicitUseAttribute : Attribute
+	{
+		public MeansImplicitUseAttribute(ImplicitUseTargetFlags targetFlags)
+		{
+			TargetFlags = targetFlags;
+		}
+
+		public ImplicitUseTargetFlags TargetFlags { get; }
+	}
 }

@@ -13,7 +13,6 @@ using Android.Webkit;
 using omn3Functions.Shared.Suppot.Utils;
 
 using OMN2.Grids.GPs;
-using OMN2.Grids.iGrid;
 using OMN2.Map;
 
 using OMN3.Map;
@@ -36,6 +35,7 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Threading;
 using static OMN3.App;
 using System.Text.RegularExpressions;
+using TelreTra.OGrids;
 
 namespace OMN3.ViewModels.MyMaps
 {

@@ -14,6 +14,7 @@ using Microsoft.Extensions.DependencyInjection;
 using MapRect = OMN3Core.Map.MapRect;
 using omn3Functions.Shared.Suppot.Utils;
 using OMN3Core.OGrids;
+using TelreTra.OGrids;
 
 namespace OMN3.macOS.Map
 {

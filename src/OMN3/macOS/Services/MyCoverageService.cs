@@ -3,11 +3,9 @@ using System.Collections.Generic;
 
 using Microsoft.Extensions.DependencyInjection;
 
-using OMN3.MyUtils;
 using OMN3.Map;
 using OMN3.macOS.Map;
 
-using OMN3Core.App;
 using OMN3Core.Interfaces;
 using OMN3Core.DataObject;
 
