@@ -30,6 +30,8 @@ namespace OMN2Core.Utils.Zlib
                     // output buffer exactly.
                     writer.Write(arrInput.Length);
                     writer.Write(arrOutput, 0, nOutSize);
+                    while ((nOutSize = compresser.Deflate(arrOutput)) > 0)
+                        writer.Write(arrOutput, 0, nOutSize);
                     return memoryStreamOutput.ToArray();
                 }
             }
