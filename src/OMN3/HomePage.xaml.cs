@@ -89,20 +89,20 @@ namespace OMN3
             // Clear right panel
             StkRightPanelContent.Children?.Clear();
 
-            Startup.ServiceProvider.GetService<IPrintService>().Reset();
-            Startup.ServiceProvider.GetService<IPrintService>().SetVisible(false);
+            ServiceProviderServiceExtensions.GetService<IPrintService>(Startup.ServiceProvider).Reset();
+            ServiceProviderServiceExtensions.GetService<IPrintService>(Startup.ServiceProvider).SetVisible(false);
 
             // Clear the selected map coverage unless the manage maps panel stays open
             if (homeViewModel.CurrentRightPanel == PanelType.PANEL_MANAGE_MAPS)
             {
                 if (!homeViewModel.ShowRightPanel)
                 {
-                    Startup.ServiceProvider.GetService<IMyMapsService>().SelectedMapCoverage = null;
+                    ServiceProviderServiceExtensions.GetService<IMyMapsService>(Startup.ServiceProvider).SelectedMapCoverage = null;
                 }
             }
             else
             {
-                Startup.ServiceProvider.GetService<IMyMapsService>().SelectedMapCoverage = null;
+                ServiceProviderServiceExtensions.GetService<IMyMapsService>(Startup.ServiceProvider).SelectedMapCoverage = null;
             }
 
             if (homeViewModel.ShowRightPanel)
@@ -124,7 +124,7 @@ namespace OMN3
                         StkRightPanelContent.Children.Add(manageMaps.Content);
                         break;
                     case PanelType.PANEL_PRINT:
-                        Startup.ServiceProvider.GetService<IPrintService>().SetVisible(true);
+                        ServiceProviderServiceExtensions.GetService<IPrintService>(Startup.ServiceProvider).SetVisible(true);
                         if (printPanel == null)
                         {
                             printPanel = await PrintPanel.CreateAsync();

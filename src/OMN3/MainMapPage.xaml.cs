@@ -68,7 +68,7 @@ namespace OMN3
             // analytics event, so the page can show partly set up.
             try
             {
-                OMN2.ViewModels.StatisticsViewModel stats = Startup.ServiceProvider.GetService<OMN2.ViewModels.StatisticsViewModel>();
+                OMN2.ViewModels.StatisticsViewModel stats = ServiceProviderServiceExtensions.GetService<OMN2.ViewModels.StatisticsViewModel>(Startup.ServiceProvider);
                 stats.PropertyChanged += StatisticsViewModel_PropertyChanged;
                 
                 App.SharedApp.GeolocationVM.PropertyChanged += GeolocationVMPropertyChanged;
@@ -139,7 +139,7 @@ namespace OMN3
                 // data loaded, the existing values stay.
                 if (GPXManager.GPXS == null || GPXManager.GPXS.Count == 0)
                 {
-                    OMN2.ViewModels.StatisticsViewModel stats = Startup.ServiceProvider.GetService<OMN2.ViewModels.StatisticsViewModel>();
+                    OMN2.ViewModels.StatisticsViewModel stats = ServiceProviderServiceExtensions.GetService<OMN2.ViewModels.StatisticsViewModel>(Startup.ServiceProvider);
                     stats.Set();
                     StatsViewModel.SharedVM.UpdateUI();
                 }
@@ -302,10 +302,10 @@ namespace OMN3
                         await App.SharedApp.GeolocationVM.TracklogStopAsync();
                         break;
                     case "Routes, Tracks & Waypoints":
-                        await Startup.ServiceProvider.GetService<OMN3Core.Interfaces.CoreWindows.IOpenWindow>().Show();
+                        await ServiceProviderServiceExtensions.GetService<OMN3Core.Interfaces.CoreWindows.IOpenWindow>(Startup.ServiceProvider).Show();
                         break;
                     case "Settings":
-                        Startup.ServiceProvider.GetService<OMN3Core.Interfaces.CoreWindows.ISettingsWindow>().Show();
+                        ServiceProviderServiceExtensions.GetService<OMN3Core.Interfaces.CoreWindows.ISettingsWindow>(Startup.ServiceProvider).Show();
                         break;
                     case "Lock Screen":
                         LockScreen();
@@ -412,7 +412,7 @@ namespace OMN3
                 StaticDataNew.LockedOrientation = "";
                 // Unlocking restores the orientations allowed by settings, not the one saved at
                 // lock time.
-                Startup.ServiceProvider.GetService<OMN3Core.Interfaces.IXFService>().CurrentOrientation = App.SharedApp.SettingsVM.SupportedOrientation;
+                ServiceProviderServiceExtensions.GetService<OMN3Core.Interfaces.IXFService>(Startup.ServiceProvider).CurrentOrientation = App.SharedApp.SettingsVM.SupportedOrientation;
             }
             catch (Exception exc)
             {
@@ -483,7 +483,7 @@ namespace OMN3
         {
             try
             {
-                OMN2.ViewModels.StatisticsViewModel stats = Startup.ServiceProvider.GetService<OMN2.ViewModels.StatisticsViewModel>();
+                OMN2.ViewModels.StatisticsViewModel stats = ServiceProviderServiceExtensions.GetService<OMN2.ViewModels.StatisticsViewModel>(Startup.ServiceProvider);
                 LblStats.Text = await stats.GetItemStatsString();
                 LblStats.IsVisible = !LblStats.Text.Trim().Equals("");
                 LblStats.TranslationY = LayoutRoot.Height - LblStats.Height - 100;

@@ -4,6 +4,7 @@ using OMN2.Grids.GPs;
 using OMN3.Util;
 using OMN3Core.Grids;
 using OMN3Core.Maps;
+using TelreTra.Maps;
 
 namespace OMN2.Grids
 {

@@ -102,7 +102,7 @@ namespace OMN3.Azure
             // Callers pass false when icons are loaded elsewhere.
             if (loadIconManager)
             {
-                await IconManager.LoadAsync();
+                await OMN3.Services.IconManager.LoadAsync();
             }
 
             await GPXManager.LoadChangesAsync();

@@ -1640,7 +1640,7 @@ namespace OMN3.Services
 
                 if (aName.Contains("#"))
                 {
-                    aName = aName.SplitName()[2];
+                    aName = SplitIconName.SplitName(aName)[2];
                 }
 
                 // Lookup Icon
@@ -1670,7 +1670,7 @@ namespace OMN3.Services
             {
                 if (aName.Contains("#"))
                 {
-                    aName = aName.SplitName()[2];
+                    aName = SplitIconName.SplitName(aName)[2];
                 }
                 // Lookup Icon
                 foreach (var folder in IconFolders)

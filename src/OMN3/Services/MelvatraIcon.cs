@@ -8,6 +8,7 @@ using OMN3Core.DataObject;
 using OMN3Core.Utils;
 using SkiaSharp;
 using Xamarin.Forms;
+using omn3Functions.Shared.Suppot.Utils;
 using LoggingHelper = omn3Functions.Shared.Suppot.Utils.LoggingHelper;
 
 namespace OMN3.Services

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using OMN2.Map;
 using OMN3.Alert;
 using Xamarin.Essentials;
+using RENVAVAN.Alert;
 
 namespace OMN3.Services;
 

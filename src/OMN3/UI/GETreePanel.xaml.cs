@@ -6,11 +6,10 @@ using System.Linq;
 using System.Collections.Generic;
 using OMN2.Map;
 using Microsoft.Extensions.DependencyInjection;
-using Xamarin.Forms.Xaml;
 
 namespace OMN3.UI
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
+	[Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 	public partial class GETreePanel : ContentView
 	{
 		GETreeViewModel viewModel;

@@ -17,7 +17,7 @@ namespace OMN3.UI
         {
             InitializeComponent();
 
-            var statsViewModel = Startup.ServiceProvider.GetService<StatisticsViewModel>();
+            var statsViewModel = ServiceProviderServiceExtensions.GetService<StatisticsViewModel>(Startup.ServiceProvider);
             BindingContext = statsViewModel;
             // The event is static, so every InfoPanel constructed adds its own handler.
             GPXManager.RefreshGEInfo += RefreshInfoPanel;
@@ -25,7 +25,7 @@ namespace OMN3.UI
 
         private async Task RefreshInfoPanel()
         {
-            var svm = Startup.ServiceProvider.GetService<StatisticsViewModel>();
+            var svm = ServiceProviderServiceExtensions.GetService<StatisticsViewModel>(Startup.ServiceProvider);
             // Setting ItemsSource here replaces the XAML binding to StatsCols, so afterwards the
             // list shows only each refresh's result.
             LstInfo.ItemsSource = await svm.GetStatsCols();

@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Timers;
+using omn3Functions.Shared.Suppot.Utils;
 
 namespace OMN3.Utils
 {
@@ -105,7 +106,7 @@ namespace OMN3.Utils
         {
             set
             {
-                Map?.SpeedRender(ForceRedraw: true);
+                Map?.SpeedRender(forceRedraw: true);
             }
         }
         /// <summary>
@@ -115,7 +116,7 @@ namespace OMN3.Utils
         {
             set
             {
-                Map?.SpeedRender(ForceRedraw: false);
+                Map?.SpeedRender(forceRedraw: false);
             }
         }
 

@@ -64,7 +64,7 @@ namespace OMN3.ViewModels
         public async Task SetCentreOfScreen(GPGrid_WGS84 value)
         {
             if (StaticDataNew.Map != null)
-                await StaticDataNew.Map.SetCentre(value, centerCursor: true);
+                await StaticDataNew.Map.SetCentre(value, SetGPSCentreOff: true);
         }
         /// <summary>
         /// Return coordinate gp of centre of screen.
@@ -463,7 +463,7 @@ namespace OMN3.ViewModels
             if (toReachGP != null && await StaticDataNew.Map.GetCentreAsync() != null)
             {
                 toReachGP.ConvertTo(GPDatum.WGS84);
-                await StaticDataNew.Map.SetCentre(new GPGrid_WGS84(toReachGP.yValue, toReachGP.xValue), centerCursor: true); //go to position
+                await StaticDataNew.Map.SetCentre(new GPGrid_WGS84(toReachGP.yValue, toReachGP.xValue), SetGPSCentreOff: true); //go to position
             }
         }
         /// <summary>
@@ -1030,7 +1030,7 @@ namespace OMN3.ViewModels
                         // a 10-digit OSGB reference with spaces.
                         var gp = await GetGP();      //gets gp as osgb
                         gp.ConvertTo(GPDatum.OSGB);
-                        OSWatchCoordEnteredContent = gp.coordinatePoint.ToString(precision: 10, spaces: true);
+                        OSWatchCoordEnteredContent = gp.coordinatePoint.ToString(aPrecision: 10, aSpaces: true);
                     }
                     else
                     {

@@ -209,7 +209,7 @@ namespace OMN3.ViewModels
                 if (current == null || StaticDataNew.Map.MapTypeId <= 0)
                     return;
 
-                string longMapName = OMN3Core.Maps.MapTypes.MapTypeLongName(StaticDataNew.Map.MapTypeId);
+                string longMapName = TelreTra.Maps.MapTypes.MapTypeLongName(StaticDataNew.Map.MapTypeId);
                 RelatedMaps = new List<string>() { longMapName };
 
                 await SetRelatedMapsSelected(longMapName);

@@ -20,6 +20,10 @@ namespace OMN3Core.Find
             get { return GetValue(TagProperty); }
             set { SetValue(TagProperty, value); }
         }
+
+        public event EventHandler LongClicked;
+
+        public void OnLongClick() => LongClicked?.Invoke(this, EventArgs.Empty);
     }
 
     [Serializable]

@@ -16,7 +16,7 @@ namespace OMN3Core.Grids
         /// </summary>
         public MapTileRect(OMN2.Grids.PixelRect aPixelRect)
         {
-            float tileSide = Maps.MapTypes.tileSide(aPixelRect._MapTypeZoomID);
+            float tileSide = TelreTra.Maps.MapTypes.tileSide(aPixelRect._MapTypeZoomID);
 
             bl.x = (int)(aPixelRect.bl.x / tileSide);
             tr.x = (int)(aPixelRect.tr.x / tileSide) + 1;

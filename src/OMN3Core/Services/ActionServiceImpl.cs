@@ -26,7 +26,7 @@ namespace OMN3Core.Services
         /// </summary>
         public async Task Action()
         {
-            var mapService = ServiceProvider.GetService<IMyMapsService>();
+            var mapService = OMN3.Startup.ServiceProvider.GetService<IMyMapsService>();
             if (mapService.IsProcessing()) { return; }
 
             var map = mapService.GetMapToProcess();
@@ -56,7 +56,7 @@ namespace OMN3Core.Services
         {
             try
             {
-                var mapService = ServiceProvider.GetService<IMyMapsService>();
+                var mapService = OMN3.Startup.ServiceProvider.GetService<IMyMapsService>();
                 if (mapService.IsProcessing()) { return; }
 
                 var thingToDo = mapService.GetMapToProcess();
@@ -90,7 +90,7 @@ namespace OMN3Core.Services
         {
             try
             {
-                var mapService = ServiceProvider.GetService<IMyMapsService>();
+                var mapService = OMN3.Startup.ServiceProvider.GetService<IMyMapsService>();
                 if (!force)
                 {
                     if (mapService.HasProcessingToDo()) { return; }

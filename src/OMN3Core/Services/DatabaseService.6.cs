@@ -82,7 +82,7 @@ namespace OMN3Core.Services
                 var store6 = GetSyncTable<GazetteerDb>();
                 await store6.PullAsync("GazetteerDb" + StaticSettings.GUID, store6.CreateQuery());
                 // Reset runs after map types are pulled so the service picks up the new rows.
-                ServiceProvider.GetService<IMapTypeService>().Reset();
+                OMN3.Startup.ServiceProvider.GetService<IMapTypeService>().Reset();
 
                 await SyncSessionsLockedAsync();
                 await SyncSubscriptionsLockedAsync();
@@ -108,11 +108,11 @@ namespace OMN3Core.Services
 
             try
             {
-                await ServiceProvider.GetService<IMyCoverageService>().InitAsync();
+                await OMN3.Startup.ServiceProvider.GetService<IMyCoverageService>().InitAsync();
                 // The cache is emptied before coverage is reloaded, so no tiles from the previous
                 // data remain.
-                ServiceProvider.GetService<ITileCacheService>().EmptyCache();
-                await ServiceProvider.GetService<ITileCacheService>().LoadCoverage();
+                OMN3.Startup.ServiceProvider.GetService<ITileCacheService>().EmptyCache();
+                await OMN3.Startup.ServiceProvider.GetService<ITileCacheService>().LoadCoverage();
             }
             catch (Exception ex)
             {
