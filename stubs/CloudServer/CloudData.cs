@@ -20,6 +20,13 @@ namespace CloudServer
 
         private static readonly TimeSpan TokenLifetime = TimeSpan.FromDays(30);
         private static readonly string[] SystemColumns = { "version", "createdAt", "updatedAt", "deleted" };
+
+        /// <summary>
+        /// The catalogue the backend serves (map types, maps, subscriptions, cartographers, links,
+        /// gazetteers): clients read these tables but never write them.
+        /// </summary>
+        private static readonly string[] CatalogueTables =
+            { "OMN3MapType", "OMN3Map", "OMN3Subs", "CartographerDb", "WebLinks", "GazetteerDb" };
         private const int HashIterations = 100000;
 
         private readonly object _gate = new object();
@@ -57,6 +64,26 @@ namespace CloudServer
             lock (_gate)
             {
                 return _tables.ContainsKey(table);
+            }
+        }
+
+        public bool IsCatalogue(string table)
+        {
+            return CatalogueTables.Contains(table, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>The row with this id if the caller may see it (soft-deleted only when asked), or null.</summary>
+        public JsonObject Lookup(string table, int callerId, string id, bool includeDeleted)
+        {
+            lock (_gate)
+            {
+                var row = Find(table, id);
+                if (row == null || !IsVisible(row, callerId) || (IsDeleted(row) && !includeDeleted))
+                {
+                    return null;
+                }
+
+                return (JsonObject)row.DeepClone();
             }
         }
 
@@ -117,6 +144,12 @@ namespace CloudServer
         {
             lock (_gate)
             {
+                // A row sent marked deleted is a delete (the client pushes its deletes this way).
+                if (body["deleted"] is JsonValue deleted && deleted.TryGetValue(out bool isDeleted) && isDeleted)
+                {
+                    return Delete(table, callerId, id, ifMatch ?? StringOf(body["version"]));
+                }
+
                 var bodyId = StringOf(body["id"]);
                 if (!string.IsNullOrEmpty(bodyId) && bodyId != id)
                 {
@@ -173,13 +206,16 @@ namespace CloudServer
             }
         }
 
-        /// <summary>Soft delete: the row stays, marked deleted, so that pulls can see the deletion.</summary>
+        /// <summary>
+        /// Soft delete: the row stays, marked deleted, so that pulls can see the deletion. Deleting
+        /// a row that another device deleted already succeeds and changes nothing.
+        /// </summary>
         public TableResult Delete(string table, int callerId, string id, string ifMatch)
         {
             lock (_gate)
             {
                 var existing = Find(table, id);
-                if (existing == null || IsDeleted(existing) || !IsVisible(existing, callerId))
+                if (existing == null || !IsVisible(existing, callerId))
                 {
                     return TableResult.Fail(404, "No such item.");
                 }
@@ -187,6 +223,11 @@ namespace CloudServer
                 if (!IsOwnedBy(existing, callerId))
                 {
                     return TableResult.Fail(403, "Only rows whose UserId is the signed-in user may be deleted.");
+                }
+
+                if (IsDeleted(existing))
+                {
+                    return TableResult.Ok(200, existing);
                 }
 
                 if (ifMatch != null && ifMatch != StringOf(existing["version"]))
@@ -199,6 +240,40 @@ namespace CloudServer
                 Stamp(deleted);
                 Replace(table, existing, deleted);
                 return TableResult.Ok(200, deleted);
+            }
+        }
+
+        /// <summary>Restores a soft-deleted row of the caller's; a live row is returned as it is.</summary>
+        public TableResult Undelete(string table, int callerId, string id, string ifMatch)
+        {
+            lock (_gate)
+            {
+                var existing = Find(table, id);
+                if (existing == null || !IsVisible(existing, callerId))
+                {
+                    return TableResult.Fail(404, "No such item.");
+                }
+
+                if (!IsOwnedBy(existing, callerId))
+                {
+                    return TableResult.Fail(403, "Only rows whose UserId is the signed-in user may be restored.");
+                }
+
+                if (ifMatch != null && ifMatch != StringOf(existing["version"]))
+                {
+                    return TableResult.Fail(412, "The item has changed on the server.", existing);
+                }
+
+                if (!IsDeleted(existing))
+                {
+                    return TableResult.Ok(200, existing);
+                }
+
+                var restored = (JsonObject)existing.DeepClone();
+                restored["deleted"] = false;
+                Stamp(restored);
+                Replace(table, existing, restored);
+                return TableResult.Ok(200, restored);
             }
         }
 

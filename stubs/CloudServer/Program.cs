@@ -56,17 +56,7 @@ app.MapGet("/tables/{table}", (HttpContext context, string table) =>
     return Json(200, data.List(table, caller, includeDeleted));
 });
 
-app.MapPost("/tables/{table}", async (HttpContext context, string table) =>
-{
-    return await WriteAsync(context, table, (caller, body) => data.Insert(table, caller, body));
-});
-
-app.MapMethods("/tables/{table}/{id}", new[] { "PATCH" }, async (HttpContext context, string table, string id) =>
-{
-    return await WriteAsync(context, table, (caller, body) => data.Update(table, caller, id, body, IfMatch(context)));
-});
-
-app.MapDelete("/tables/{table}/{id}", (HttpContext context, string table, string id) =>
+app.MapGet("/tables/{table}/{id}", (HttpContext context, string table, string id) =>
 {
     var caller = data.UserOfToken(context.Request.Headers["X-ZUMO-AUTH"]);
     if (caller == 0)
@@ -79,7 +69,30 @@ app.MapDelete("/tables/{table}/{id}", (HttpContext context, string table, string
         return Error(404, "No table " + table + ".");
     }
 
-    return Reply(data.Delete(table, caller, id, IfMatch(context)));
+    var includeDeleted = string.Equals(context.Request.Query["__includeDeleted"], "true", StringComparison.OrdinalIgnoreCase);
+    var row = data.Lookup(table, caller, id, includeDeleted);
+    return row == null ? Error(404, "No such item.") : Json(200, row);
+});
+
+app.MapPost("/tables/{table}", async (HttpContext context, string table) =>
+{
+    return await WriteAsync(context, table, (caller, body) => data.Insert(table, caller, body));
+});
+
+app.MapMethods("/tables/{table}/{id}", new[] { "PATCH" }, async (HttpContext context, string table, string id) =>
+{
+    return await WriteAsync(context, table, (caller, body) => data.Update(table, caller, id, body, IfMatch(context)));
+});
+
+app.MapDelete("/tables/{table}/{id}", (HttpContext context, string table, string id) =>
+{
+    return Change(context, table, caller => data.Delete(table, caller, id, IfMatch(context)));
+});
+
+// Undelete: restores a soft-deleted row.
+app.MapPost("/tables/{table}/{id}", (HttpContext context, string table, string id) =>
+{
+    return Change(context, table, caller => data.Undelete(table, caller, id, IfMatch(context)));
 });
 
 // ---- custom APIs ----
@@ -201,9 +214,9 @@ app.Run();
 
 // ---- helpers ----
 
-async Task<IResult> WriteAsync(HttpContext context, string table, Func<int, JsonObject, TableResult> write)
+// The checks every table write passes: a signed-in caller, a known table, not the catalogue.
+IResult WriteRefusal(int caller, string table)
 {
-    var caller = data.UserOfToken(context.Request.Headers["X-ZUMO-AUTH"]);
     if (caller == 0)
     {
         return Error(401, "Sign in first (X-ZUMO-AUTH).");
@@ -212,6 +225,24 @@ async Task<IResult> WriteAsync(HttpContext context, string table, Func<int, Json
     if (!data.HasTable(table))
     {
         return Error(404, "No table " + table + ".");
+    }
+
+    return data.IsCatalogue(table) ? Error(403, "Table " + table + " is read-only.") : null;
+}
+
+IResult Change(HttpContext context, string table, Func<int, TableResult> change)
+{
+    var caller = data.UserOfToken(context.Request.Headers["X-ZUMO-AUTH"]);
+    return WriteRefusal(caller, table) ?? Reply(change(caller));
+}
+
+async Task<IResult> WriteAsync(HttpContext context, string table, Func<int, JsonObject, TableResult> write)
+{
+    var caller = data.UserOfToken(context.Request.Headers["X-ZUMO-AUTH"]);
+    var refusal = WriteRefusal(caller, table);
+    if (refusal != null)
+    {
+        return refusal;
     }
 
     JsonObject body;

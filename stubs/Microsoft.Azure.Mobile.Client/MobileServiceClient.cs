@@ -46,6 +46,12 @@ namespace Microsoft.WindowsAzure.MobileServices
             return new MobileServiceSyncTable<T>(_syncContext);
         }
 
+        /// <summary>The online table of T on the server, bypassing the local store.</summary>
+        public IMobileServiceTable<T> GetTable<T>()
+        {
+            return new MobileServiceTable<T>(this);
+        }
+
         public Task<T> InvokeApiAsync<T>(string apiName, HttpMethod method, IDictionary<string, string> parameters)
         {
             return InvokeApiAsync<object, T>(apiName, null, method, parameters);

@@ -1,5 +1,5 @@
-// Stand-in for Azure Mobile Apps' untyped IMobileServiceTable: the server side of a table, reached
-// over HTTP at "tables/{name}".
+// Stand-in for Azure Mobile Apps' online tables, IMobileServiceTable and IMobileServiceTable<T>:
+// the server side of a table, reached over HTTP at "tables/{name}".
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -50,6 +50,67 @@ namespace Microsoft.WindowsAzure.MobileServices
         {
             var result = await _client.SendAsync(HttpMethod.Get, "tables/" + TableName + "?__includeDeleted=true", null, null, null);
             return result as JArray ?? new JArray();
+        }
+    }
+
+    public interface IMobileServiceTable<T>
+    {
+        /// <summary>GET tables/{name}/{id}: the server's row; a soft-deleted or unknown row throws (404).</summary>
+        Task<T> LookupAsync(object id);
+
+        /// <summary>
+        /// POST tables/{name}/{id}: restores a soft-deleted row (its "version", when set, goes as
+        /// If-Match) and writes the server's row back into the instance.
+        /// </summary>
+        Task UndeleteAsync(T instance);
+    }
+
+    internal sealed class MobileServiceTable<T> : IMobileServiceTable<T>
+    {
+        private readonly MobileServiceClient _client;
+
+        internal MobileServiceTable(MobileServiceClient client)
+        {
+            _client = client;
+        }
+
+        private string Path(string id)
+        {
+            return "tables/" + typeof(T).Name + "/" + Uri.EscapeDataString(id);
+        }
+
+        public async Task<T> LookupAsync(object id)
+        {
+            var text = Convert.ToString(id, System.Globalization.CultureInfo.InvariantCulture);
+            if (string.IsNullOrEmpty(text))
+            {
+                throw new ArgumentNullException(nameof(id));
+            }
+
+            var result = await _client.SendAsync(HttpMethod.Get, Path(text), null, null, null);
+            return result == null ? default(T) : result.ToObject<T>();
+        }
+
+        public async Task UndeleteAsync(T instance)
+        {
+            if (instance == null)
+            {
+                throw new ArgumentNullException(nameof(instance));
+            }
+
+            var item = JObject.FromObject(instance);
+            var id = item["id"]?.ToString();
+            if (string.IsNullOrEmpty(id))
+            {
+                throw new ArgumentException("The item has no id.", nameof(instance));
+            }
+
+            var version = item["version"]?.Type == JTokenType.String ? item["version"].ToString() : null;
+            var result = await _client.SendAsync(HttpMethod.Post, Path(id), null, null, version) as JObject;
+            if (result != null)
+            {
+                Newtonsoft.Json.JsonConvert.PopulateObject(result.ToString(), instance);
+            }
         }
     }
 }

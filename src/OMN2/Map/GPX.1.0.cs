@@ -97,6 +97,49 @@ namespace OMN2.Map
             return gpx;
 		}
 
+		/// <summary>
+		/// The same content as a GPX 1.1 file: the file's name, description, author, link, time,
+		/// keywords and bounds go to its metadata.
+		/// </summary>
+		public GPX ToGPX()
+		{
+			GPX tGpx = new GPX();
+			tGpx.metadata.name = this.name;
+			tGpx.metadata.desc = this.desc;
+			if (!string.IsNullOrEmpty(this.author) || !string.IsNullOrEmpty(this.email)) {
+				tGpx.metadata.author = new person() { name = this.author };
+				int tAt = this.email?.IndexOf('@') ?? -1;
+				if (tAt > 0) {
+					tGpx.metadata.author.email = new email() { id = this.email.Substring(0, tAt), domain = this.email.Substring(tAt + 1) };
+				}
+			}
+			if (!string.IsNullOrEmpty(this.url)) {
+				tGpx.metadata.link = new DirtyCollection<link>() { new link() { href = this.url, text = this.urlname } };
+			}
+			tGpx.metadata.time = this.time;
+			tGpx.metadata.timeSpecified = this.timeSpecified;
+			tGpx.metadata.keywords = this.keywords;
+			if (this.bounds != null) {
+				tGpx.metadata.bounds = new bounds() { minlat = this.bounds.minlat, minlon = this.bounds.minlon, maxlat = this.bounds.maxlat, maxlon = this.bounds.maxlon };
+			}
+			if (this.wpt != null) {
+				foreach (GPX1_0Waypoint tWpt in this.wpt) {
+					tGpx.Waypoints.Add(tWpt.ToWaypoint(tGpx.Waypoints));
+				}
+			}
+			if (this.rte != null) {
+				foreach (GPX1_0Route tRte in this.rte) {
+					tGpx.Routes.Add(tRte.ToRoute());
+				}
+			}
+			if (this.trk != null) {
+				foreach (GPX1_0Track tTrk in this.trk) {
+					tGpx.Tracks.Add(tTrk.ToTrack());
+				}
+			}
+			return tGpx;
+		}
+
 		public string name {
             get {
                 return this.nameField;

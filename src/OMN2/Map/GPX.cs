@@ -1003,7 +1003,15 @@ namespace OMN2.Map
                 }
                 catch (System.Exception ex1)
                 {
-                    return null;
+                    // Last, the file is read as GPX 1.0.
+                    try
+                    {
+                        tGpx = GPX1_0.Load(fileName).ToGPX();
+                    }
+                    catch (System.Exception ex2)
+                    {
+                        return null;
+                    }
                 }
             }
 
@@ -1039,13 +1047,13 @@ namespace OMN2.Map
 
         public void CleanMelvatraStyles()
         {
-            WpStyle tWpStyle = null;
+            WpStyle tWpStyle = WpStyle;
             if (WpStyle == null || !MelvatraStyleManager.WpStyles.ContainsKey(WpStyle.Name.ToLowerInvariant()))
             {
                 tWpStyle = MelvatraStyleManager.GetWpStyle(StaticSettings.DefaultWpIconStyle);
                 WpStyle = tWpStyle;
             }
-            LineStyle tLineStyle = null;
+            LineStyle tLineStyle = LineStyle;
             if (LineStyle == null || !MelvatraStyleManager.LineStyles.ContainsKey(LineStyle.Name.ToLowerInvariant()))
             {
                 tLineStyle = MelvatraStyleManager.GetLineStyle(StaticSettings.DefaultRtLineStyle);

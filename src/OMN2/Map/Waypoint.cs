@@ -713,6 +713,7 @@ namespace OMN2.Map {
             }
         }
 
+        [XmlIgnoreAttribute]
         public string LineStyleNameDE { get; private set; }
         public async Task<string> GetLineStyleNameDE() {
             OMN2Core.GPX.TreeNodeType type = await GetParentType();

@@ -160,8 +160,7 @@ namespace OMN3.Azure
                     GpxBytes = bytes
                 };
 
-                var tList = new List<string>();
-                await Startup.ServiceProvider.GetService<IDatabaseService>().GetGpxFilesIdsAsync(aFolder, aFileName);
+                var tList = await Startup.ServiceProvider.GetService<IDatabaseService>().GetGpxFilesIdsAsync(aFolder, aFileName);
                 
                 if (tList == null || tList.Count == 0)
                 {

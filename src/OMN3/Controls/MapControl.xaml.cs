@@ -252,7 +252,7 @@ namespace OMN3.Controls
 			// bottom of the canvas.
 			var point = new SKPoint(
 				x * _screenMapRect.BufferWidth / (float) canvasView.Width,
-				(canvasView.Height - y) * _screenMapRect.BufferHeight / (float) canvasView.Height);
+				(float)(canvasView.Height - y) * _screenMapRect.BufferHeight / (float) canvasView.Height);
 			var wgs84 = await _screenMapRect.SKPointToWGS84(point);
 
 			await App.SharedApp.MainVM.MousePositionChanged(wgs84, true);

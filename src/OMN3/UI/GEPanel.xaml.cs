@@ -8,6 +8,12 @@ namespace OMN3.UI {
 
         GEGrid geGrid;
         DEViewModel deViewModel;
+
+        /// <summary>
+        /// Refresh the panel's grid and info panel; they follow GPXManager's refreshes.
+        /// </summary>
+        public static System.Func<System.Threading.Tasks.Task> RefreshGEGrid => OMN2.Map.GPXManager.RefreshGEGrid;
+        public static System.Func<System.Threading.Tasks.Task> RefreshGEInfo => OMN2.Map.GPXManager.RefreshGEInfo;
       
         public GEPanel() {
 

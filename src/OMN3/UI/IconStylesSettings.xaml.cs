@@ -191,7 +191,7 @@ namespace OMN3.UI
 
         private void FillLineStylePicker(Picker picker)
         {
-            foreach (LineStyle ls in SettingsVM.LineStylesObs)
+            foreach (OMN2.Models.LineStyle ls in SettingsVM.LineStylesObs)
             {
                 picker.Items.Add(ls.Name!);
             }

@@ -55,7 +55,7 @@ namespace OMN3.UI
                 var selectionNames = GPXManager.GetIconNamesOnSelections();
                 var icons = new List<MelvatraIcon>();
 
-                foreach (var folder in IconManager.IconFolders)
+                foreach (var folder in Services.IconManager.IconFolders)
                 {
                     foreach (var icon in folder.Icons)
                     {

@@ -134,7 +134,7 @@ namespace OMN3.UI
 
                 // The sender is the row's menu image, whose BindingContext is that row's Map. Any
                 // other context is ignored.
-                if (!(((Image)sender).BindingContext is Map map)) return;
+                if (!(((Image)sender).BindingContext is OMN3Core.Map.Map map)) return;
                 List<string> options = new List<string>();
 
                 // Each option appears only when its check passes, so the sheet can list none of

@@ -45,14 +45,14 @@ namespace OMN3.UI
         {
             var picker = (Picker)sender;
             // Index 0 stores true. Index 1 (Miles) or -1 (nothing selected) stores false.
-            StaticSettings.UnitsDistanceImperialInverted = picker.SelectedIndex == 0;
+            App.SharedApp.SettingsVM.UnitsDistanceImperialInverted = picker.SelectedIndex == 0;
         }
 
         void heightPicker_SelectedIndexChanged(System.Object sender, System.EventArgs e)
         {
             var picker = (Picker)sender;
             // Index 0 (Metres) stores true. Any other index stores false.
-            StaticSettings.UnitsHeightImperialInverted = picker.SelectedIndex == 0;
+            App.SharedApp.SettingsVM.UnitsHeightImperialInverted = picker.SelectedIndex == 0;
         }
     }
 }

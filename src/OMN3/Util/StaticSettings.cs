@@ -36,6 +36,8 @@ namespace OMN3.Util
         /// </summary>
         private static StaticSettingsXML _staticSettingsXml;
 
+        public static AppResourceManager AppResources { get; } = new AppResourceManager();
+
         public static MainWindowParameters MainWindowLogs
         {
             get => _staticSettingsXml.MainWindowLogs;

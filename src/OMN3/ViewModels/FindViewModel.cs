@@ -181,7 +181,7 @@ namespace OMN3.ViewModels
                     var url = Flurl.Url.Combine(tmpString, tmpString2);
                     // BackgroundWorker's DoWork is synchronous, so the async download is blocked
                     // on here. The block must finish before the file is unpacked and deleted.
-                    Task.Run(async () => await Startup.ServiceProvider.GetService<IDownloadServiceNew>().GetBlobAsFileAsync(url, fileFullPath)).Wait();
+                    Task.Run(async () => await Startup.ServiceProvider.GetService<IDownloadServiceNew>().GetBlobAsFileAsync(url, fileFullPath, StaticDataNew.Map.MapTypeId, true)).Wait();
                 }
                 catch (Exception ex)
                 {

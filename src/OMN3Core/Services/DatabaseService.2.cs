@@ -162,9 +162,10 @@ namespace OMN3Core.Services
 
             IconDb l2 = new IconDb();
 
-            await l1.LoadFromDbAsync(aID1);
+            // Read under the lock already held: IconDb.LoadFromDbAsync would wait for it.
+            l1 = await GetIconLockedAsync(aID1) ?? l1;
 
-            await l2.LoadFromDbAsync(aID2);
+            l2 = await GetIconLockedAsync(aID2) ?? l2;
 
             // The number after the last '-' in each Id decides which icon is kept: the larger
             // value survives and the other is deleted. On equal values the first is deleted.

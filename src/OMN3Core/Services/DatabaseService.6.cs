@@ -27,7 +27,7 @@ namespace OMN3Core.Services
         /// and the tile cache outside it. Failures inside the locked part are logged and rethrown;
         /// failures while reloading coverage are only written to the console.
         /// </summary>
-        public async Task SyncAsync(long aUserid, bool aSilent = false)
+        public async Task SyncAsync(bool aSilent, long aUserid)
         {
             await TakeLockAsync();
             try

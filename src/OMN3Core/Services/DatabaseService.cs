@@ -445,6 +445,7 @@ namespace OMN3Core.Services
                         LoggingHelper.LogException(ex);
                     }
                     GC.Collect();
+                    ServiceSupport.FileAccessControl.ReplacingFile(path); //Close the local tables' connection too
                     File.Delete(path);
                 }
             }

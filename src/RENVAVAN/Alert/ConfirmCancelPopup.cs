@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Syncfusion.XForms.PopupLayout;
 using Xamarin.Forms;
+using OMN3;
 
 namespace RENVAVAN.Alert
 {

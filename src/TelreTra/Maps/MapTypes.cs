@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Xml;
 using Microsoft.WindowsAzure.MobileServices;
 using OMN3Core.Maps;
+using OMN3Core.DataObject;
 
 namespace TelreTra.Maps
 {
@@ -340,7 +341,7 @@ namespace TelreTra.Maps
             // searching the bag.
             if (aMapTypeZoomID < 0)
             {
-                return TelreTra.Maps.TileFormat.TileStdImg;
+                return OMN3Core.Maps.TileFormat.TileStdImg;
             }
 
             var msdsa = mapTypeZoomslist.FirstOrDefault(t =>

@@ -81,6 +81,13 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
                 }
 
                 item = item ?? JObject.Parse(pending.Item);
+                if (kind == MobileServiceTableOperationKind.Delete)
+                {
+                    // The row goes out marked as the server marks a soft-deleted row, so that a
+                    // handler sending every operation as an update still deletes it.
+                    item["deleted"] = true;
+                }
+
                 var operation = new MobileServiceTableOperation(kind, new MobileServiceTable(_client, pending.TableName), item);
 
                 try

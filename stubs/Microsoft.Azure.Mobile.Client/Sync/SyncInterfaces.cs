@@ -67,7 +67,10 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         /// <summary>The server table the operation belongs to.</summary>
         IMobileServiceTable Table { get; }
 
-        /// <summary>The row as JSON: the current local row for an insert or update, the removed row for a delete.</summary>
+        /// <summary>
+        /// The row as JSON: the current local row for an insert or update, the removed row with
+        /// "deleted": true for a delete.
+        /// </summary>
         JObject Item { get; }
     }
 

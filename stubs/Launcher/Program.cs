@@ -1,0 +1,448 @@
+// Stand-in for the Android host and the phone: the OS creates OMN3's MainActivity (with the
+// "open with" view intent when a GPX file is given), runs its lifecycle and the main thread's
+// loop, and the screen's page is laid out at the display's size (360 x 780 dp). Typed commands on
+// standard input, one a line, take the place of the touch screen; each runs on the main thread.
+// An exception that reaches the main loop ends the program, as a crash ends an Android app.
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Android.Content;
+using Android.OS;
+using OMN3.Droid;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using Xamarin.Forms;
+using Platform = Xamarin.Forms.Platform.Android.Platform;
+
+namespace Launcher
+{
+    internal static class Program
+    {
+        const string Usage = "usage: Launcher [FILE.gpx]   (then commands on standard input; \"help\" lists them)";
+
+        const string Help =
+            "page                  print the screen: the page's elements (type #x:Name \"text\"), toolbar items, dialogs, popups\n" +
+            "tap NAME|TEXT         tap an element, toolbar item, menu item, tab or cell by x:Name or text\n" +
+            "type NAME TEXT        type TEXT into an Entry, Editor or SearchBar (NAME: x:Name, placeholder or text; quote it if it has spaces)\n" +
+            "choose TEXT           pick a choice of the open alert, action sheet, picker or popup; answer a prompt with TEXT\n" +
+            "back                  press the back key\n" +
+            "longpress X Y         long-press the map canvas at X,Y (dp of the canvas)\n" +
+            "drag X1 Y1 X2 Y2      drag a finger over the map canvas\n" +
+            "png FILE              save what the map canvas last drew as PNG\n" +
+            "wait SECONDS          let the app run that long\n" +
+            "quit                  close the app (so does the end of standard input)";
+
+        /// <summary>Android's long-press timeout (ViewConfiguration), in main-loop time.</summary>
+        static readonly TimeSpan LongPressTimeout = TimeSpan.FromMilliseconds(500);
+
+        /// <summary>About one touch event a frame while a finger moves.</summary>
+        static readonly TimeSpan Frame = TimeSpan.FromMilliseconds(16);
+
+        const float Density = 3f;
+
+        static readonly ConcurrentQueue<string> s_commands = new ConcurrentQueue<string>();
+        static Looper s_looper;
+
+        static int Main(string[] args)
+        {
+            if (args.Length > 1 || args.Length == 1 && (args[0].StartsWith("-") || !File.Exists(args[0])))
+            {
+                Console.Error.WriteLine(args.Length == 1 && !args[0].StartsWith("-") ? "no such file: " + args[0] : Usage);
+                return 2;
+            }
+            int code;
+            try
+            {
+                code = Run(args.Length == 1 ? args[0] : null);
+            }
+            catch (Exception ex)
+            {
+                Console.Out.Flush();
+                Console.Error.WriteLine("FATAL EXCEPTION: main\n" + ex);
+                code = 1;
+            }
+            Console.Out.Flush();
+            Environment.Exit(code);
+            return code;
+        }
+
+        static int Run(string gpxPath)
+        {
+            Looper.PrepareMainLooper();
+            s_looper = Looper.MainLooper;
+            Dialogs.Watch();
+
+            var activity = new MainActivity();
+            activity.Intent = gpxPath == null
+                ? new Intent("android.intent.action.MAIN")
+                : new Intent(Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(Path.GetFullPath(gpxPath))));
+            activity.PerformCreate(null);
+            activity.PerformStart();
+            activity.PerformResume();
+
+            if (!Console.IsInputRedirected)
+                Console.WriteLine("[phone] the screen takes typed commands; \"help\" lists them");
+            new Thread(ReadCommands) { IsBackground = true, Name = "stdin" }.Start();
+            while (!activity.IsFinishing)
+            {
+                s_looper.RunUntil(() => !s_commands.IsEmpty, TimeSpan.FromMinutes(1));
+                if (!s_commands.TryDequeue(out var line))
+                    continue;
+                if (line == null)
+                    break;
+                if (Console.IsInputRedirected && line.Trim().Length > 0)
+                    Console.WriteLine("> " + line);
+                var go = true;
+                s_looper.RunAsMain(() => go = Execute(line.Trim(), activity));
+                if (!go)
+                    break;
+            }
+
+            activity.PerformPause();
+            s_looper.RunPending();
+            activity.PerformStop();
+            s_looper.RunPending();
+            activity.PerformDestroy();
+            s_looper.RunPending();
+            return 0;
+        }
+
+        /// <summary>Hands each line to the main thread; null at the end of input.</summary>
+        static void ReadCommands()
+        {
+            string line;
+            do
+            {
+                line = Console.In.ReadLine();
+                s_commands.Enqueue(line);
+                new Handler(s_looper).Post(() => { });
+            }
+            while (line != null);
+        }
+
+        /// <summary>Runs one command on the main thread; false to quit.</summary>
+        static bool Execute(string line, MainActivity activity)
+        {
+            var space = line.IndexOf(' ');
+            var command = space < 0 ? line : line.Substring(0, space);
+            var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            LayOut();
+            switch (command)
+            {
+                case "":
+                    return true;
+                case "page":
+                    PrintScreen();
+                    return true;
+                case "tap":
+                    if (Blocked() || Missing(rest, "tap NAME|TEXT"))
+                        return true;
+                    Tap(Unquote(rest));
+                    return true;
+                case "type":
+                    if (Blocked())
+                        return true;
+                    var (name, text) = SplitName(rest);
+                    if (Missing(name, "type NAME TEXT"))
+                        return true;
+                    TypeText(name, text);
+                    return true;
+                case "choose":
+                    if (Missing(rest, "choose TEXT"))
+                        return true;
+                    Choose(Unquote(rest));
+                    return true;
+                case "back":
+                    Back(activity);
+                    return true;
+                case "longpress":
+                    if (!Blocked() && Numbers(rest, 2, "longpress X Y", out var at))
+                        LongPress(at[0], at[1]);
+                    return true;
+                case "drag":
+                    if (!Blocked() && Numbers(rest, 4, "drag X1 Y1 X2 Y2", out var path))
+                        Drag(path[0], path[1], path[2], path[3]);
+                    return true;
+                case "png":
+                    if (!Missing(rest, "png FILE"))
+                        SavePng(Unquote(rest));
+                    return true;
+                case "wait":
+                    if (Numbers(rest, 1, "wait SECONDS", out var seconds))
+                        s_looper.RunUntil(() => false, TimeSpan.FromSeconds(Math.Max(0, seconds[0])));
+                    return true;
+                case "quit":
+                    return false;
+                case "help":
+                    Console.WriteLine(Help);
+                    return true;
+                default:
+                    Console.WriteLine("unknown command \"" + command + "\"\n" + Help);
+                    return true;
+            }
+        }
+
+        /// <summary>Lays the page on screen out at the display's size, as the native window does.</summary>
+        static void LayOut()
+        {
+            var page = Platform.ShownPage;
+            var size = Device.Info.ScaledScreenSize;
+            if (page != null)
+                Platform.Attach(page, size.Width, size.Height);
+        }
+
+        static void PrintScreen()
+        {
+            var page = Platform.ShownPage;
+            if (page == null)
+                Console.WriteLine("(no page on screen)");
+            foreach (var node in Screen.Walk(page))
+                Console.WriteLine(node);
+            foreach (var popup in Screen.Popups().Reverse())
+            {
+                Console.WriteLine("popup");
+                foreach (var node in Screen.Walk(popup.PopupView.Content))
+                    Console.WriteLine("  " + node);
+            }
+            foreach (var dialog in Dialogs.Open)
+                Console.WriteLine(dialog);
+        }
+
+        /// <summary>What a touch reaches now: the top popup's box if one is open, else the page.</summary>
+        static Element TouchRoot() => (Element)Screen.Popups().FirstOrDefault()?.PopupView.Content ?? Platform.ShownPage;
+
+        static void Tap(string key)
+        {
+            var node = Screen.Find(Screen.Walk(TouchRoot()), key);
+            if (node == null)
+                Console.WriteLine("nothing named or showing \"" + key + "\" on screen");
+            else
+                Tap(node);
+        }
+
+        static void Tap(Node node)
+        {
+            switch (node.Target)
+            {
+                case MenuItem item when !item.IsEnabled:
+                    Console.WriteLine(node.ToString().Trim() + " is disabled");
+                    return;
+                case MenuItem item:
+                    ((IMenuItemController)item).Activate();
+                    return;
+                case Page tab when tab.Parent is MultiPage<Page> tabs:
+                    tabs.CurrentPage = tab;
+                    return;
+            }
+            for (var element = node.Target as Element; element != null && !(element is Page); element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsEnabled || element is Cell disabled && !disabled.IsEnabled)
+                {
+                    Console.WriteLine(node.ToString().Trim() + " is disabled");
+                    return;
+                }
+                switch (element)
+                {
+                    case Button button:
+                        if (!Platform.PerformClick(button))
+                            ((IButtonController)button).SendClicked();
+                        return;
+                    case Switch toggle:
+                        toggle.IsToggled = !toggle.IsToggled;
+                        return;
+                    case CheckBox check:
+                        check.IsChecked = !check.IsChecked;
+                        return;
+                    case Picker picker:
+                        Dialogs.OpenPicker(picker);
+                        return;
+                    case InputView _:
+                        Console.WriteLine("to write in " + node.ToString().Trim() + ", use: type NAME TEXT");
+                        return;
+                    case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.NumberOfTapsRequired <= 1):
+                        foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList())
+                            gesture.SendTapped(view);
+                        return;
+                    case Cell cell when cell.Parent is ListView list:
+                        var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+                        if (list.IsGroupingEnabled)
+                        {
+                            var place = items.GetGroupAndIndexOfItem(cell.BindingContext);
+                            list.NotifyRowTapped(place.Item1, place.Item2, cell);
+                        }
+                        else
+                            list.NotifyRowTapped(Screen.ListCells(list).ToList().IndexOf(cell), cell);
+                        return;
+                    case Cell cell when cell.Parent is TableView table:
+                        ((ITableViewController)table).Model.RowSelected(cell);
+                        return;
+                }
+            }
+            Console.WriteLine("tapped " + node.ToString().Trim() + ": nothing there takes a tap");
+        }
+
+        static void TypeText(string key, string text)
+        {
+            var node = Screen.Find(Screen.Walk(TouchRoot()), key, n => n.Target is InputView);
+            switch (node?.Target)
+            {
+                case null:
+                    Console.WriteLine("no text field named or showing \"" + key + "\" on screen");
+                    return;
+                case VisualElement field when !field.IsEnabled:
+                    Console.WriteLine(node.ToString().Trim() + " is disabled");
+                    return;
+                case InputView input when input.IsReadOnly:
+                    Console.WriteLine(node.ToString().Trim() + " is read-only");
+                    return;
+                case InputView input:
+                    input.Text = input.MaxLength >= 0 && text.Length > input.MaxLength ? text.Substring(0, input.MaxLength) : text;
+                    return;
+            }
+        }
+
+        static void Choose(string text)
+        {
+            if (Dialogs.Top != null)
+            {
+                if (!Dialogs.Choose(text))
+                    Console.WriteLine("no choice \"" + text + "\" in " + Dialogs.Top);
+                return;
+            }
+            var popup = Screen.Popups().FirstOrDefault();
+            if (popup == null)
+            {
+                Console.WriteLine("no alert, action sheet, prompt, picker or popup is open");
+                return;
+            }
+            var button = Screen.Find(Screen.Walk(popup.PopupView.Content), text, n => n.Target is Button);
+            if (button == null)
+                Console.WriteLine("the popup has no button \"" + text + "\"");
+            else
+                Tap(button);
+        }
+
+        static void Back(MainActivity activity)
+        {
+            if (Dialogs.CancelTop())
+                return;
+            var popup = Screen.Popups().FirstOrDefault();
+            if (popup != null)
+            {
+                popup.Dismiss();
+                return;
+            }
+            activity.PerformBackPressed();
+        }
+
+        static void LongPress(float x, float y)
+        {
+            var canvas = Canvas(x, y);
+            if (canvas == null)
+                return;
+            Touch(canvas, SKTouchAction.Pressed, x, y);
+            s_looper.RunUntil(() => false, LongPressTimeout);
+            Platform.PerformLongClick(canvas);
+            s_looper.RunPending();
+            Touch(canvas, SKTouchAction.Released, x, y);
+        }
+
+        static void Drag(float x1, float y1, float x2, float y2)
+        {
+            var canvas = Canvas(x1, y1);
+            if (canvas == null)
+                return;
+            var steps = (int)Math.Clamp(Math.Ceiling(Math.Sqrt((x2 - x1) * (x2 - x1) + (y2 - y1) * (y2 - y1)) / 10), 1, 60);
+            Touch(canvas, SKTouchAction.Pressed, x1, y1);
+            for (int i = 1; i <= steps; i++)
+            {
+                s_looper.RunUntil(() => false, Frame);
+                Touch(canvas, SKTouchAction.Moved, x1 + (x2 - x1) * i / steps, y1 + (y2 - y1) * i / steps);
+            }
+            s_looper.RunUntil(() => false, Frame);
+            Touch(canvas, SKTouchAction.Released, x2, y2);
+        }
+
+        /// <summary>The map canvas on screen, if the point is on it.</summary>
+        static SKCanvasView Canvas(float x, float y)
+        {
+            var canvas = Screen.FindCanvas(TouchRoot());
+            if (canvas == null)
+                Console.WriteLine("no map canvas on screen");
+            else if (x < 0 || y < 0 || x > canvas.Width || y > canvas.Height)
+            {
+                Console.WriteLine($"{x},{y} is off the canvas ({canvas.Width:0}x{canvas.Height:0} dp)");
+                return null;
+            }
+            return canvas;
+        }
+
+        /// <summary>One finger (pointer 0) at x,y dp of the canvas, delivered in pixels.</summary>
+        static void Touch(SKCanvasView canvas, SKTouchAction action, float x, float y) =>
+            canvas.SendTouch(new SKTouchEventArgs(0, action, new SKPoint(x * Density, y * Density), action != SKTouchAction.Released));
+
+        static void SavePng(string file)
+        {
+            var canvas = Screen.FindCanvas(Platform.ShownPage);
+            using (var image = canvas?.GetLastImage())
+            {
+                if (image == null)
+                {
+                    Console.WriteLine(canvas == null ? "no map canvas on screen" : "the map canvas has not drawn yet");
+                    return;
+                }
+                using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
+                using (var stream = File.Create(file))
+                    data.SaveTo(stream);
+                Console.WriteLine($"saved {file} ({image.Width}x{image.Height} px)");
+            }
+        }
+
+        static bool Blocked()
+        {
+            if (Dialogs.Top == null)
+                return false;
+            Console.WriteLine("a dialog is open (choose one, or back): " + Dialogs.Top);
+            return true;
+        }
+
+        static bool Missing(string value, string usage)
+        {
+            if (!string.IsNullOrEmpty(value))
+                return false;
+            Console.WriteLine("usage: " + usage);
+            return true;
+        }
+
+        static bool Numbers(string text, int count, string usage, out float[] numbers)
+        {
+            var parts = text.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            numbers = new float[count];
+            var ok = parts.Length == count;
+            for (int i = 0; ok && i < count; i++)
+                ok = float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i]);
+            if (!ok)
+                Console.WriteLine("usage: " + usage);
+            return ok;
+        }
+
+        /// <summary>The first word (or "quoted words") and the rest of the line.</summary>
+        static (string, string) SplitName(string text)
+        {
+            if (text.StartsWith("\""))
+            {
+                var end = text.IndexOf('"', 1);
+                if (end > 0)
+                    return (text.Substring(1, end - 1), Unquote(text.Substring(end + 1).Trim()));
+            }
+            var space = text.IndexOf(' ');
+            return space < 0 ? (text, "") : (text.Substring(0, space), Unquote(text.Substring(space + 1).Trim()));
+        }
+
+        static string Unquote(string text) =>
+            text.Length >= 2 && text.StartsWith("\"") && text.EndsWith("\"") ? text.Substring(1, text.Length - 2) : text;
+    }
+}
