@@ -74,6 +74,9 @@ namespace Launcher
             Looper.PrepareMainLooper();
             s_looper = Looper.MainLooper;
             Dialogs.Watch();
+            // A phone's app data folders always exist; .NET reports a missing one as "".
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
 
             var activity = new MainActivity();
             activity.Intent = gpxPath == null

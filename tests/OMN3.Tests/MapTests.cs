@@ -320,6 +320,16 @@ namespace OMN3.Tests
             Android.OS.Looper.MainLooper.RunAsMain(work);
         }
 
+        /// <summary>
+        /// Takes the map off the screen: a canvas with no size draws nothing, so the map stops
+        /// asking for the tiles it is still waiting for.
+        /// </summary>
+        private static void Hide(MapControl mapControl)
+        {
+            if (mapControl != null)
+                OnMain(() => mapControl.FindByName<SKCanvasView>("canvasView1").Layout(Rectangle.Zero));
+        }
+
         private static void Touch(SKCanvasView canvas, long id, SKTouchAction action, float x, float y)
         {
             OnMain(() => canvas.SendTouch(new SKTouchEventArgs(id, action, new SKPoint(x, y), action != SKTouchAction.Released)));
@@ -333,6 +343,7 @@ namespace OMN3.Tests
             var previous = Startup.ServiceProvider;
             var previousLocation = StaticSettings.MapLocation;
             var previousStreaming = StaticSettings.StreamingEnabled;
+            MapControl mapControl = null;
             try
             {
                 var tileIO = new TileIO();
@@ -342,7 +353,6 @@ namespace OMN3.Tests
                 StaticSettings.StreamingEnabled = false;
                 StaticSettings.MapLocation = new Location(London, MapTypeId, 1, 12);
 
-                MapControl mapControl = null;
                 OnMain(async () =>
                 {
                     mapControl = new MapControl();
@@ -387,6 +397,7 @@ namespace OMN3.Tests
             }
             finally
             {
+                Hide(mapControl);
                 Startup.ServiceProvider = previous;
                 StaticSettings.MapLocation = previousLocation;
                 StaticSettings.StreamingEnabled = previousStreaming;
@@ -400,7 +411,8 @@ namespace OMN3.Tests
             var previous = Startup.ServiceProvider;
             var previousLocation = StaticSettings.MapLocation;
             var previousStreaming = StaticSettings.StreamingEnabled;
-            Action<Page, ActionSheetArguments> answer = (page, args) => args.SetResult("Lock Screen");
+            Action<Page, ActionSheetArguments> answer = (sheetPage, args) => args.SetResult("Lock Screen");
+            MainMapPage mainMapPage = null;
             try
             {
                 var tileIO = new TileIO();
@@ -409,7 +421,6 @@ namespace OMN3.Tests
                 StaticSettings.StreamingEnabled = false;
                 StaticSettings.MapLocation = new Location(London, MapTypeId, 1, 12);
 
-                MainMapPage mainMapPage = null;
                 OnMain(async () =>
                 {
                     mainMapPage = new MainMapPage();
@@ -454,6 +465,7 @@ namespace OMN3.Tests
             }
             finally
             {
+                Hide(mainMapPage?.mapControl);
                 Platform.ActionSheetRequested -= answer;
                 Startup.ServiceProvider = previous;
                 StaticSettings.MapLocation = previousLocation;
