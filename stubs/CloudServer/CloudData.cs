@@ -26,7 +26,7 @@ namespace CloudServer
         /// gazetteers): clients read these tables but never write them.
         /// </summary>
         private static readonly string[] CatalogueTables =
-            { "OMN3MapType", "OMN3Map", "OMN3Subs", "CartographerDb", "WebLinks", "GazetteerDb" };
+            { "OMN3MapType", "OMN3Map", "OMN3Subs", "CartographerDb", "WebLinks", "GazetteerDb", "Heights", "GazetteerPlaces" };
         private const int HashIterations = 100000;
 
         private readonly object _gate = new object();

@@ -26,6 +26,7 @@ builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 
 var data = new CloudData(builder.Configuration["data"] ?? "cloud-data",
     builder.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+var files = new FileHost(data);
 
 var app = builder.Build();
 var log = app.Logger;
@@ -141,7 +142,7 @@ app.MapGet("/api/DownloadUrls", (HttpContext context) =>
         return Error(400, "mapTypeId must be a number.");
     }
 
-    var mapType = data.FindMapType(id);
+    var mapType = data.FindMapType(id) ?? files.FindHeights(id);
     if (mapType == null)
     {
         return Error(404, "No map type " + id + ".");
@@ -198,17 +199,9 @@ IResult Tile(int mapTypeId, string blob)
 app.MapGet("/tiles/{mapTypeId:int}/{**blob}", (int mapTypeId, string blob) => Tile(mapTypeId, blob));
 app.MapGet("/backup/tiles/{mapTypeId:int}/{**blob}", (int mapTypeId, string blob) => Tile(mapTypeId, blob));
 
-// Map, height and gazetteer files are not served yet: the app's readers of those formats are
-// not in the build.
-IResult FileBlob(int mapTypeId, string blob)
-{
-    return data.FindMapType(mapTypeId) == null
-        ? Error(404, "No map type " + mapTypeId + ".")
-        : Error(404, "File " + blob + " is not served yet.");
-}
-
-app.MapGet("/files/{mapTypeId:int}/{**blob}", (int mapTypeId, string blob) => FileBlob(mapTypeId, blob));
-app.MapGet("/backup/files/{mapTypeId:int}/{**blob}", (int mapTypeId, string blob) => FileBlob(mapTypeId, blob));
+// Map, height and gazetteer files, made from the stored rows (FileHost.cs).
+app.MapGet("/files/{mapTypeId:int}/{**blob}", (int mapTypeId, string blob) => files.Serve(mapTypeId, blob));
+app.MapGet("/backup/files/{mapTypeId:int}/{**blob}", (int mapTypeId, string blob) => files.Serve(mapTypeId, blob));
 
 app.Run();
 

@@ -241,6 +241,9 @@ namespace OMN3Core.Services.ServiceSupport
                     }
 
                     _access.Remove(fileName);
+                    // Nothing to replace before the first download into a new folder.
+                    if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+                        return true;
                     File.Delete(fileName);
                     if (fileName.EndsWith(".db3"))
                     {
