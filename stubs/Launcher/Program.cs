@@ -25,7 +25,7 @@ namespace Launcher
 
         const string Help =
             "page                  print the screen: the page's elements (type #x:Name \"text\"), toolbar items, dialogs, popups\n" +
-            "tap NAME|TEXT         tap an element, toolbar item, menu item, tab or cell by x:Name or text\n" +
+            "tap NAME|TEXT         tap an element, toolbar item, menu item, tab or cell by x:Name, text or image (else the first of that type, e.g. Switch)\n" +
             "type NAME TEXT        type TEXT into an Entry, Editor or SearchBar (NAME: x:Name, placeholder or text; quote it if it has spaces)\n" +
             "choose TEXT           pick a choice of the open alert, action sheet, picker or popup; answer a prompt with TEXT\n" +
             "back                  press the back key\n" +

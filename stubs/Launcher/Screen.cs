@@ -71,13 +71,15 @@ namespace Launcher
         public static IEnumerable<SfPopupLayout> Popups() =>
             SfPopupLayout.OpenPopups.Reverse().Where(p => p.PopupView?.Content != null);
 
-        /// <summary>The first node named or showing the key: exact first, then ignoring case. A
-        /// page's title is not a place to touch, its tab is.</summary>
+        /// <summary>The first node named or showing the key: exact first, then ignoring case, then
+        /// the first of that type (a switch has no text). A page's title is not a place to touch,
+        /// its tab is.</summary>
         public static Node Find(IEnumerable<Node> nodes, string key, Func<Node, bool> accept = null)
         {
             var list = nodes.Where(n => !(n.Target is Page) || n.Type == "Tab").Where(n => accept == null || accept(n)).ToList();
             return list.FirstOrDefault(n => n.Matches(key, StringComparison.Ordinal))
-                ?? list.FirstOrDefault(n => n.Matches(key, StringComparison.OrdinalIgnoreCase));
+                ?? list.FirstOrDefault(n => n.Matches(key, StringComparison.OrdinalIgnoreCase))
+                ?? list.FirstOrDefault(n => n.Type == key);
         }
 
         public static SKCanvasView FindCanvas(Element root) =>
@@ -165,7 +167,7 @@ namespace Launcher
             {
                 case Page page: text = page.Title; break;
                 case Label label: text = label.Text ?? label.FormattedText?.ToString(); break;
-                case Button button: text = button.Text; break;
+                case Button button: text = button.Text; hint = Source(button.ImageSource); break;
                 case Entry entry:
                     text = entry.IsPassword && entry.Text != null ? new string('*', entry.Text.Length) : entry.Text ?? "";
                     hint = entry.Placeholder;

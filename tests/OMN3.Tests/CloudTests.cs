@@ -200,13 +200,13 @@ namespace OMN3.Tests
 
             await db.SyncAsync(true, StaticSettings.UserId).WaitAsync(Patience);
 
-            Assert.Equal(new[] { 1, 2, 3 }, (await db.GetMapTypeIdsAsync().WaitAsync(Patience)).OrderBy(i => i));
-            // Standard Maps gives product 100's maps (map type 2) and the whole of map type 3.
+            Assert.Equal(new[] { 1, 2, 3, 4 }, (await db.GetMapTypeIdsAsync().WaitAsync(Patience)).OrderBy(i => i));
+            // Standard Maps gives product 100's maps (map type 2) and the whole of map types 3 and 4.
             var maps = await db.GetMyMapsAsync().WaitAsync(Patience);
             Assert.Equal(new[] { "100-5001", "100-5002", "100-5003", "100-5004" }, maps.Select(m => m.MapId).OrderBy(i => i, StringComparer.Ordinal));
             var coverages = await db.GetMyCoveragesAsync().WaitAsync(Patience);
-            Assert.Equal(new[] { 1, 2, 3 }, coverages.Select(c => c.Id).OrderBy(i => i));
-            Assert.Equal(new[] { 3 }, coverages.Where(c => MyCoverageBytes.Load(c.MyCoverageBytes).FullCoverage).Select(c => c.Id));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, coverages.Select(c => c.Id).OrderBy(i => i));
+            Assert.Equal(new[] { 3, 4 }, coverages.Where(c => MyCoverageBytes.Load(c.MyCoverageBytes).FullCoverage).Select(c => c.Id).OrderBy(i => i));
             Assert.Equal("Lake District 1:50 000", (await db.GetMyMapDbAsync("100-5001").WaitAsync(Patience)).mapName);
         }
 

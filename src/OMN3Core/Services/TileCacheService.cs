@@ -197,9 +197,9 @@ public class TileCacheService : ITileCacheService
         try
         {
             // Tiles set back to Looking are loaded again on the next SubmitQuads that includes
-            // them.
+            // them. Streaming is allowed as StaticSettings.StreamingNow allows it.
             if (StaticSettings.StreamingEnabled)
-                if (StaticSettings.StreamingOnWiFiOnly && CoreDeviceServices.ConnectivityWiFi ||
+                if (CoreDeviceServices.ConnectivityWiFi ||
                     !StaticSettings.StreamingOnWiFiOnly && CoreDeviceServices.ConnectivityCellular)
                     foreach (var n in _tiles)
                         if (n.Value.Status == EnumStatus.StreamingDisabled)

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using Android.Content;
+using Microsoft.Extensions.DependencyInjection;
+using OMN3.Droid;
+using OMN3.UI;
+using OMN3.Util;
+using OMN3.Utils;
+using OMN3.ViewModels;
+using OMN3Core.Interfaces;
+using OMN3Core.Services;
+using SkiaSharp.Views.Forms;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace OMN3.Tests
+{
+    /// <summary>
+    /// The program's start as a new user meets it: Android creates MainActivity, which builds the
+    /// App; its start shows the login page, an account is made there, the cloud is synced and the
+    /// main map comes up.
+    /// </summary>
+    [Collection("App")]
+    public class StartupTests
+    {
+        private static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
+
+        [Fact]
+        public void ANewUserCreatesAnAccountAndReachesTheMainMap()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var previousApp = Application.Current;
+            var previousProvider = Startup.ServiceProvider;
+            var previousCollection = Startup.ServiceCollection;
+            var previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            var previousHome = Environment.GetEnvironmentVariable("OMN3_HOME");
+            var phone = Path.Combine(Path.GetTempPath(), "omn3-startuptests-" + Guid.NewGuid().ToString("N"));
+            IServiceProvider appProvider = null;
+            MainActivity activity = null;
+            using (var server = new CloudTests.Server())
+            {
+                try
+                {
+                    // A phone the app has never run on; its app folders exist, as a phone's do.
+                    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(phone, "config")).FullName);
+                    Environment.SetEnvironmentVariable("OMN3_HOME", Directory.CreateDirectory(Path.Combine(phone, "home")).FullName);
+                    StaticDataNew.StartupComplete = false;
+
+                    activity = new MainActivity { Intent = new Intent("android.intent.action.MAIN") };
+                    activity.PerformCreate(null);
+                    Assert.IsType<App>(Application.Current);
+                    Assert.IsType<Splash>(Application.Current.MainPage);
+
+                    // The app's cloud is this test's stand-in: the same services, with the
+                    // database link to the server's address.
+                    appProvider = Startup.ServiceProvider;
+                    var services = new ServiceCollection();
+                    foreach (var descriptor in Startup.ServiceCollection.Where(d => d.ServiceType != typeof(IDatabaseService)))
+                        ((ICollection<ServiceDescriptor>)services).Add(descriptor);
+                    var db = new DatabaseService(server.Url, new HttpClientHandler());
+                    server.Devices.Add(db);
+                    services.AddSingleton<IDatabaseService>(db);
+                    Startup.ServiceProvider = services.BuildServiceProvider();
+
+                    activity.PerformStart();
+                    activity.PerformResume();
+
+                    // No account is stored, so the start waits on the login page.
+                    Forms.RunUntil(() => Application.Current.MainPage is Login, Patience);
+                    var login = Assert.IsType<Login>(Application.Current.MainPage);
+                    var model = (LoginViewModel)login.BindingContext;
+                    model.LoginSigninCommand.Execute(null);
+                    Assert.Equal("Create Account", login.FindByName<Button>("BtnLogin").Text);
+                    var email = "walker-" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.org";
+                    login.FindByName<Entry>("TxtEmail").Text = email;
+                    login.FindByName<Entry>("TxtPassword").Text = "hills-Pass1";
+                    Assert.True(Platform.PerformClick(login.FindByName<Button>("BtnLogin")));
+
+                    Forms.RunUntil(() => StaticDataNew.StartupComplete, Patience);
+                    Assert.True(StaticDataNew.StartupComplete, "The start did not finish.");
+                    Assert.True(StaticSettings.UserId > 1);
+                    Assert.Equal(email, StaticSettings.Email);
+
+                    var navigation = Assert.IsType<NavigationPage>(Application.Current.MainPage);
+                    var mapPage = Assert.IsType<MainMapPage>(navigation.RootPage);
+                    // A new user holds only the free Standard Maps, so the app offers a
+                    // subscription over the map; billing has no purchase of theirs.
+                    var cart = Assert.IsType<Cart>(navigation.CurrentPage);
+                    var close = cart.Descendants().OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "close_cart.png");
+                    Android.OS.Looper.MainLooper.RunAsMain(() => close.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(close));
+                    Forms.RunUntil(() => navigation.CurrentPage == mapPage, Patience);
+                    Assert.Same(mapPage, navigation.CurrentPage);
+
+                    // The map the app starts on is one the synced subscription covers.
+                    Assert.Equal(StaticSettings.MapLocation.MapTypeId, mapPage.mapControl.MapTypeId);
+                    Assert.True(Startup.ServiceProvider.GetService<IMyCoverageService>().HasFullCoverage(mapPage.mapControl.MapTypeId));
+                }
+                finally
+                {
+                    if (activity != null)
+                    {
+                        activity.PerformPause();
+                        activity.PerformStop();
+                        activity.PerformDestroy();
+                        // A canvas with no size draws nothing, so the map stops repainting.
+                        var canvas = ((Application.Current?.MainPage as NavigationPage)?.RootPage as MainMapPage)
+                            ?.mapControl.FindByName<SKCanvasView>("canvasView1");
+                        Android.OS.Looper.MainLooper.RunAsMain(() => canvas?.Layout(Rectangle.Zero));
+                        Forms.RunPending();
+                    }
+
+                    if (previousApp != null)
+                        Application.Current = previousApp;
+                    Startup.ServiceProvider = previousProvider ?? appProvider;
+                    Startup.ServiceCollection = previousCollection ?? Startup.ServiceCollection;
+                    if (previousConfig != null)
+                        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
+                    Environment.SetEnvironmentVariable("OMN3_HOME", previousHome);
+                }
+            }
+        }
+    }
+}
