@@ -100,14 +100,24 @@ namespace OMN3
                 await StartupHelper.PerformTasksNeededForMapAsync();
 
 
-                MainMapPage mapPage = new MainMapPage();
-                await mapPage.Init();
+                if (Device.RuntimePlatform == Device.macOS)
+                {
+                    // The desktop layout: map, side panels and the GPX editor table.
+                    HomePage homePage = new HomePage();
+                    await homePage.Init();
+                    MainPage = new NavigationPage(homePage);
+                }
+                else
+                {
+                    MainMapPage mapPage = new MainMapPage();
+                    await mapPage.Init();
 
 
-                NavigationPage.SetHasNavigationBar(mapPage, false);
-                // The map replaces the splash only after Init completes. The bar is hidden, but
-                // the NavigationPage wrapper still lets other pages be pushed over the map.
-                MainPage = new NavigationPage(mapPage);
+                    NavigationPage.SetHasNavigationBar(mapPage, false);
+                    // The map replaces the splash only after Init completes. The bar is hidden, but
+                    // the NavigationPage wrapper still lets other pages be pushed over the map.
+                    MainPage = new NavigationPage(mapPage);
+                }
                 // Cloud data loads after the map is already visible.
                 await AzureCloud.LoadDataAsync(true);
 

@@ -58,6 +58,11 @@ namespace OMN3
 
             settings = new SettingsPanel();
 
+            // The host's toolbar and the map open and close the panels through these.
+            StaticDataNew.RightPanelToggle = RightPanelToggled;
+            StaticDataNew.LeftPanelToggle = LeftPanelToggled;
+            StaticDataNew.OnGEToggle = Map_OnGEToggle;
+
             editWaypoint = new EditWaypoint();
 
             await UpdateRighPanel();
@@ -175,6 +180,18 @@ namespace OMN3
 
         private async Task UpdateLeftPanel()
         {
+            StkLeftPanelContent.Children?.Clear();
+
+            if (homeViewModel.ShowLeftPanel && homeViewModel.CurrentLeftPanel == PanelType.PANEL_GM)
+            {
+                if (gm == null)
+                {
+                    gm = new GM();
+                    await gm.Init();
+                    homeViewModel.GMVM = gm.GetViewModel();
+                }
+                StkLeftPanelContent.Children.Add(gm.Content);
+            }
         }
 
         void StkRightPanel_SizeChanged(object sender, EventArgs e)
@@ -383,8 +400,9 @@ namespace OMN3
         {
         }
 
-        public void TapGestureRecognizer_Tapped(object sender, System.EventArgs e)
+        public async void TapGestureRecognizer_Tapped(object sender, System.EventArgs e)
         {
+            await ToggleRightPanel(homeViewModel.CurrentRightPanel);
         }
 
         public void CloseLeftPanelTapped(object sender, EventArgs e)

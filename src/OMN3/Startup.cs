@@ -181,6 +181,7 @@ namespace OMN3
             services.AddSingleton<IEditWaypointWindow>(new EditWaypointWindow());
             services.AddSingleton<ICoreWindow>(new OMN3.CoreWindows.CoreWindows());
             services.AddSingleton<OMN3.Interfaces.IRouteService>(new RouteService());
+            services.AddSingleton<OMN3.Interfaces.IPrintService>(new PrintService());
 
             services.AddSingleton<OMN3Core.Interfaces.IActionService>(new ActionServiceImpl());
             services.AddSingleton<OMN3Core.Interfaces.IGPSConnectionService>(new GPSConnectionService());

@@ -2,9 +2,12 @@
 // "open with" view intent when a GPX file is given), runs its lifecycle and the main thread's
 // loop, and the screen's page is laid out at the display's size (360 x 780 dp). Typed commands on
 // standard input, one a line, take the place of the touch screen; each runs on the main thread.
-// An exception that reaches the main loop ends the program, as a crash ends an Android app.
+// With --desktop it plays the desktop host instead: a window of 1280 x 800 dp at density 1 on
+// "macOS", whose toolbar is the panel command. An exception that reaches the main loop ends the
+// program, as a crash ends an Android app.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -12,6 +15,8 @@ using System.Threading;
 using Android.Content;
 using Android.OS;
 using OMN3.Droid;
+using OMN3.Utils;
+using OMN3.ViewModels;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
@@ -21,7 +26,7 @@ namespace Launcher
 {
     internal static class Program
     {
-        const string Usage = "usage: Launcher [FILE.gpx]   (then commands on standard input; \"help\" lists them)";
+        const string Usage = "usage: Launcher [--desktop] [FILE.gpx]   (then commands on standard input; \"help\" lists them)";
 
         const string Help =
             "page                  print the screen: the page's elements (type #x:Name \"text\"), toolbar items, dialogs, popups\n" +
@@ -31,6 +36,7 @@ namespace Launcher
             "back                  press the back key\n" +
             "longpress X Y         long-press the map canvas at X,Y (dp of the canvas)\n" +
             "drag X1 Y1 X2 Y2      drag a finger over the map canvas\n" +
+            "panel find|gm|settings|maps|print|ge   desktop toolbar: open or close a panel of the layout\n" +
             "png FILE              save what the map canvas last drew as PNG\n" +
             "wait SECONDS          let the app run that long\n" +
             "quit                  close the app (so does the end of standard input)";
@@ -41,13 +47,19 @@ namespace Launcher
         /// <summary>About one touch event a frame while a finger moves.</summary>
         static readonly TimeSpan Frame = TimeSpan.FromMilliseconds(16);
 
-        const float Density = 3f;
+        static float Density => (float)Device.Info.ScalingFactor;
 
         static readonly ConcurrentQueue<string> s_commands = new ConcurrentQueue<string>();
         static Looper s_looper;
 
         static int Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "--desktop")
+            {
+                args = args[1..];
+                Forms.SetDesktop(true);
+                Xamarin.Essentials.DeviceDisplay.MainDisplayInfo = new Xamarin.Essentials.DisplayInfo(1280, 800, 1, Xamarin.Essentials.DisplayRotation.Rotation0);
+            }
             if (args.Length > 1 || args.Length == 1 && (args[0].StartsWith("-") || !File.Exists(args[0])))
             {
                 Console.Error.WriteLine(args.Length == 1 && !args[0].StartsWith("-") ? "no such file: " + args[0] : Usage);
@@ -168,6 +180,10 @@ namespace Launcher
                 case "drag":
                     if (!Blocked() && Numbers(rest, 4, "drag X1 Y1 X2 Y2", out var path))
                         Drag(path[0], path[1], path[2], path[3]);
+                    return true;
+                case "panel":
+                    if (!Blocked() && !Missing(rest, "panel find|gm|settings|maps|print|ge"))
+                        Panel(rest);
                     return true;
                 case "png":
                     if (!Missing(rest, "png FILE"))
@@ -386,6 +402,28 @@ namespace Launcher
         /// <summary>One finger (pointer 0) at x,y dp of the canvas, delivered in pixels.</summary>
         static void Touch(SKCanvasView canvas, SKTouchAction action, float x, float y) =>
             canvas.SendTouch(new SKTouchEventArgs(0, action, new SKPoint(x * Density, y * Density), action != SKTouchAction.Released));
+
+        /// <summary>The desktop host's toolbar: it opens or closes a panel of the layout.</summary>
+        static async void Panel(string name)
+        {
+            var right = new Dictionary<string, PanelType>
+            {
+                ["find"] = PanelType.PANEL_FIND,
+                ["settings"] = PanelType.PANEL_PREFERENCES,
+                ["maps"] = PanelType.PANEL_MANAGE_MAPS,
+                ["print"] = PanelType.PANEL_PRINT,
+            };
+            if (StaticDataNew.RightPanelToggle == null)
+                Console.WriteLine("no desktop layout on screen (start with --desktop)");
+            else if (name == "ge")
+                StaticDataNew.OnGEToggle(false);
+            else if (name == "gm")
+                await StaticDataNew.LeftPanelToggle(PanelType.PANEL_GM);
+            else if (right.TryGetValue(name, out var panel))
+                await StaticDataNew.RightPanelToggle(panel);
+            else
+                Console.WriteLine("usage: panel find|gm|settings|maps|print|ge");
+        }
 
         static void SavePng(string file)
         {

@@ -6,16 +6,15 @@ namespace SkiaSharp.Views.Forms
 {
     /// <summary>
     /// InvalidateSurface raises PaintSurface over a surface of the view's size in pixels (Width and
-    /// Height times the display density, 3); a view with no size yet is not painted. The surface is
-    /// kept between paints, as a native view keeps its bitmap, and GetLastImage returns what it holds.
+    /// Height times the display density, Device.Info.ScalingFactor); a view with no size yet is not
+    /// painted. The surface is kept between paints, as a native view keeps its bitmap, and
+    /// GetLastImage returns what it holds.
     /// The host delivers touches through SendTouch.
     /// </summary>
     public class SKCanvasView : View
     {
         public static readonly BindableProperty EnableTouchEventsProperty =
             BindableProperty.Create(nameof(EnableTouchEvents), typeof(bool), typeof(SKCanvasView), false);
-
-        const float Density = 3f;
 
         readonly object _paintLock = new object();
         SKSurface _surface;
@@ -117,8 +116,9 @@ namespace SkiaSharp.Views.Forms
 
         SKImageInfo PixelInfo()
         {
-            var width = Width > 0 ? (int)(Width * Density) : 0;
-            var height = Height > 0 ? (int)(Height * Density) : 0;
+            var density = Device.Info.ScalingFactor;
+            var width = Width > 0 ? (int)(Width * density) : 0;
+            var height = Height > 0 ? (int)(Height * density) : 0;
             return new SKImageInfo(width, height, SKImageInfo.PlatformColorType, SKAlphaType.Premul);
         }
     }

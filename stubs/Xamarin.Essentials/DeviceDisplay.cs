@@ -1,11 +1,12 @@
-// Stand-in for Xamarin.Essentials DeviceDisplay: a phone display of 1080 x 2340 pixels at density 3, held upright.
+// Stand-in for Xamarin.Essentials DeviceDisplay: a phone display of 1080 x 2340 pixels at density 3, held upright,
+// unless the host gives its own (a desktop window).
 using System;
 
 namespace Xamarin.Essentials
 {
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 2340, 3, DisplayRotation.Rotation0);
+        public static DisplayInfo MainDisplayInfo { get; set; } = new DisplayInfo(1080, 2340, 3, DisplayRotation.Rotation0);
 
         /// <summary>The display never turns here, so this is never raised.</summary>
 #pragma warning disable CS0067

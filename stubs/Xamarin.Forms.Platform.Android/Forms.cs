@@ -2,7 +2,7 @@
 // platform services in place (main thread on the Android.OS main looper, timers, named sizes,
 // a plain size measure), the device info of the stand-in phone and the system resources, and
 // registers renderers, effects and dependencies. RunPending / RunUntil let the host run the
-// main-thread queue.
+// main-thread queue. SetDesktop lets a desktop host show the pages in its window instead.
 using System;
 using Android.Content;
 using Android.OS;
@@ -17,6 +17,17 @@ namespace Xamarin.Forms
 
         public static bool IsInitialized { get; private set; }
 
+        /// <summary>True while a desktop host's window (1280 x 800 dp at density 1, Device.RuntimePlatform
+        /// macOS, the desktop idiom) takes the place of the phone's screen.</summary>
+        public static bool IsDesktop { get; private set; }
+
+        /// <summary>Host: shows the pages in a desktop window, or (false) on the phone's screen again.</summary>
+        public static void SetDesktop(bool desktop)
+        {
+            IsDesktop = desktop;
+            Device.SetIdiom(desktop ? TargetIdiom.Desktop : TargetIdiom.Phone);
+        }
+
         /// <summary>Called by the activity from its OnCreate, on the main thread.</summary>
         public static void Init(Context activity, Bundle bundle)
         {
@@ -27,7 +38,7 @@ namespace Xamarin.Forms
 
             Device.PlatformServices = new HeadlessPlatformServices();
             Device.Info = new HeadlessDeviceInfo();
-            Device.SetIdiom(TargetIdiom.Phone);
+            Device.SetIdiom(IsDesktop ? TargetIdiom.Desktop : TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });

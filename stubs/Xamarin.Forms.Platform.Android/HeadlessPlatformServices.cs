@@ -1,7 +1,7 @@
 // Stand-in for the Android platform services of Xamarin.Forms.Platform.Android (Device.PlatformServices,
 // Device.Info, the ticker and the system resources), without a screen: the main thread is the
-// Android.OS main looper, the display is the stand-in phone's (1080 x 2340 pixels, density 3),
-// and sizes are measured from text length and font size.
+// Android.OS main looper, the display is the stand-in phone's (1080 x 2340 pixels, density 3)
+// or a desktop host's window (1280 x 800 pixels, density 1, see Forms.SetDesktop), and sizes are measured from text length and font size.
 using System;
 using System.IO;
 using System.Net.Http;
@@ -23,7 +23,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        public string RuntimePlatform => Device.Android;
+        public string RuntimePlatform => Forms.IsDesktop ? Device.macOS : Device.Android;
 
         public void BeginInvokeOnMainThread(Action action) => new Handler(Looper.MainLooper).Post(action);
 
@@ -130,16 +130,16 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    /// <summary>The stand-in phone's display, upright.</summary>
+    /// <summary>The stand-in phone's display, upright, or the desktop window.</summary>
     internal sealed class HeadlessDeviceInfo : DeviceInfo
     {
         public HeadlessDeviceInfo() => CurrentOrientation = DeviceOrientation.Portrait;
 
-        public override Size PixelScreenSize => new Size(1080, 2340);
+        public override Size PixelScreenSize => Forms.IsDesktop ? new Size(1280, 800) : new Size(1080, 2340);
 
         public override Size ScaledScreenSize => new Size(PixelScreenSize.Width / ScalingFactor, PixelScreenSize.Height / ScalingFactor);
 
-        public override double ScalingFactor => 3;
+        public override double ScalingFactor => Forms.IsDesktop ? 1 : 3;
     }
 
     /// <summary>Animation frames: while enabled, a frame signal every 16 ms on the main looper.</summary>
