@@ -12,23 +12,17 @@ namespace OMN3.ViewModels
 
         public SettingsPanelViewModel()
         {
-            // Assigned before the list exists, and the list is filled once; later changes to
-            // SettingsVM.Items are not copied in.
             SelectedSetting = SettingsType.Setting_Units;
-            settings = new List<string>();
-            // The null-conditional chain makes the comparison false when App, SettingsVM or Items
-            // is null, leaving the list empty.
-            for (int i = 0; i < App.SharedApp?.SettingsVM?.Items?.Length; i++)
-            {
-                settings.Add(App.SharedApp.SettingsVM.Items[i]);
-            }
+            // The panel's own sections, in the order of their SettingsType values, which the
+            // panel's picker index follows (index 0 is Units, 9 is Reset).
+            settings = new List<string> { "Units", "Coordinates", "Editing", "Styles / Icons", "Waypoint Information", "Estimated Time", "Data", "My Subscriptions", "My Account", "Reset" };
         }
 
         public SettingsType SelectedSetting { get => selectedSetting; set => SetProperty(ref selectedSetting, value); }
         public List<string> Settings { get => settings; set => SetProperty(ref settings, value); }
 
         /// <summary>
-        /// Captured once at construction, and without a null check, unlike the loop above.
+        /// Captured once at construction, without a null check.
         /// </summary>
         public SettingsViewModel SettingsVM { get; } = App.SharedApp.SettingsVM;
     }
