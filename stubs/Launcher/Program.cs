@@ -255,6 +255,9 @@ namespace Launcher
                 case Page tab when tab.Parent is MultiPage<Page> tabs:
                     tabs.CurrentPage = tab;
                     return;
+                case GridRow row:
+                    row.Grid.Tap(new Syncfusion.SfDataGrid.XForms.RowColumnIndex(row.RowIndex, 0));
+                    return;
             }
             for (var element = node.Target as Element; element != null && !(element is Page); element = element.Parent)
             {

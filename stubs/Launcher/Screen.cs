@@ -1,12 +1,14 @@
 // Stand-in for the phone's screen (Android host): what the page on screen shows, as an indented
 // list of its visible elements (type, x:Name, text), its toolbar items, tabs, list and table
-// cells and their context menu items, and the open popups; finding an element by name or text.
+// cells and their context menu items, data grid rows, and the open popups; finding an element by
+// name or text.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
+using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.XForms.PopupLayout;
 
 namespace Launcher
@@ -53,6 +55,9 @@ namespace Launcher
 
         static string Flat(string text) => text.Replace("\r", "").Replace("\n", "\\n");
     }
+
+    /// <summary>A record's row of a data grid (row 1 is the first record).</summary>
+    internal sealed record GridRow(SfDataGrid Grid, int RowIndex);
 
     internal static class Screen
     {
@@ -117,6 +122,14 @@ namespace Launcher
                         nodes.Add(new Node(null, depth + 1, "...", null, null, null, (cells.Count - MaxCells) + " more cells"));
                     if (list.Footer is Element footer)
                         Visit(footer, depth + 1, nodes);
+                    return;
+                case SfDataGrid grid:
+                    for (int row = 1; row <= MaxCells && grid.GetRecordAtRowIndex(row) is object record; row++)
+                    {
+                        var shown = grid.Columns.Skip(1).Select(c => (c.HeaderText, Text: c.GetCellText(record))).Where(c => !string.IsNullOrEmpty(c.Text));
+                        nodes.Add(new Node(new GridRow(grid, row), depth + 1, "GridRow", null, grid.Columns.FirstOrDefault()?.GetCellText(record) ?? "",
+                            null, string.Join("; ", shown.Select(c => c.HeaderText + ": " + c.Text))));
+                    }
                     return;
                 case TableView table:
                     foreach (var section in table.Root)

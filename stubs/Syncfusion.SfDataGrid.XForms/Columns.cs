@@ -16,6 +16,9 @@ namespace Syncfusion.SfDataGrid.XForms
 
         /// <summary>The width the grid gives the column (the last one stretched by ColumnSizer.LastColumnFill).</summary>
         public double ActualWidth => Owner?.ActualWidthOf(this) ?? (double.IsNaN(Width) ? 0 : Width);
+
+        /// <summary>Host: the text the column's cell shows for a record, its MappingName property.</summary>
+        public string GetCellText(object record) => record?.GetType().GetProperty(MappingName ?? "")?.GetValue(record)?.ToString();
     }
 
     /// <summary>A column that shows the MappingName property of each record as text.</summary>
