@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Android.Content;
 using Microsoft.Extensions.DependencyInjection;
 using OMN3.Droid;
@@ -14,6 +15,8 @@ using OMN3.ViewModels;
 using OMN3Core.Interfaces;
 using OMN3Core.Services;
 using SkiaSharp.Views.Forms;
+using Syncfusion.XForms.PopupLayout;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -32,6 +35,64 @@ namespace OMN3.Tests
 
         [Fact]
         public void ANewUserCreatesAnAccountAndReachesTheMainMap()
+        {
+            StartAsANewUser(navigation =>
+            {
+                var mapPage = Assert.IsType<MainMapPage>(navigation.RootPage);
+                // A new user holds only the free Standard Maps, so the app offers a
+                // subscription over the map; billing has no purchase of theirs.
+                var cart = Assert.IsType<Cart>(navigation.CurrentPage);
+                var close = cart.Descendants().OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "close_cart.png");
+                Android.OS.Looper.MainLooper.RunAsMain(() => close.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(close));
+                Forms.RunUntil(() => navigation.CurrentPage == mapPage, Patience);
+                Assert.Same(mapPage, navigation.CurrentPage);
+
+                // The map the app starts on is one the synced subscription covers.
+                Assert.Equal(StaticSettings.MapLocation.MapTypeId, mapPage.mapControl.MapTypeId);
+                Assert.True(Startup.ServiceProvider.GetService<IMyCoverageService>().HasFullCoverage(mapPage.mapControl.MapTypeId));
+            });
+        }
+
+        /// <summary>
+        /// The desktop host shows the layout with side panels in place of the phone's map page;
+        /// its toolbar switches the panels through the app's toggles.
+        /// </summary>
+        [Fact]
+        public void OnTheDesktopTheStartShowsTheLayoutAndItsToolbarOpensAPanel()
+        {
+            var phoneDisplay = DeviceDisplay.MainDisplayInfo;
+            Forms.SetDesktop(true);
+            DeviceDisplay.MainDisplayInfo = new DisplayInfo(1280, 800, 1, DisplayRotation.Rotation0);
+            try
+            {
+                StartAsANewUser(navigation =>
+                {
+                    var home = Assert.IsType<HomePage>(navigation.RootPage);
+                    var model = Assert.IsType<HomeViewModel>(home.BindingContext);
+                    Assert.False(model.ShowRightPanel);
+                    Assert.Same(home.GetMap().MapControl, StaticDataNew.Map);
+
+                    Task open = null;
+                    Android.OS.Looper.MainLooper.RunAsMain(() => open = StaticDataNew.RightPanelToggle(PanelType.PANEL_PREFERENCES));
+                    Forms.RunUntil(() => open.IsCompleted, Patience);
+                    open.GetAwaiter().GetResult();
+                    Assert.True(model.ShowRightPanel);
+                    Assert.Equal("Preferences", model.RightPanelHeader);
+                    Assert.Contains(home.FindByName<StackLayout>("StkRightPanelContent").Descendants(), e => e.StyleId == "PickerSettings");
+                });
+            }
+            finally
+            {
+                Forms.SetDesktop(false);
+                DeviceDisplay.MainDisplayInfo = phoneDisplay;
+            }
+        }
+
+        /// <summary>
+        /// Starts the app on a phone it has never run on, with the cloud stand-in, creates an
+        /// account on the login page, waits for the start to finish and hands over the main page.
+        /// </summary>
+        private static void StartAsANewUser(Action<NavigationPage> onMainPage)
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             var previousApp = Application.Current;
@@ -81,24 +142,17 @@ namespace OMN3.Tests
                     login.FindByName<Entry>("TxtPassword").Text = "hills-Pass1";
                     Assert.True(Platform.PerformClick(login.FindByName<Button>("BtnLogin")));
 
+                    // The desktop layout's Find panel may ask whether to download its data: no.
+                    Forms.RunUntil(() => StaticDataNew.StartupComplete || SfPopupLayout.OpenPopups.Count > 0, Patience);
+                    foreach (var no in SfPopupLayout.OpenPopups.SelectMany(p => p.PopupView.Content.Descendants()).OfType<Button>().Where(b => b.Text == "No").ToList())
+                        Android.OS.Looper.MainLooper.RunAsMain(() => ((IButtonController)no).SendClicked());
+
                     Forms.RunUntil(() => StaticDataNew.StartupComplete, Patience);
                     Assert.True(StaticDataNew.StartupComplete, "The start did not finish.");
                     Assert.True(StaticSettings.UserId > 1);
                     Assert.Equal(email, StaticSettings.Email);
 
-                    var navigation = Assert.IsType<NavigationPage>(Application.Current.MainPage);
-                    var mapPage = Assert.IsType<MainMapPage>(navigation.RootPage);
-                    // A new user holds only the free Standard Maps, so the app offers a
-                    // subscription over the map; billing has no purchase of theirs.
-                    var cart = Assert.IsType<Cart>(navigation.CurrentPage);
-                    var close = cart.Descendants().OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "close_cart.png");
-                    Android.OS.Looper.MainLooper.RunAsMain(() => close.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(close));
-                    Forms.RunUntil(() => navigation.CurrentPage == mapPage, Patience);
-                    Assert.Same(mapPage, navigation.CurrentPage);
-
-                    // The map the app starts on is one the synced subscription covers.
-                    Assert.Equal(StaticSettings.MapLocation.MapTypeId, mapPage.mapControl.MapTypeId);
-                    Assert.True(Startup.ServiceProvider.GetService<IMyCoverageService>().HasFullCoverage(mapPage.mapControl.MapTypeId));
+                    onMainPage(Assert.IsType<NavigationPage>(Application.Current.MainPage));
                 }
                 finally
                 {
@@ -108,8 +162,7 @@ namespace OMN3.Tests
                         activity.PerformStop();
                         activity.PerformDestroy();
                         // A canvas with no size draws nothing, so the map stops repainting.
-                        var canvas = ((Application.Current?.MainPage as NavigationPage)?.RootPage as MainMapPage)
-                            ?.mapControl.FindByName<SKCanvasView>("canvasView1");
+                        var canvas = (Application.Current?.MainPage as NavigationPage)?.RootPage.Descendants().OfType<SKCanvasView>().FirstOrDefault();
                         Android.OS.Looper.MainLooper.RunAsMain(() => canvas?.Layout(Rectangle.Zero));
                         Forms.RunPending();
                     }
