@@ -14,7 +14,9 @@ namespace OMN3.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return Array.IndexOf(Datums, value as string);
+            // Another datum (UTM) is not in the pickers, which then stay as they are.
+            var index = Array.IndexOf(Datums, value as string);
+            return index >= 0 ? index : Binding.DoNothing;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

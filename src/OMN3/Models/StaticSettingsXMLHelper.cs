@@ -78,7 +78,9 @@ namespace OMN3.Models
             if (settings == null)
             {
                 settings = new StaticSettingsXML();
-                // A new settings file shows every waypoint information column.
+                // A new settings file shows every waypoint information column, and grid
+                // references at a precision the Coordinates picker offers.
+                settings.OsgbPrecision = settings.IngPrecision = settings.UtmPrecision = settings.Lambert93Precision = 10;
                 settings.ColVisible = new bool[StaticSettingsXML.Columns];
                 for (int i = 0; i < settings.ColVisible.Length; i++)
                     settings.ColVisible[i] = true;

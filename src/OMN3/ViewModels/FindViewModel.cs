@@ -550,7 +550,7 @@ namespace OMN3.ViewModels
                     gpWGS84.ConvertTo(StaticSettings.Datum);
 
                     row["Name"] = f.Name;
-                    row["Position"] = gpWGS84.ToString();
+                    row["Position"] = gpWGS84.coordinatePoint.ToString();
                     
                     row["Lat"] = f.Lat;
                     row["Lon"] = f.Lon;
