@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using OMN2.Grids;
+using OMN2.Grids.GPs;
 using OMN3.Models;
 using OMN3.Util;
 using OMN3.Utils;
@@ -98,6 +99,51 @@ namespace OMN3.Tests
 
             settings.UnitsDistanceImperialInverted = true;
             await WaitForSavedAsync(s => s.DistanceUnit == GDDistanceUnit.Km);
+        }
+
+        [Fact]
+        public async Task ANewUserSeesAGridReferenceOfThePointAtOnce()
+        {
+            var app = await BootAsync();
+            // A phone with no settings file yet.
+            File.Delete(SettingsFile);
+            await StaticSettings.Initialize();
+
+            // The long-press title of a point in central London.
+            await app.MainVM.MousePositionChanged(new GPGrid_WGS84(51.5074, -0.1278), false);
+
+            Assert.StartsWith("TQ30028038", app.MainVM.MousePositionText);
+            Assert.Contains(StaticSettings.OsgbPrecision, app.SettingsVM.Precision);
+        }
+
+        [Fact]
+        public async Task AReplayedWalkShowsItsSpeedInKilometresPerHour()
+        {
+            var app = await BootAsync();
+            // A walk north at 1.8 m/s, one fix a second, replayed by the GPS.
+            var walk = Path.Combine(Path.GetTempPath(), "omn3-walk-" + Guid.NewGuid().ToString("N") + ".gpx");
+            File.WriteAllText(walk, "<gpx xmlns=\"http://www.topografix.com/GPX/1/1\"><trk><trkseg>" + string.Concat(Enumerable.Range(0, 5).Select(i =>
+                FormattableString.Invariant($"<trkpt lat=\"{51.5 + i * 1.8 / 111195:F7}\" lon=\"-0.12\"><time>2026-06-01T10:00:0{i}Z</time></trkpt>"))) + "</trkseg></trk></gpx>");
+            Environment.SetEnvironmentVariable("OMN3_GPS_REPLAY", walk);
+            // The user has allowed the location before.
+            await Xamarin.Essentials.Permissions.RequestAsync<Xamarin.Essentials.Permissions.LocationWhenInUse>();
+            StaticDataNew.StartupComplete = true;
+            // The activity on screen, whose context the GPS asks for its location services.
+            Forms.Init(new OMN3.Droid.MainActivity(), null);
+            var gps = app.GeolocationVM;
+            var connection = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetService<OMN3Core.Interfaces.IGPSConnectionService>(Startup.ServiceProvider);
+            try
+            {
+                await connection.StartGPSAsync();
+                Forms.RunUntil(() => !string.IsNullOrEmpty(StatsViewModel.SharedVM.Speed), TimeSpan.FromSeconds(10));
+
+                Assert.Equal("6.5 km/h", StatsViewModel.SharedVM.Speed);
+            }
+            finally
+            {
+                await connection.StopGPSAsync();
+                Environment.SetEnvironmentVariable("OMN3_GPS_REPLAY", null);
+            }
         }
 
         [Fact]

@@ -11,8 +11,8 @@ namespace OMN3.ViewModels
 {
     /// <summary>
     /// The live figures of the stats bar on the map: the last GPS fix, the compass and the
-    /// distance of the tracklog being recorded, each as the text the bar shows. A property is
-    /// announced only when its text changes.
+    /// distance of the tracklog being recorded, each as the text the bar shows. UpdateUI announces
+    /// them all.
     /// </summary>
     public class StatsViewModel : BaseViewModel
     {
@@ -47,25 +47,25 @@ namespace OMN3.ViewModels
         public string Accuracy
         {
             get => _accuracy;
-            private set => SetProperty(ref _accuracy, value);
+            private set => _accuracy = value;
         }
 
         public string Altitude
         {
             get => _altitude;
-            private set => SetProperty(ref _altitude, value);
+            private set => _altitude = value;
         }
 
         public string Vertical_Accuracy
         {
             get => _verticalAccuracy;
-            private set => SetProperty(ref _verticalAccuracy, value);
+            private set => _verticalAccuracy = value;
         }
 
         public string Speed
         {
             get => _speed;
-            private set => SetProperty(ref _speed, value);
+            private set => _speed = value;
         }
 
         /// <summary>
@@ -74,13 +74,13 @@ namespace OMN3.ViewModels
         public string Direction
         {
             get => _direction;
-            private set => SetProperty(ref _direction, value);
+            private set => _direction = value;
         }
 
         public string Grid_Location
         {
             get => _gridLocation;
-            private set => SetProperty(ref _gridLocation, value);
+            private set => _gridLocation = value;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace OMN3.ViewModels
         public string Time
         {
             get => _time;
-            private set => SetProperty(ref _time, value);
+            private set => _time = value;
         }
 
         /// <summary>
@@ -124,7 +124,6 @@ namespace OMN3.ViewModels
 
         /// <summary>
         /// Reads the GPS service again. With the GPS off or no fix yet the fix figures are empty.
-        /// Distance is always announced, since the tracklog grows between fixes.
         /// </summary>
         public void UpdateUI()
         {
@@ -146,8 +145,8 @@ namespace OMN3.ViewModels
                 Accuracy = DisplayStrings.Height(tLocation.Accuracy);
                 Altitude = DisplayStrings.Height(tLocation.Altitude);
                 Vertical_Accuracy = DisplayStrings.Height(tLocation.AltitudeAccuracy);
-                // The GPS gives metres per second.
-                Speed = DisplayStrings.Speed(tLocation.Speed * 3.6);
+                // The GPS service stores the speed in km/h.
+                Speed = DisplayStrings.Speed(tLocation.Speed);
                 Direction = DisplayStrings.BearingDegrees(tLocation.Heading, true);
 
                 GP tPoint = tLocation.GridPoint;
@@ -157,7 +156,9 @@ namespace OMN3.ViewModels
                 Time = tLocation.Timestamp.ToLocalTime().ToString("HH:mm:ss");
             }
 
-            RaisePropertyChanged("Distance");
+            // Every figure is announced, so a slot picked since the last fix shows it at once.
+            foreach (var name in new[] { nameof(Accuracy), nameof(Altitude), nameof(Vertical_Accuracy), nameof(Speed), nameof(Direction), nameof(Grid_Location), nameof(Time), "Distance" })
+                RaisePropertyChanged(name);
         }
     }
 }
