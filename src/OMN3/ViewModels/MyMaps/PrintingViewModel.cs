@@ -75,10 +75,19 @@ namespace OMN3.ViewModels.MyMaps
 
 		private void PlatformInit()
 		{
+			foreach (string printer in PrinterSettings.InstalledPrinters)
+				Printers.Add(printer);
+			SelectedPrinter = new PrinterSettings().PrinterName;
         }
 
 		private void SetPaperSize(bool isPortrait)
 		{
+			var pageSettings = new PrinterSettings { PrinterName = SelectedPrinter }.DefaultPageSettings;
+			pageSettings.Landscape = !isPortrait;
+			iPrinterRect = System.Drawing.Rectangle.Truncate(pageSettings.PrintableArea);
+			// Hundredths of an inch to metres.
+			StaticDataNew.PrintablePaperSizeW = iPrinterRect.Width * 0.000254;
+			StaticDataNew.PrintablePaperSizeH = iPrinterRect.Height * 0.000254;
         }
 
         /// <summary>
@@ -731,12 +740,35 @@ namespace OMN3.ViewModels.MyMaps
 
     public class MyPrinter : IDisposable
     {
+        readonly PrintDocument document = new PrintDocument { DocumentName = "OMN Map" };
+
         public void Dispose()
         {
+            document.Dispose();
         }
 
+        /// <summary>
+        /// Prints one page per bitmap, each filling the printable area; the bitmaps are used up
+        /// before this returns.
+        /// </summary>
         public void Print(PrintingViewModel printVM)
         {
+            if (!(printVM.iBitmaps?.Length > 0))
+                return;
+            var page = 0;
+            document.PrinterSettings.PrinterName = printVM.SelectedPrinter;
+            document.DefaultPageSettings.Landscape = printVM.SelectedOrientation != "Portrait";
+            document.PrintPage += (sender, e) =>
+            {
+                using (var image = SKImage.FromBitmap(printVM.iBitmaps[page]))
+                using (var data = image.Encode(SKEncodedImageFormat.Png, 100))
+                using (var printed = System.Drawing.Image.FromStream(data.AsStream()))
+                {
+                    e.Graphics.DrawImage(printed, new System.Drawing.RectangleF(System.Drawing.PointF.Empty, e.PageSettings.PrintableArea.Size));
+                }
+                e.HasMorePages = ++page < printVM.iBitmaps.Length;
+            };
+            document.Print();
         }
     }
 }
