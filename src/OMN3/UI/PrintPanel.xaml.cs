@@ -243,7 +243,8 @@ namespace OMN3.UI
         {
             try
             {
-                printingViewModel.SelectedMapTypeToPrint = (sender as Picker).SelectedItem.ToString();
+                // The current map is listed with a leading "*".
+                printingViewModel.SelectedMapTypeToPrint = (sender as Picker).SelectedItem.ToString().TrimStart('*');
             }
             catch (Exception ex)
             {
@@ -363,6 +364,10 @@ namespace OMN3.UI
         {
             try
             {
+                // Read now: once the last page is done, PrintPages prints and drops the array
+                // before the label is updated.
+                var pages = printingViewModel.iBitmaps.Length;
+
                 if (progress == 101)
                 {
                     progress = 100;
@@ -376,7 +381,7 @@ namespace OMN3.UI
                 {
                     // ++page gives a one-based page number: index 0 of a 4-page job reads
                     // "Preparing image for printing 1 of 4 ( 50 % )".
-                    printingViewModel.LabelText = "Preparing image for printing " + (++page).ToString() + " of " + printingViewModel.iBitmaps.Length.ToString() + " ( " + progress.ToString() + " % )";
+                    printingViewModel.LabelText = "Preparing image for printing " + (++page).ToString() + " of " + pages.ToString() + " ( " + progress.ToString() + " % )";
                     LblProgress.Text = printingViewModel?.LabelText;
                 });
             }
