@@ -48,6 +48,7 @@ namespace OMN3.Controls
 	    private List<string> _requiredTiles = new List<string>();
 	    private List<string> _loadedTiles = new List<string>();
         private readonly SKPaint _skPaint = new SKPaint() { IsAntialias = true };
+        private readonly SKPaint _printPaint = new SKPaint() { IsAntialias = true, Style = SKPaintStyle.Stroke, Color = SKColors.Red, StrokeWidth = 3 };
         private IMyMapsService _myMapsService;
 	    private Timer _timerInvalidatedSurface;
         private Timer _timerInvalidatedSurfaceNoInternet;
@@ -537,12 +538,20 @@ namespace OMN3.Controls
                         }
 
                         var coverage = _myMapsService?.SelectedMapCoverage;
+                        // The pages to print, while the print panel is open.
+                        _printRects = Startup.ServiceProvider.GetService<IPrintService>()?.GetRectangles();
 
                         // User data is drawn after the tiles because tiles drawn afterwards would
                         // cover it.
                         if (_forceReDraw || _printRects != null || coverage != null)
                         {
                             await DrawUserData.DrawGPXData(canvas, _bufferMapRect);
+                            foreach (var page in _printRects ?? new List<OPointRect>())
+                            {
+                                var topLeft = await _bufferMapRect.OPointToSkPoint(page.TL);
+                                var bottomRight = await _bufferMapRect.OPointToSkPoint(page.BR);
+                                canvas.DrawRect(new SKRect(topLeft.X, topLeft.Y, bottomRight.X, bottomRight.Y), _printPaint);
+                            }
                         }
 
                         canvas.Flush();
