@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,6 +15,7 @@ using OMN3.macOS.Map;
 using OMN3.Map;
 using OMN3.Util;
 using OMN3.Utils;
+using OMN3.ViewModels.MyMaps;
 using OMN3Core.Interfaces;
 using OMN3Core.Services;
 using omn3Functions.Shared.Suppot.Interfaces;
@@ -470,6 +472,82 @@ namespace OMN3.Tests
                 Startup.ServiceProvider = previous;
                 StaticSettings.MapLocation = previousLocation;
                 StaticSettings.StreamingEnabled = previousStreaming;
+            }
+        }
+
+        /// <summary>
+        /// Printing two pages side by side about the map's centre: the view model sizes them for
+        /// the printer's A4 paper, MapImage renders each from the map's tiles, and the printer
+        /// writes them to a PDF in the app's folder.
+        /// </summary>
+        [Fact]
+        public async Task PrintedPagesOfTheMapReachThePrinterAsA4Sheets()
+        {
+            await BootAsync();
+            var previous = Startup.ServiceProvider;
+            var previousLocation = StaticSettings.MapLocation;
+            var previousStreaming = StaticSettings.StreamingEnabled;
+            var previousHome = Environment.GetEnvironmentVariable("OMN3_HOME");
+            MapControl mapControl = null;
+            PrintingViewModel printing = null;
+            try
+            {
+                var tileIO = new TileIO();
+                tileIO.SetDirectory(NewFolder());
+                var centre = TileSystem.LatLongToPixelXY(London.lat, London.lon, MaxZoom, MapTypeId, GPDatum.SpherMerc, MapTypes.MetresPerTile(MaxZoom), false, 0);
+                for (int x = -4; x <= 4; x++)
+                    for (int y = -4; y <= 4; y++)
+                        await tileIO.SaveDbTile(TileSystem.TileXYToQuadKey(MapTypeId, (int)(centre.X / 256) + x, (int)(centre.Y / 256) + y, MaxZoom), Png(SKColors.Green), 1, 1, "dbs");
+                Startup.ServiceProvider = Services(tileIO, new TileCacheService(new AppSettings { CacheMaxTileCount = 1000 }, tileIO, new MapTypes()), Startup.ServiceCollection);
+                StaticSettings.StreamingEnabled = false;
+                StaticSettings.MapLocation = new Location(London, MapTypeId, 1, 12);
+                Environment.SetEnvironmentVariable("OMN3_HOME", NewFolder());
+
+                OnMain(async () =>
+                {
+                    mapControl = new MapControl();
+                    await mapControl.Init();
+                    printing = await PrintingViewModel.CreateAsync();
+                    printing.SelectedPageLayout = "2 Pages: Side by Side";
+                    await printing.UpdatePageCalculationsAsync();
+                });
+                Assert.Equal(new[] { "OMN3 PDF Printer" }, printing.Printers);
+                Assert.Equal(0.21, StaticDataNew.PrintablePaperSizeW, 2);
+                Assert.Equal(0.297, StaticDataNew.PrintablePaperSizeH, 2);
+                Assert.Equal(2, printing.Pages());
+
+                printing.iBitmaps = new SKBitmap[printing.Pages()];
+                for (int i = 0; i < printing.Pages(); i++)
+                {
+                    var done = new TaskCompletionSource<bool>();
+                    using (var mapImage = new MapImage((page, progress) => { if (progress == 101) done.TrySetResult(true); }, i))
+                    {
+                        OnMain(async () =>
+                        {
+                            await mapImage.CreateImageAsync(printing.Rectangles[i], new[] { StaticDataNew.PrintablePaperSizeW, StaticDataNew.PrintablePaperSizeH }, MapTypeId, true);
+                            await done.Task;
+                        });
+                        printing.iBitmaps[i] = mapImage.GetSKBitmap();
+                    }
+                }
+                // Each page is the map at its deepest level: 0.21 m at 1:25,000 over 9.55 m a pixel.
+                Assert.InRange(printing.iBitmaps[0].Width, 545, 555);
+                AssertNear(SKColors.Green, printing.iBitmaps[1].GetPixel(printing.iBitmaps[1].Width / 2, printing.iBitmaps[1].Height / 2));
+
+                printing.Print2();
+
+                var printed = File.ReadAllText(Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("OMN3_HOME"), "Printed"), "*.pdf").Single());
+                Assert.Equal(2, Regex.Matches(printed, @"/MediaBox \[0 0 595 842\]").Count);
+            }
+            finally
+            {
+                foreach (var bitmap in printing?.iBitmaps ?? new SKBitmap[0])
+                    bitmap?.Dispose();
+                Hide(mapControl);
+                Startup.ServiceProvider = previous;
+                StaticSettings.MapLocation = previousLocation;
+                StaticSettings.StreamingEnabled = previousStreaming;
+                Environment.SetEnvironmentVariable("OMN3_HOME", previousHome);
             }
         }
 
