@@ -154,6 +154,7 @@ namespace OMN3
                 // The count is stored as old value plus one (4 becomes 5). Starts that throw
                 // earlier are not counted.
                 Startup.ServiceProvider.GetService<IAppReviewService>().AppUsageCount = ++nn;
+                await ImportGPXIfNeededAsync();
             }
             catch (System.Exception ex)
             {

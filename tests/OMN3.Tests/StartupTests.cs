@@ -33,6 +33,32 @@ namespace OMN3.Tests
         [Fact]
         public void ANewUserCreatesAnAccountAndReachesTheMainMap()
         {
+            StartAsANewUser(new Intent("android.intent.action.MAIN"), mapPage =>
+            {
+                // The map the app starts on is one the synced subscription covers.
+                Assert.Equal(StaticSettings.MapLocation.MapTypeId, mapPage.mapControl.MapTypeId);
+                Assert.True(Startup.ServiceProvider.GetService<IMyCoverageService>().HasFullCoverage(mapPage.mapControl.MapTypeId));
+            });
+        }
+
+        [Fact]
+        public void AGpxFileOpenedWithTheAppIsImportedOnceItHasStarted()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "omn3-hills-" + Guid.NewGuid().ToString("N") + ".gpx");
+            File.WriteAllText(file, "<gpx version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\"><wpt lat=\"54.6013\" lon=\"-3.1347\"><name>Keswick</name></wpt></gpx>");
+            StartAsANewUser(new Intent(Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(file))), mapPage =>
+            {
+                Forms.RunUntil(() => App.SharedApp.ImportPath == null, Patience);
+                var gpx = OMN2.Map.GPXManager.GPXS.Single(g => g.FileName == Path.GetFileNameWithoutExtension(file));
+                Assert.Equal("Keswick", gpx.Waypoints.Single().name);
+                // The map is centred on the file's data.
+                var centre = mapPage.mapControl.GetCentreAsync().Result;
+                Assert.InRange(centre.latitudeValue, 54.59, 54.61);
+            });
+        }
+
+        private static void StartAsANewUser(Intent intent, Action<MainMapPage> check)
+        {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             var previousApp = Application.Current;
             var previousProvider = Startup.ServiceProvider;
@@ -51,7 +77,7 @@ namespace OMN3.Tests
                     Environment.SetEnvironmentVariable("OMN3_HOME", Directory.CreateDirectory(Path.Combine(phone, "home")).FullName);
                     StaticDataNew.StartupComplete = false;
 
-                    activity = new MainActivity { Intent = new Intent("android.intent.action.MAIN") };
+                    activity = new MainActivity { Intent = intent };
                     activity.PerformCreate(null);
                     Assert.IsType<App>(Application.Current);
                     Assert.IsType<Splash>(Application.Current.MainPage);
@@ -96,9 +122,7 @@ namespace OMN3.Tests
                     Forms.RunUntil(() => navigation.CurrentPage == mapPage, Patience);
                     Assert.Same(mapPage, navigation.CurrentPage);
 
-                    // The map the app starts on is one the synced subscription covers.
-                    Assert.Equal(StaticSettings.MapLocation.MapTypeId, mapPage.mapControl.MapTypeId);
-                    Assert.True(Startup.ServiceProvider.GetService<IMyCoverageService>().HasFullCoverage(mapPage.mapControl.MapTypeId));
+                    check(mapPage);
                 }
                 finally
                 {

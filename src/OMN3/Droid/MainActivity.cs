@@ -9,7 +9,7 @@ namespace OMN3.Droid
 {
     /// <summary>
     /// The activity Android starts. A GPX file opened with the app arrives as a view intent whose
-    /// path App imports when it resumes.
+    /// path App imports once its start has finished.
     /// </summary>
     public class MainActivity : FormsAppCompatActivity
     {
