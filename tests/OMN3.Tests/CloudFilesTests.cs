@@ -61,6 +61,32 @@ namespace OMN3.Tests
             Assert.Null(tileIO.LoadDbTile(await QuadAsync(53.0685, -4.0763)));
         }
 
+        [Fact]
+        public async Task AProductDownloadedThenRemovedLeavesNoMapFile()
+        {
+            await SignedInDeviceAsync();
+            await Startup.ServiceProvider.GetService<IDatabaseService>().SyncAsync(true, StaticSettings.UserId).WaitAsync(Patience);
+            var myMaps = Startup.ServiceProvider.GetService<IMyMapsService>();
+            var product = Assert.Single(await myMaps.VisibleMaps().WaitAsync(Patience), p => p.MapName == "Standard Maps");
+
+            // The action service processes the queued maps one by one, as Manage Maps does.
+            async Task ProcessQueueAsync()
+            {
+                for (var map = myMaps.GetMapToProcess(); map != null; map = myMaps.GetMapToProcess())
+                    await map.Process().WaitAsync(Patience);
+            }
+
+            await myMaps.DownloadAsync(product).WaitAsync(Patience);
+            await ProcessQueueAsync();
+            Assert.Equal("Installed", product.StatusInformation);
+
+            await myMaps.RemoveAsync(product).WaitAsync(Patience);
+            await ProcessQueueAsync();
+            Assert.Equal("Available to download", product.StatusInformation);
+            foreach (var map in product.Maps)
+                Assert.Equal(0, (await map.FilesOnDiskAsync().WaitAsync(Patience)).OnDisk);
+        }
+
         private static async Task<string> QuadAsync(double latitude, double longitude)
         {
             var pixel = await TileSystem.LatLongToPixelXY(latitude, longitude, 15, 2).WaitAsync(Patience);

@@ -147,6 +147,36 @@ namespace OMN3.Tests
         }
 
         [Fact]
+        public async Task MapsMovedToAFolderNotYetMadeLeaveTheOldOneEmpty()
+        {
+            await BootAsync();
+            var previous = StaticSettings.PackagesFolder;
+            var source = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "omn3-maps-" + Guid.NewGuid().ToString("N"))).FullName;
+            Directory.CreateDirectory(Path.Combine(source, "2", "dbs"));
+            File.WriteAllText(Path.Combine(source, "2", "dbs", "a.db3"), "map");
+            var target = Path.Combine(Path.GetTempPath(), "omn3-maps-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                StaticSettings.PackagesFolder = source;
+                var move = new CopyFilesViewModel { DestinationDirectory = target };
+                move.CopyCommand.Execute(null);
+                // The user answers Yes to the question.
+                var question = Syncfusion.XForms.PopupLayout.SfPopupLayout.OpenPopups.Last();
+                var yes = question.PopupView.Content.Descendants().OfType<Button>().Single(b => b.Text == "Yes");
+                Android.OS.Looper.MainLooper.RunAsMain(() => ((IButtonController)yes).SendClicked());
+                Forms.RunUntil(() => move.ProgressString == "Move Finished", TimeSpan.FromSeconds(10));
+
+                Assert.Equal(target, StaticSettings.PackagesFolder);
+                Assert.True(File.Exists(Path.Combine(target, "2", "dbs", "a.db3")));
+                Assert.Empty(Directory.GetFileSystemEntries(source));
+            }
+            finally
+            {
+                StaticSettings.PackagesFolder = previous;
+            }
+        }
+
+        [Fact]
         public async Task DamagedSettingsFileGivesDefaultsWithEveryColumn()
         {
             string folder = Path.Combine(Path.GetTempPath(), "omn3-settings-" + Guid.NewGuid().ToString("N"));

@@ -272,7 +272,7 @@ namespace OMN3.ViewModels
             var allFilesOriginalDir = GetFiles(sourceDir);
 
             // ReSharper disable once UnusedVariable
-            var allFilesNewDir = GetFiles(destinationDir);
+            var allFilesNewDir = GetFiles(Directory.CreateDirectory(destinationDir).FullName);
 
             var numberOfFilesTotal = allFilesOriginalDir.Count;
             double numFiles = 0d;

@@ -336,6 +336,7 @@ namespace OMN3Core.Map
                 else
                 {
                     await ProcessOne();
+                    await MyMapsService.SetProductDownloadStatusAsync(this);
                 }
 
                 await MyMapsService.SaveMapStatusesAsync();

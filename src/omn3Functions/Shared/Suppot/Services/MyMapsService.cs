@@ -262,7 +262,9 @@ namespace omn3Functions.Shared.Suppot.Services
             {
                 await LoadAsync();
                 var result = new List<Coverage>();
-                foreach (var map in AllMaps.Where(x => x.MapTypeId == mapTypeId && x.MapId != excludeMapTypeId))
+                // Maps waiting for or in removal are not kept.
+                foreach (var map in AllMaps.Where(x => x.MapTypeId == mapTypeId && x.MapId != excludeMapTypeId &&
+                                                       x.DownloadStatus != DownloadStatus.PendingRemove && x.DownloadStatus != DownloadStatus.Removing))
                 {
                     var status = await ProductStatusAsync(map, true);
                     if (status == MapStatus.Installed || status == MapStatus.Partial)
