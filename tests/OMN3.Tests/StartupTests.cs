@@ -36,20 +36,27 @@ namespace OMN3.Tests
         [Fact]
         public void ANewUserCreatesAnAccountAndReachesTheMainMap()
         {
-            StartAsANewUser(navigation =>
+            StartAsANewUser<MainMapPage>(new Intent("android.intent.action.MAIN"), mapPage =>
             {
-                var mapPage = Assert.IsType<MainMapPage>(navigation.RootPage);
-                // A new user holds only the free Standard Maps, so the app offers a
-                // subscription over the map; billing has no purchase of theirs.
-                var cart = Assert.IsType<Cart>(navigation.CurrentPage);
-                var close = cart.Descendants().OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "close_cart.png");
-                Android.OS.Looper.MainLooper.RunAsMain(() => close.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(close));
-                Forms.RunUntil(() => navigation.CurrentPage == mapPage, Patience);
-                Assert.Same(mapPage, navigation.CurrentPage);
-
                 // The map the app starts on is one the synced subscription covers.
                 Assert.Equal(StaticSettings.MapLocation.MapTypeId, mapPage.mapControl.MapTypeId);
                 Assert.True(Startup.ServiceProvider.GetService<IMyCoverageService>().HasFullCoverage(mapPage.mapControl.MapTypeId));
+            });
+        }
+
+        [Fact]
+        public void AGpxFileOpenedWithTheAppIsImportedOnceItHasStarted()
+        {
+            var file = Path.Combine(Path.GetTempPath(), "omn3-hills-" + Guid.NewGuid().ToString("N") + ".gpx");
+            File.WriteAllText(file, "<gpx version=\"1.1\" xmlns=\"http://www.topografix.com/GPX/1/1\"><wpt lat=\"54.6013\" lon=\"-3.1347\"><name>Keswick</name></wpt></gpx>");
+            StartAsANewUser<MainMapPage>(new Intent(Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(file))), mapPage =>
+            {
+                Forms.RunUntil(() => App.SharedApp.ImportPath == null, Patience);
+                var gpx = OMN2.Map.GPXManager.GPXS.Single(g => g.FileName == Path.GetFileNameWithoutExtension(file));
+                Assert.Equal("Keswick", gpx.Waypoints.Single().name);
+                // The map is centred on the file's data.
+                var centre = mapPage.mapControl.GetCentreAsync().Result;
+                Assert.InRange(centre.latitudeValue, 54.59, 54.61);
             });
         }
 
@@ -65,9 +72,8 @@ namespace OMN3.Tests
             DeviceDisplay.MainDisplayInfo = new DisplayInfo(1280, 800, 1, DisplayRotation.Rotation0);
             try
             {
-                StartAsANewUser(navigation =>
+                StartAsANewUser<HomePage>(new Intent("android.intent.action.MAIN"), home =>
                 {
-                    var home = Assert.IsType<HomePage>(navigation.RootPage);
                     var model = Assert.IsType<HomeViewModel>(home.BindingContext);
                     Assert.False(model.ShowRightPanel);
                     Assert.Same(home.GetMap().MapControl, StaticDataNew.Map);
@@ -88,11 +94,7 @@ namespace OMN3.Tests
             }
         }
 
-        /// <summary>
-        /// Starts the app on a phone it has never run on, with the cloud stand-in, creates an
-        /// account on the login page, waits for the start to finish and hands over the main page.
-        /// </summary>
-        private static void StartAsANewUser(Action<NavigationPage> onMainPage)
+        private static void StartAsANewUser<TPage>(Intent intent, Action<TPage> check) where TPage : Page
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             var previousApp = Application.Current;
@@ -112,7 +114,7 @@ namespace OMN3.Tests
                     Environment.SetEnvironmentVariable("OMN3_HOME", Directory.CreateDirectory(Path.Combine(phone, "home")).FullName);
                     StaticDataNew.StartupComplete = false;
 
-                    activity = new MainActivity { Intent = new Intent("android.intent.action.MAIN") };
+                    activity = new MainActivity { Intent = intent };
                     activity.PerformCreate(null);
                     Assert.IsType<App>(Application.Current);
                     Assert.IsType<Splash>(Application.Current.MainPage);
@@ -152,7 +154,17 @@ namespace OMN3.Tests
                     Assert.True(StaticSettings.UserId > 1);
                     Assert.Equal(email, StaticSettings.Email);
 
-                    onMainPage(Assert.IsType<NavigationPage>(Application.Current.MainPage));
+                    var navigation = Assert.IsType<NavigationPage>(Application.Current.MainPage);
+                    var mapPage = Assert.IsType<TPage>(navigation.RootPage);
+                    // A new user holds only the free Standard Maps, so the app offers a
+                    // subscription over the map; billing has no purchase of theirs.
+                    var cart = Assert.IsType<Cart>(navigation.CurrentPage);
+                    var close = cart.Descendants().OfType<Image>().Single(i => (i.Source as FileImageSource)?.File == "close_cart.png");
+                    Android.OS.Looper.MainLooper.RunAsMain(() => close.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(close));
+                    Forms.RunUntil(() => navigation.CurrentPage == mapPage, Patience);
+                    Assert.Same(mapPage, navigation.CurrentPage);
+
+                    check(mapPage);
                 }
                 finally
                 {
