@@ -240,6 +240,44 @@ namespace OMN3.Tests
             Assert.Empty(await db.GetMyCoveragesAsync().WaitAsync(Patience));
         }
 
+        [Fact]
+        public async Task MyAccountKeepsOnlyAPasswordTheCloudTakes()
+        {
+            await Device.SignUpAsync(_server, NewEmail());
+            Xamarin.Forms.Forms.Init(null, null);
+            var settings = new OMN3.ViewModels.SettingsViewModel();
+
+            // The user types the password into the prompt and presses OK; any message that
+            // follows is closed with Ok. Returns the message's texts, or null.
+            async Task<string> EnterAsync(string password)
+            {
+                var entering = settings.EnterPasswordAsync();
+                string message = null;
+                foreach (var (text, button) in new[] { (password, "OK"), (null, "Ok") })
+                {
+                    Xamarin.Forms.Forms.RunUntil(() => entering.IsCompleted || Syncfusion.XForms.PopupLayout.SfPopupLayout.OpenPopups.Any(), Patience);
+                    var popup = Syncfusion.XForms.PopupLayout.SfPopupLayout.OpenPopups.LastOrDefault()?.PopupView.Content;
+                    if (popup == null)
+                        break;
+                    var views = popup.Descendants().ToList();
+                    if (text != null)
+                        views.OfType<Xamarin.Forms.Entry>().Single().Text = text;
+                    else
+                        message = string.Join("\n", views.OfType<Xamarin.Forms.Label>().Select(l => l.Text));
+                    var ok = views.OfType<Xamarin.Forms.Button>().Single(b => b.Text == button);
+                    Android.OS.Looper.MainLooper.RunAsMain(() => ((Xamarin.Forms.IButtonController)ok).SendClicked());
+                }
+                Xamarin.Forms.Forms.RunUntil(() => entering.IsCompleted, Patience);
+                await entering;
+                return message;
+            }
+
+            Assert.Contains("The password could not be used to log in to your Melvatra account.", await EnterAsync("wrong-Pass1"));
+            Assert.Equal("walk-Pass1", StaticSettings.Password);
+            Assert.Null(await EnterAsync("walk-Pass1"));
+            Assert.Equal("walk-Pass1", StaticSettings.Password);
+        }
+
         private static string NewEmail()
         {
             return "walker-" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.org";
@@ -311,6 +349,7 @@ namespace OMN3.Tests
                 services.AddSingleton<IMyCoverageService>(new OMN3.macOS.Services.MyCoverageService());
                 services.AddSingleton<ITileCacheService>(new TileCacheService(settings, new TileIO(), mapTypes));
                 services.AddSingleton<IDatabaseService>(Db);
+                services.AddSingleton<IMessageBoxService>(new OMN3.Services.MessageBoxService());
                 _provider = services.BuildServiceProvider();
                 _credential = new Credential(email, password);
                 server.Devices.Add(Db);

@@ -610,8 +610,8 @@ namespace OMN3.ViewModels
         public string Email => StaticSettings.Email;
 
         /// <summary>
-        /// Asks for the account password, keeps it in the settings and logs in with it when not
-        /// logged in yet.
+        /// Asks for the account password, logs in to the cloud with it and keeps it in the
+        /// settings if the cloud takes it.
         /// </summary>
         public async Task EnterPasswordAsync()
         {
@@ -621,12 +621,18 @@ namespace OMN3.ViewModels
                 if (string.IsNullOrEmpty(password))
                     return;
 
+                var previous = StaticSettings.Password;
                 StaticSettings.Password = password;
                 await StaticSettings.SaveAsync();
 
+                // Asks the cloud even when a user is logged in; a refused password is not kept.
                 var db = Startup.ServiceProvider.GetService<IDatabaseService>();
-                if (db != null && !await db.LoginIfNotLoggedInAsync())
+                if (db != null && !await db.MobileUserIsLoggedInAsync())
+                {
+                    StaticSettings.Password = previous;
+                    await StaticSettings.SaveAsync();
                     await MessageBoxShared.ShowAsync("The password could not be used to log in to your Melvatra account.", "Enter Password");
+                }
             }
             catch (Exception ex)
             {
