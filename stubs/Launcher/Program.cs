@@ -8,6 +8,7 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.Content;
 using Android.OS;
@@ -25,12 +26,15 @@ namespace Launcher
 
         const string Help =
             "page                  print the screen: the page's elements (type #x:Name \"text\"), toolbar items, dialogs, popups\n" +
-            "tap NAME|TEXT         tap an element, toolbar item, menu item, tab or cell by x:Name, text or image (else the first of that type, e.g. Switch)\n" +
+            "tap NAME|TEXT         tap an element, toolbar item, menu item, tab or cell by x:Name, text or image (else the first of that type, e.g. Switch);\n" +
+            "                      NAME:N takes the Nth match (from 1), here and in type and longpress\n" +
             "type NAME TEXT        type TEXT into an Entry, Editor or SearchBar (NAME: x:Name, placeholder or text; quote it if it has spaces)\n" +
             "choose TEXT           pick a choice of the open alert, action sheet, picker or popup; answer a prompt with TEXT\n" +
             "back                  press the back key\n" +
             "longpress X Y         long-press the map canvas at X,Y (dp of the canvas)\n" +
+            "longpress NAME|TEXT   long-press an element found as tap finds it\n" +
             "drag X1 Y1 X2 Y2      drag a finger over the map canvas\n" +
+            "pinch X Y SCALE       two fingers about X,Y of the map canvas move apart (SCALE > 1) or together (SCALE < 1)\n" +
             "png FILE              save what the map canvas last drew as PNG\n" +
             "wait SECONDS          let the app run that long\n" +
             "quit                  close the app (so does the end of standard input)";
@@ -42,6 +46,9 @@ namespace Launcher
         static readonly TimeSpan Frame = TimeSpan.FromMilliseconds(16);
 
         const float Density = 3f;
+
+        /// <summary>How far apart a pinch's fingers start, in dp.</summary>
+        const float PinchSpan = 100f;
 
         static readonly ConcurrentQueue<string> s_commands = new ConcurrentQueue<string>();
         static Looper s_looper;
@@ -162,12 +169,20 @@ namespace Launcher
                     Back(activity);
                     return true;
                 case "longpress":
-                    if (!Blocked() && Numbers(rest, 2, "longpress X Y", out var at))
+                    if (Blocked() || Missing(rest, "longpress X Y|NAME"))
+                        return true;
+                    if (!Regex.IsMatch(rest, @"^[-+.\d]+\s+[-+.\d]+$"))
+                        LongPress(Unquote(rest));
+                    else if (Numbers(rest, 2, "longpress X Y", out var at))
                         LongPress(at[0], at[1]);
                     return true;
                 case "drag":
                     if (!Blocked() && Numbers(rest, 4, "drag X1 Y1 X2 Y2", out var path))
                         Drag(path[0], path[1], path[2], path[3]);
+                    return true;
+                case "pinch":
+                    if (!Blocked() && Numbers(rest, 3, "pinch X Y SCALE", out var pinch))
+                        Pinch(pinch[0], pinch[1], pinch[2]);
                     return true;
                 case "png":
                     if (!Missing(rest, "png FILE"))
@@ -217,12 +232,18 @@ namespace Launcher
         /// <summary>What a touch reaches now: the top popup's box if one is open, else the page.</summary>
         static Element TouchRoot() => (Element)Screen.Popups().FirstOrDefault()?.PopupView.Content ?? Platform.ShownPage;
 
-        static void Tap(string key)
+        static Node Find(string key)
         {
             var node = Screen.Find(Screen.Walk(TouchRoot()), key);
             if (node == null)
                 Console.WriteLine("nothing named or showing \"" + key + "\" on screen");
-            else
+            return node;
+        }
+
+        static void Tap(string key)
+        {
+            var node = Find(key);
+            if (node != null)
                 Tap(node);
         }
 
@@ -353,6 +374,27 @@ namespace Launcher
             Touch(canvas, SKTouchAction.Released, x, y);
         }
 
+        /// <summary>Holds the element, then long-clicks the first native view from it up to the
+        /// page that takes a long click.</summary>
+        static void LongPress(string key)
+        {
+            var node = Find(key);
+            if (node == null)
+                return;
+            s_looper.RunUntil(() => false, LongPressTimeout);
+            for (var element = node.Target as Element; element != null && !(element is Page); element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsEnabled)
+                {
+                    Console.WriteLine(node.ToString().Trim() + " is disabled");
+                    return;
+                }
+                if (element is VisualElement held && Platform.PerformLongClick(held))
+                    return;
+            }
+            Console.WriteLine("long-pressed " + node.ToString().Trim() + ": nothing there takes a long press");
+        }
+
         static void Drag(float x1, float y1, float x2, float y2)
         {
             var canvas = Canvas(x1, y1);
@@ -369,6 +411,34 @@ namespace Launcher
             Touch(canvas, SKTouchAction.Released, x2, y2);
         }
 
+        /// <summary>Two fingers (pointers 0 and 1) either side of x,y, from PinchSpan dp apart to
+        /// PinchSpan times the scale, moving in the same frames.</summary>
+        static void Pinch(float x, float y, float scale)
+        {
+            if (scale <= 0)
+            {
+                Console.WriteLine("usage: pinch X Y SCALE (SCALE > 0)");
+                return;
+            }
+            var canvas = Canvas(x, y);
+            if (canvas == null)
+                return;
+            float from = PinchSpan / 2, to = from * scale;
+            var steps = (int)Math.Clamp(Math.Ceiling(Math.Abs(to - from) / 10), 1, 60);
+            Touch(canvas, SKTouchAction.Pressed, x - from, y);
+            Touch(canvas, SKTouchAction.Pressed, x + from, y, 1);
+            for (int i = 1; i <= steps; i++)
+            {
+                s_looper.RunUntil(() => false, Frame);
+                var half = from + (to - from) * i / steps;
+                Touch(canvas, SKTouchAction.Moved, x - half, y);
+                Touch(canvas, SKTouchAction.Moved, x + half, y, 1);
+            }
+            s_looper.RunUntil(() => false, Frame);
+            Touch(canvas, SKTouchAction.Released, x + to, y, 1);
+            Touch(canvas, SKTouchAction.Released, x - to, y);
+        }
+
         /// <summary>The map canvas on screen, if the point is on it.</summary>
         static SKCanvasView Canvas(float x, float y)
         {
@@ -383,9 +453,9 @@ namespace Launcher
             return canvas;
         }
 
-        /// <summary>One finger (pointer 0) at x,y dp of the canvas, delivered in pixels.</summary>
-        static void Touch(SKCanvasView canvas, SKTouchAction action, float x, float y) =>
-            canvas.SendTouch(new SKTouchEventArgs(0, action, new SKPoint(x * Density, y * Density), action != SKTouchAction.Released));
+        /// <summary>One finger (pointer 0, or the one given) at x,y dp of the canvas, delivered in pixels.</summary>
+        static void Touch(SKCanvasView canvas, SKTouchAction action, float x, float y, long pointer = 0) =>
+            canvas.SendTouch(new SKTouchEventArgs(pointer, action, new SKPoint(x * Density, y * Density), action != SKTouchAction.Released));
 
         static void SavePng(string file)
         {

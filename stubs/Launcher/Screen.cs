@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Syncfusion.XForms.PopupLayout;
@@ -72,15 +73,19 @@ namespace Launcher
             SfPopupLayout.OpenPopups.Reverse().Where(p => p.PopupView?.Content != null);
 
         /// <summary>The first node named or showing the key: exact first, then ignoring case, then
-        /// the first of that type (a switch has no text). A page's title is not a place to touch,
-        /// its tab is.</summary>
+        /// the first of that type (a switch has no text); "key:N" (unless the whole key matches)
+        /// takes the Nth match, from 1. A page's title is not a place to touch, its tab is.</summary>
         public static Node Find(IEnumerable<Node> nodes, string key, Func<Node, bool> accept = null)
         {
             var list = nodes.Where(n => !(n.Target is Page) || n.Type == "Tab").Where(n => accept == null || accept(n)).ToList();
-            return list.FirstOrDefault(n => n.Matches(key, StringComparison.Ordinal))
-                ?? list.FirstOrDefault(n => n.Matches(key, StringComparison.OrdinalIgnoreCase))
-                ?? list.FirstOrDefault(n => n.Type == key);
+            var nth = Regex.Match(key, "^(.+):([1-9][0-9]*)$");
+            return Nth(list, key, 0) ?? (nth.Success ? Nth(list, nth.Groups[1].Value, int.Parse(nth.Groups[2].Value) - 1) : null);
         }
+
+        static Node Nth(List<Node> list, string key, int index) =>
+            list.Where(n => n.Matches(key, StringComparison.Ordinal)).ElementAtOrDefault(index)
+            ?? list.Where(n => n.Matches(key, StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(index)
+            ?? list.Where(n => n.Type == key).ElementAtOrDefault(index);
 
         public static SKCanvasView FindCanvas(Element root) =>
             Walk(root).Select(n => n.Target).OfType<SKCanvasView>().FirstOrDefault(c => c.Width > 0 && c.Height > 0);

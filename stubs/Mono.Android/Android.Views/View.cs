@@ -16,7 +16,14 @@ namespace Android.Views
 
         public event EventHandler Click;
 
-        public event EventHandler<LongClickEventArgs> LongClick;
+        /// <summary>Adding a handler makes the view long-clickable, as setOnLongClickListener does.</summary>
+        public event EventHandler<LongClickEventArgs> LongClick
+        {
+            add { _longClick += value; LongClickable = true; }
+            remove => _longClick -= value;
+        }
+
+        EventHandler<LongClickEventArgs> _longClick;
 
 #pragma warning disable CS0067 // touches reach the app as clicks and long clicks here
         public event EventHandler<TouchEventArgs> Touch;
@@ -32,7 +39,7 @@ namespace Android.Views
         /// <summary>Raises LongClick if the view is long-clickable; true if a handler took it.</summary>
         public bool PerformLongClick()
         {
-            var handler = LongClick;
+            var handler = _longClick;
             if (!LongClickable || handler == null)
                 return false;
             var args = new LongClickEventArgs(true);
