@@ -1,10 +1,13 @@
 // Stand-in for the phone's dialogs (Android host): the alerts, action sheets and prompts that
-// pages ask the platform for, and the list a tapped Picker opens. Each is printed as it opens,
-// stays open until a choice is made or back is pressed, and answers the page as Android's dialog
-// does (back: an alert answers its cancel, an action sheet and a prompt answer null).
+// pages ask the platform for, the list a tapped Picker opens, and the file picker. Each is
+// printed as it opens, stays open until a choice is made or back is pressed, and answers the page
+// as Android's dialog does (back: an alert answers its cancel, an action sheet, a prompt and the
+// file picker answer null). The file picker takes the path of an existing file.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -97,6 +100,20 @@ namespace Launcher
                     return true;
                 };
                 dialog.Cancel = () => args.SetResult(null);
+                Show(dialog);
+            };
+            FilePicker.PickRequested += (options, answer) =>
+            {
+                var dialog = new Dialog { Kind = "file picker", Title = options?.PickerTitle, Message = string.Join(", ", options?.FileTypes?.Value ?? new string[0]) };
+                dialog.Choices.Add("path");
+                dialog.Choose = text =>
+                {
+                    if (!File.Exists(text))
+                        return false;
+                    answer.SetResult(new[] { new FileResult(Path.GetFullPath(text)) });
+                    return true;
+                };
+                dialog.Cancel = () => answer.SetResult(null);
                 Show(dialog);
             };
         }

@@ -29,7 +29,8 @@ namespace Launcher
             "tap NAME|TEXT         tap an element, toolbar item, menu item, tab or cell by x:Name, text or image (else the first of that type, e.g. Switch);\n" +
             "                      NAME:N takes the Nth match (from 1), here and in type and longpress\n" +
             "type NAME TEXT        type TEXT into an Entry, Editor or SearchBar (NAME: x:Name, placeholder or text; quote it if it has spaces)\n" +
-            "choose TEXT           pick a choice of the open alert, action sheet, picker or popup; answer a prompt with TEXT\n" +
+            "choose TEXT           pick a choice of the open alert, action sheet, picker or popup; answer a prompt with TEXT;\n" +
+            "                      pick the file at path TEXT in the open file picker\n" +
             "back                  press the back key\n" +
             "longpress X Y         long-press the map canvas at X,Y (dp of the canvas)\n" +
             "longpress NAME|TEXT   long-press an element found as tap finds it\n" +

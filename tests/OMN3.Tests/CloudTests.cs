@@ -12,12 +12,15 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using OMN3.Services;
 using OMN3.Util;
 using OMN3Core.DataObject;
 using OMN3Core.Interfaces;
 using OMN3Core.Services;
 using omn3Functions.Shared.Suppot.Interfaces;
 using omn3Functions.Shared.Suppot.Services;
+using SkiaSharp;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace OMN3.Tests
@@ -225,6 +228,28 @@ namespace OMN3.Tests
             var icon = Assert.Single(await db.GetIconsAsync().WaitAsync(Patience));
             Assert.Equal(userId + "-tent-200", icon.Item1);
             Assert.Null(await db.GetIconAsync(userId + "-tent-100").WaitAsync(Patience));
+        }
+
+        [Fact]
+        public async Task AnImageImportedIntoAnIconFolderIsStoredAsAnIcon()
+        {
+            await Device.SignUpAsync(_server, NewEmail());
+            var file = Path.Combine(_server.NewFolder(), "Cairn.png");
+            using (var image = SKImage.FromBitmap(new SKBitmap(8, 8)))
+                File.WriteAllBytes(file, image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            Action<PickOptions, TaskCompletionSource<IEnumerable<FileResult>>> user = (options, answer) => answer.SetResult(new[] { new FileResult(file) });
+            FilePicker.PickRequested += user;
+            try
+            {
+                await IconManager.Import("Hill Icons").WaitAsync(Patience);
+            }
+            finally
+            {
+                FilePicker.PickRequested -= user;
+            }
+
+            Assert.Contains(IconManager.IconFolders.Single(f => f.FolderName == "Hill Icons").Icons, i => i.DisplayName == "Cairn");
+            Assert.Single(await Device.Current.Db.GetIconsAsync("Hill Icons##False##Cairn").WaitAsync(Patience));
         }
 
         [Fact]

@@ -13,6 +13,7 @@ using OMN3.Utils;
 using omn3Functions.Shared.Suppot.Utils;
 using Microsoft.Extensions.DependencyInjection;
 using SkiaSharp;
+using Xamarin.Essentials;
 
 namespace OMN3.Services
 {
@@ -1950,6 +1951,11 @@ namespace OMN3.Services
         {
             try
             {
+                var tFiles = await FilePicker.PickMultipleAsync(new PickOptions { PickerTitle = "Import Icons", FileTypes = FilePickerFileType.Images });
+                foreach (var tFile in tFiles ?? [])
+                {
+                    await ImportIcon(aFolderName, tFile.FullPath);
+                }
             }
             catch (Exception ex)
             {
