@@ -12,12 +12,15 @@ using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using OMN3.Services;
 using OMN3.Util;
 using OMN3Core.DataObject;
 using OMN3Core.Interfaces;
 using OMN3Core.Services;
 using omn3Functions.Shared.Suppot.Interfaces;
 using omn3Functions.Shared.Suppot.Services;
+using SkiaSharp;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace OMN3.Tests
@@ -228,6 +231,28 @@ namespace OMN3.Tests
         }
 
         [Fact]
+        public async Task AnImageImportedIntoAnIconFolderIsStoredAsAnIcon()
+        {
+            await Device.SignUpAsync(_server, NewEmail());
+            var file = Path.Combine(_server.NewFolder(), "Cairn.png");
+            using (var image = SKImage.FromBitmap(new SKBitmap(8, 8)))
+                File.WriteAllBytes(file, image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            Action<PickOptions, TaskCompletionSource<IEnumerable<FileResult>>> user = (options, answer) => answer.SetResult(new[] { new FileResult(file) });
+            FilePicker.PickRequested += user;
+            try
+            {
+                await IconManager.Import("Hill Icons").WaitAsync(Patience);
+            }
+            finally
+            {
+                FilePicker.PickRequested -= user;
+            }
+
+            Assert.Contains(IconManager.IconFolders.Single(f => f.FolderName == "Hill Icons").Icons, i => i.DisplayName == "Cairn");
+            Assert.Single(await Device.Current.Db.GetIconsAsync("Hill Icons##False##Cairn").WaitAsync(Patience));
+        }
+
+        [Fact]
         public async Task DeletingTheDatabaseForgetsTheStoredCoverages()
         {
             await Device.SignUpAsync(_server, NewEmail());
@@ -238,6 +263,44 @@ namespace OMN3.Tests
             await db.DeleteDatabaseAsync().WaitAsync(Patience);
 
             Assert.Empty(await db.GetMyCoveragesAsync().WaitAsync(Patience));
+        }
+
+        [Fact]
+        public async Task MyAccountKeepsOnlyAPasswordTheCloudTakes()
+        {
+            await Device.SignUpAsync(_server, NewEmail());
+            Xamarin.Forms.Forms.Init(null, null);
+            var settings = new OMN3.ViewModels.SettingsViewModel();
+
+            // The user types the password into the prompt and presses OK; any message that
+            // follows is closed with Ok. Returns the message's texts, or null.
+            async Task<string> EnterAsync(string password)
+            {
+                var entering = settings.EnterPasswordAsync();
+                string message = null;
+                foreach (var (text, button) in new[] { (password, "OK"), (null, "Ok") })
+                {
+                    Xamarin.Forms.Forms.RunUntil(() => entering.IsCompleted || Syncfusion.XForms.PopupLayout.SfPopupLayout.OpenPopups.Any(), Patience);
+                    var popup = Syncfusion.XForms.PopupLayout.SfPopupLayout.OpenPopups.LastOrDefault()?.PopupView.Content;
+                    if (popup == null)
+                        break;
+                    var views = popup.Descendants().ToList();
+                    if (text != null)
+                        views.OfType<Xamarin.Forms.Entry>().Single().Text = text;
+                    else
+                        message = string.Join("\n", views.OfType<Xamarin.Forms.Label>().Select(l => l.Text));
+                    var ok = views.OfType<Xamarin.Forms.Button>().Single(b => b.Text == button);
+                    Android.OS.Looper.MainLooper.RunAsMain(() => ((Xamarin.Forms.IButtonController)ok).SendClicked());
+                }
+                Xamarin.Forms.Forms.RunUntil(() => entering.IsCompleted, Patience);
+                await entering;
+                return message;
+            }
+
+            Assert.Contains("The password could not be used to log in to your Melvatra account.", await EnterAsync("wrong-Pass1"));
+            Assert.Equal("walk-Pass1", StaticSettings.Password);
+            Assert.Null(await EnterAsync("walk-Pass1"));
+            Assert.Equal("walk-Pass1", StaticSettings.Password);
         }
 
         private static string NewEmail()
@@ -311,6 +374,7 @@ namespace OMN3.Tests
                 services.AddSingleton<IMyCoverageService>(new OMN3.macOS.Services.MyCoverageService());
                 services.AddSingleton<ITileCacheService>(new TileCacheService(settings, new TileIO(), mapTypes));
                 services.AddSingleton<IDatabaseService>(Db);
+                services.AddSingleton<IMessageBoxService>(new OMN3.Services.MessageBoxService());
                 _provider = services.BuildServiceProvider();
                 _credential = new Credential(email, password);
                 server.Devices.Add(Db);
