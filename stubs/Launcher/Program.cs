@@ -402,6 +402,11 @@ namespace Launcher
             if (node == null)
                 return;
             s_looper.RunUntil(() => false, LongPressTimeout);
+            if (node.Target is GridRow row)
+            {
+                row.Grid.LongPress(new Syncfusion.SfDataGrid.XForms.RowColumnIndex(row.RowIndex, 0));
+                return;
+            }
             for (var element = node.Target as Element; element != null && !(element is Page); element = element.Parent)
             {
                 if (element is VisualElement visual && !visual.IsEnabled)
