@@ -23,12 +23,16 @@ namespace OMN3.UI
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
             // Star widths total 100, so each column takes that share of the row after spacing: the
-            // name gets 45%, and column 0 stays empty as a 25% left indent.
+            // name gets 45%, and column 0 (25%) shows the expand arrow.
             itemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(25, GridUnitType.Star) });
             itemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(5, GridUnitType.Star) });
             itemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(10, GridUnitType.Star) });
             itemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(45, GridUnitType.Star) });
             itemGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(15, GridUnitType.Star) });
+
+            var arrowImage = new Image();
+            arrowImage.SetBinding(Image.SourceProperty, "Expanded");
+            itemGrid.Children.Add(arrowImage);
 
             var displayedImage = new Image
             {

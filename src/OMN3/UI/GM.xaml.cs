@@ -20,6 +20,7 @@ namespace OMN3.UI
         public GM()
         {
             InitializeComponent();
+            listView.ItemTemplate = new DataTemplate(CreateItemCell);
             StkInfoPanel.HeightRequest = 0.0;
             StkInfoPanel.IsVisible = false;
             GMVM = new ViewModels.GMViewModel();
