@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials Launcher, Email and Share: there is no browser, mail app or share sheet, so each prints what it was asked to open.
+// Stand-in for Xamarin.Essentials Launcher, Email and Share: there is no browser, mail app or share sheet, so each prints what it was asked to open (a shared file by its path).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -55,6 +55,31 @@ namespace Xamarin.Essentials
             Console.WriteLine("[Share] " + request.Title + ": " + request.Text);
             return Task.CompletedTask;
         }
+
+        public static Task RequestAsync(ShareFileRequest request)
+        {
+            if (request?.File == null)
+                throw new ArgumentNullException(nameof(request));
+            Console.WriteLine("[Share] " + request.Title + ": file " + request.File.FullPath);
+            return Task.CompletedTask;
+        }
+    }
+
+    public class ShareFileRequest
+    {
+        public string Title { get; set; }
+
+        public ShareFile File { get; set; }
+    }
+
+    public class ShareFile
+    {
+        public ShareFile(string fullPath)
+        {
+            FullPath = fullPath ?? throw new ArgumentNullException(nameof(fullPath));
+        }
+
+        public string FullPath { get; }
     }
 
     public class ShareTextRequest

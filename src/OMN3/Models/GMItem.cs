@@ -157,7 +157,9 @@ namespace OMN3.Models
 
             var xml = gpx;
             var configPath = StaticSettings.GetConfigPath();
-
+            var path = System.IO.Path.Combine(configPath, gpx.FileName + ".gpx");
+            xml.Save(path);
+            await Share.RequestAsync(new ShareFileRequest { Title = gpx.FileName, File = new ShareFile(path) });
         }
 
         private async Task OnDelete()
