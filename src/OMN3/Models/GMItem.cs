@@ -308,9 +308,9 @@ namespace OMN3.Models
 
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    var parent = _OpenViewModel.Folders?[_OpenViewModel.SelectedFolderIndexValue];
-                    if (parent != null)
-                        RefreshFolder?.Invoke(parent);
+                    // No parent once the file was the last of its folder; the list is rebuilt all the same.
+                    var parent = _OpenViewModel.Folders?.ElementAtOrDefault(_OpenViewModel.SelectedFolderIndexValue);
+                    RefreshFolder?.Invoke(parent);
 
                 });
 
