@@ -282,7 +282,7 @@ namespace OMN3.Tests
         /// <summary>
         /// Creates the app as the activity does, with its data in a folder of its own.
         /// </summary>
-        private static async Task BootAsync()
+        internal static async Task BootAsync()
         {
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             await BootAccess.WaitAsync();
@@ -307,7 +307,7 @@ namespace OMN3.Tests
         /// Runs UI work on the main thread, as the platform does, and runs the main loop until it
         /// is done, so what it awaits comes back to the main thread.
         /// </summary>
-        private static void OnMain(Func<Task> work)
+        internal static void OnMain(Func<Task> work)
         {
             Task task = null;
             Android.OS.Looper.MainLooper.RunAsMain(() => task = work());
