@@ -157,7 +157,9 @@ namespace OMN3.Models
 
             var xml = gpx;
             var configPath = StaticSettings.GetConfigPath();
-
+            var path = System.IO.Path.Combine(configPath, gpx.FileName + ".gpx");
+            xml.Save(path);
+            await Share.RequestAsync(new ShareFileRequest { Title = gpx.FileName, File = new ShareFile(path) });
         }
 
         private async Task OnDelete()
@@ -306,9 +308,9 @@ namespace OMN3.Models
 
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    var parent = _OpenViewModel.Folders?[_OpenViewModel.SelectedFolderIndexValue];
-                    if (parent != null)
-                        RefreshFolder?.Invoke(parent);
+                    // No parent once the file was the last of its folder; the list is rebuilt all the same.
+                    var parent = _OpenViewModel.Folders?.ElementAtOrDefault(_OpenViewModel.SelectedFolderIndexValue);
+                    RefreshFolder?.Invoke(parent);
 
                 });
 
