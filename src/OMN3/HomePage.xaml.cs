@@ -163,13 +163,7 @@ namespace OMN3
                         StkRightPanelContent.Children.Add(iconManager.Content);
                         break;
                     case PanelType.PANEL_GM:
-                        if (gm == null)
-                        {
-                            gm = new GM();
-                            await gm.Init();
-                            homeViewModel.GMVM = gm.GetViewModel();
-                        }
-                        StkRightPanelContent.Children.Add(gm.Content);
+                        StkRightPanelContent.Children.Add(await GMContentAsync());
                         break;
                 }
             }
@@ -183,15 +177,19 @@ namespace OMN3
             StkLeftPanelContent.Children?.Clear();
 
             if (homeViewModel.ShowLeftPanel && homeViewModel.CurrentLeftPanel == PanelType.PANEL_GM)
+                StkLeftPanelContent.Children.Add(await GMContentAsync());
+        }
+
+        /// <summary>The GPX manager's content, made once for whichever panel shows it.</summary>
+        private async Task<View> GMContentAsync()
+        {
+            if (gm == null)
             {
-                if (gm == null)
-                {
-                    gm = new GM();
-                    await gm.Init();
-                    homeViewModel.GMVM = gm.GetViewModel();
-                }
-                StkLeftPanelContent.Children.Add(gm.Content);
+                gm = new GM();
+                await gm.Init();
+                homeViewModel.GMVM = gm.GetViewModel();
             }
+            return gm.Content;
         }
 
         void StkRightPanel_SizeChanged(object sender, EventArgs e)
