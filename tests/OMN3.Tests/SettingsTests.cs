@@ -130,7 +130,8 @@ namespace OMN3.Tests
             StaticDataNew.StartupComplete = true;
             // The activity on screen, whose context the GPS asks for its location services.
             Forms.Init(new OMN3.Droid.MainActivity(), null);
-            var gps = app.GeolocationVM;
+            // The GPS button's view model, which hands each fix on to the stats bar.
+            _ = app.GeolocationVM;
             var connection = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetService<OMN3Core.Interfaces.IGPSConnectionService>(Startup.ServiceProvider);
             try
             {
