@@ -14,8 +14,10 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using OMN3.Services;
 using OMN3.Util;
+using OMN3.ViewModels;
 using OMN3Core.DataObject;
 using OMN3Core.Interfaces;
+using OMN3Core.Interfaces.CoreWindows;
 using OMN3Core.Services;
 using omn3Functions.Shared.Suppot.Interfaces;
 using omn3Functions.Shared.Suppot.Services;
@@ -231,24 +233,36 @@ namespace OMN3.Tests
         }
 
         [Fact]
-        public async Task AnImageImportedIntoAnIconFolderIsStoredAsAnIcon()
+        public async Task AnImageImportedIntoAnExpandedIconFolderIsStoredAndListedUnderIt()
         {
+            await MapTests.BootAsync();
             await Device.SignUpAsync(_server, NewEmail());
             var file = Path.Combine(_server.NewFolder(), "Cairn.png");
             using (var image = SKImage.FromBitmap(new SKBitmap(8, 8)))
                 File.WriteAllBytes(file, image.Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            var icons = new IconManagerViewModel();
+            await icons.InitAsync(SelectCommandEnum.GPXManager).WaitAsync(Patience);
+            await IconManager.AddFolderAsync("Hill Icons");
+            var folder = icons.Folders.Single(f => f.FolderName == "Hill Icons");
+            folder.IsExpanded = true;
+            icons.SelectedFolderIndexValue = icons.Folders.IndexOf(folder);
+            // The list is rebuilt once the import has finished, not while the picker is open.
+            var listed = new TaskCompletionSource();
+            icons.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(icons.Items)) listed.TrySetResult(); };
             Action<PickOptions, TaskCompletionSource<IEnumerable<FileResult>>> user = (options, answer) => answer.SetResult(new[] { new FileResult(file) });
             FilePicker.PickRequested += user;
             try
             {
-                await IconManager.Import("Hill Icons").WaitAsync(Patience);
+                icons.ImportCommand.Execute(null);
+                await listed.Task.WaitAsync(Patience);
             }
             finally
             {
                 FilePicker.PickRequested -= user;
             }
 
-            Assert.Contains(IconManager.IconFolders.Single(f => f.FolderName == "Hill Icons").Icons, i => i.DisplayName == "Cairn");
+            var listedIcon = Assert.Single(icons.Items.OfType<MelvatraIcon>(), i => i.DisplayName == "Cairn");
+            Assert.Equal(icons.Items.IndexOf(folder) + 1, icons.Items.IndexOf(listedIcon));
             Assert.Single(await Device.Current.Db.GetIconsAsync("Hill Icons##False##Cairn").WaitAsync(Patience));
         }
 

@@ -35,7 +35,7 @@ namespace OMN3.ViewModels
             FavouriteCommand = new Command(async () => await FavouriteAsync(), () => IconManager.ItemsSelected());
             RenameCommand = new Command<string>(async name => await RenameAsync(name), _ => IconManager.OnlyOneSelected() || SelectedFolder != null);
             DeleteCommand = new Command(async () => await DeleteAsync(), () => IconManager.ItemsSelected() || SelectedFolder != null);
-            ImportCommand = new Command(async () => await IconManager.Import(SelectedFolder?.FolderName), () => SelectedFolder != null);
+            ImportCommand = new Command(async () => { await IconManager.Import(SelectedFolder?.FolderName); await RefreshList(); }, () => SelectedFolder != null);
             NewFolderCommand = new Command(async () => await NewFolderAsync());
             SyncCommand = new Command(async () => await SyncAsync(), () => !IsSyncRunning);
         }
