@@ -34,6 +34,7 @@ namespace Launcher
             "tap NAME|TEXT         tap an element, toolbar item, menu item, tab or cell by x:Name, text or image (else the first of that type, e.g. Switch);\n" +
             "                      NAME:N takes the Nth match (from 1), here and in type and longpress\n" +
             "type NAME TEXT        type TEXT into an Entry, Editor or SearchBar (NAME: x:Name, placeholder or text; quote it if it has spaces)\n" +
+            "type NAME NUMBER      move a Slider to NUMBER, as a drag of its thumb would\n" +
             "choose TEXT           pick a choice of the open alert, action sheet, picker or popup; answer a prompt with TEXT;\n" +
             "                      pick the file at path TEXT in the open file picker\n" +
             "back                  press the back key\n" +
@@ -330,11 +331,11 @@ namespace Launcher
 
         static void TypeText(string key, string text)
         {
-            var node = Screen.Find(Screen.Walk(TouchRoot()), key, n => n.Target is InputView);
+            var node = Screen.Find(Screen.Walk(TouchRoot()), key, n => n.Target is InputView || n.Target is Slider);
             switch (node?.Target)
             {
                 case null:
-                    Console.WriteLine("no text field named or showing \"" + key + "\" on screen");
+                    Console.WriteLine("no text field or slider named or showing \"" + key + "\" on screen");
                     return;
                 case VisualElement field when !field.IsEnabled:
                     Console.WriteLine(node.ToString().Trim() + " is disabled");
@@ -344,6 +345,12 @@ namespace Launcher
                     return;
                 case InputView input:
                     input.Text = input.MaxLength >= 0 && text.Length > input.MaxLength ? text.Substring(0, input.MaxLength) : text;
+                    return;
+                case Slider slider:
+                    if (double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                        slider.Value = value;
+                    else
+                        Console.WriteLine(node.ToString().Trim() + " takes a number");
                     return;
             }
         }
