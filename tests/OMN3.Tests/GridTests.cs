@@ -74,6 +74,9 @@ namespace OMN3.Tests
             Assert.Equal(36, c.LatitudSeconds);
             Assert.Equal(7, c.LongitudMinutes);
             Assert.Equal(LongitudLocation.West, c.LonLocation);
+            // West turns the degrees negative, as Go To does, and 0° stays west of Greenwich.
+            var osgb = new GPGrid_OSGBLatLon(c.LatitudDegrees, c.LatitudMinutes, c.LatitudSeconds, -c.LongitudDegrees, c.LongitudMinutes, c.LongitudSeconds);
+            Assert.InRange(osgb.longitudeValue, -0.1276, -0.1274);
 
             Assert.False(CoordinateParser.IsValid("north of the river"));
         }

@@ -55,23 +55,23 @@ namespace OMN2.Grids.GPs
                         double longDegree, double longMin, double longSec)
         {
             // The sign of the degrees is applied to the whole value, so minutes and seconds always
-            // move away from zero; a degree value of exactly 0 makes the result 0, so 0° 30' S
-            // cannot be entered this way.
-            latitude = Math.Sign(latDegree) * (Math.Abs(latDegree) +
+            // move away from zero; a degree value of -0 counts as negative, so 0° 30' S is entered
+            // as -0, 30, 0.
+            latitude = (double.IsNegative(latDegree) ? -1 : 1) * (Math.Abs(latDegree) +
                                     ((latMin * 60 + latSec) / 3600));
 
             // Example: -1° 30' 0" gives -1 * (1 + 1800/3600) = -1.5.
-            longitude = Math.Sign(longDegree) * (Math.Abs(longDegree) +
+            longitude = (double.IsNegative(longDegree) ? -1 : 1) * (Math.Abs(longDegree) +
                                     ((longMin * 60 + longSec) / 3600));
         }
 
         public GPGrid_OSGBLatLon(double latDegree, double latMin, double latSec, double longDegree,
             double longMin, double longSec, double heightValue)
         {
-            // Unlike the six-argument constructor, minutes and seconds are added without taking
-            // the sign of the degrees, so -1° 30' gives -0.5 here, not -1.5.
-            latitude = latDegree + (latMin * 60 + latSec) / 3600;
-            longitude = longDegree + (longMin * 60 + longSec) / 3600;
+            // As in the six-argument constructor, minutes and seconds take the sign of the
+            // degrees, so -1° 30' gives -1.5.
+            latitude = (double.IsNegative(latDegree) ? -1 : 1) * (Math.Abs(latDegree) + (latMin * 60 + latSec) / 3600);
+            longitude = (double.IsNegative(longDegree) ? -1 : 1) * (Math.Abs(longDegree) + (longMin * 60 + longSec) / 3600);
             height = heightValue;
         }
 
