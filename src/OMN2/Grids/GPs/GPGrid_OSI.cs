@@ -105,6 +105,8 @@ namespace OMN2.Grids.GPs
             string aEasting, aNorthing, aStringOut;
             string aStr;
 
+            if (string.IsNullOrEmpty(stringCoordinate))
+                return string.Empty;
             // Takes the first character as the square letter and splits the remaining digits
             // evenly into easting and northing halves.
             aStr = stringCoordinate.Substring(0, 1);
