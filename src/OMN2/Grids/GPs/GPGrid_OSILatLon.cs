@@ -54,17 +54,16 @@ namespace OMN2.Grids.GPs
         public GPGrid_OSILatLon(double latDegree, double latMin, double latSec,
                         double longDegree, double longMin, double longSec)
         {
-            // Minutes and seconds are always added, so a negative degree value moves toward zero:
-            // -6° 30' gives -5.5, not -6.5.
-            latitude = latDegree + (latMin * 60 + latSec) / 3600;
-            longitude = longDegree + (longMin * 60 + longSec) / 3600;
+            // Minutes and seconds move away from zero, so -6° 30' gives -6.5.
+            latitude = double.IsNegative(latDegree) ? latDegree - (latMin * 60 + latSec) / 3600 : latDegree + (latMin * 60 + latSec) / 3600;
+            longitude = double.IsNegative(longDegree) ? longDegree - (longMin * 60 + longSec) / 3600 : longDegree + (longMin * 60 + longSec) / 3600;
         }
 
         public GPGrid_OSILatLon(double latDegree, double latMin, double latSec,
             double longDegree, double longMin, double longSec, double heightValue)
         {
-            latitude = latDegree + (latMin * 60 + latSec) / 3600;
-            longitude = longDegree + (longMin * 60 + longSec) / 3600;
+            latitude = double.IsNegative(latDegree) ? latDegree - (latMin * 60 + latSec) / 3600 : latDegree + (latMin * 60 + latSec) / 3600;
+            longitude = double.IsNegative(longDegree) ? longDegree - (longMin * 60 + longSec) / 3600 : longDegree + (longMin * 60 + longSec) / 3600;
             height = heightValue;
         }
 
