@@ -135,9 +135,10 @@ namespace OMN2.Grids.GPs
 
             newPoint.x *= factor;
             newPoint.y *= factor;
+            newPoint.DetailLevel = LevelOfDetail;
 
             // The result is a new wrapper around the clone, and this point keeps its own values.
-            // The clone's DetailLevel is copied from this point, not set to LevelOfDetail.
+            // The clone's DetailLevel is set to LevelOfDetail.
             return new GP(newPoint);
         }
 
@@ -226,10 +227,9 @@ namespace OMN2.Grids.GPs
             // x runs from -0.5 at the left edge to just under 0.5 at the right, so longitude
             // covers -180 up to about 180.
             double x = (Clip(pixelX, 0, mapSize - 1) / mapSize) - 0.5;
-            // Y is measured from the bottom here (mapSize - pixelY), so a larger pixelY gives a
-            // point further south. Pixel 0 clips to mapSize - 1, which is just under the northern
-            // limit.
-            double y = 0.5 - (Clip(mapSize - pixelY, 0, mapSize - 1) / mapSize);
+            // Y is measured from the top here, so a larger pixelY gives a point further south.
+            // Pixel 0 gives the northern limit.
+            double y = 0.5 - (Clip(pixelY, 0, mapSize - 1) / mapSize);
             // This is the inverse Mercator: y of 0 gives latitude 0, and y of 0.5 gives about
             // 85.0511 degrees.
             latitude = 90 - 360 * Math.Atan(Math.Exp(-y * 2 * Math.PI)) / Math.PI;
