@@ -76,14 +76,14 @@ namespace OMN2.Grids.GPs
         /// 
         public static GPGrid_UTM Create(int zone, char latitudeBand, double x, double y)
         {
-            // Any band letter from 'N' onward counts as north. Lowercase letters also count as
-            // north because they sort after 'N'.
-            return new GPGrid_UTM() { xValue = x, yValue = y, heightValue = 0.0, Zone = zone, IsNorth = (latitudeBand >= 'N') };
+            // Any band letter from 'N' onward counts as north. Lowercase letters are compared
+            // as their uppercase form.
+            return new GPGrid_UTM() { xValue = x, yValue = y, heightValue = 0.0, Zone = zone, IsNorth = (char.ToUpperInvariant(latitudeBand) >= 'N') };
         }
 
         public static GPGrid_UTM Create(int zone, char latitudeBand, double x, double y, double height)
         {
-            return new GPGrid_UTM() { xValue = x, yValue = y, heightValue = height, Zone = zone, IsNorth = (latitudeBand >= 'N') };
+            return new GPGrid_UTM() { xValue = x, yValue = y, heightValue = height, Zone = zone, IsNorth = (char.ToUpperInvariant(latitudeBand) >= 'N') };
         }
         #endregion
 
