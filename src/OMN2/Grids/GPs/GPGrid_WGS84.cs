@@ -91,10 +91,10 @@ namespace OMN2.Grids.GPs
 
         public GPGrid_WGS84(double latDegree, double latMin, double latSec, double longDegree, double longMin, double longSec, double heightValue, bool Dummy)
         {
-            // Math.Sign of 0 is 0, so a degree value of 0 always gives 0 whatever the minutes and
-            // seconds are.
-            latitude = Math.Sign(latDegree) * (Math.Abs(latDegree) + (((latMin * 60.0) + latSec) / 3600.0));
-            longitude = Math.Sign(longDegree) * (Math.Abs(longDegree) + (((longMin * 60.0) + longSec) / 3600.0));
+            // The sign comes from the degree value; a degree value of 0 keeps the minutes and
+            // seconds, and -0 makes them negative.
+            latitude = (double.IsNegative(latDegree) ? -1.0 : 1.0) * (Math.Abs(latDegree) + (((latMin * 60.0) + latSec) / 3600.0));
+            longitude = (double.IsNegative(longDegree) ? -1.0 : 1.0) * (Math.Abs(longDegree) + (((longMin * 60.0) + longSec) / 3600.0));
             height = heightValue;
         }
         #endregion
