@@ -263,6 +263,7 @@ namespace OMN2.Map {
                 if (!_lockCalculation && wgs84Field != null) {
                     _lockCalculation = true;
 
+                    aTimer.Elapsed -= OnTimedEvent;
                     aTimer.Elapsed += OnTimedEvent;
                     aTimer.Interval = 100;
                     aTimer.Enabled = true;
@@ -684,7 +685,7 @@ namespace OMN2.Map {
         public List<string> WpStyles {
             get {
                 List<string> newStyles = new List<string>();
-                newStyles.Add(wpStyle.Name);
+                newStyles.Add(WpStyleName);
                 return newStyles;
             }
         }
@@ -692,7 +693,7 @@ namespace OMN2.Map {
         public List<string> LineStyles {
             get {
                 List<string> newStyles = new List<string>();
-                newStyles.Add(LineStyle.Name);
+                newStyles.Add(LineStyleName);
                 return newStyles;
             }
         }
