@@ -38,6 +38,7 @@ namespace OMN2.Map
 		{
 			// The node id is the negated track id, so a track with id 7 gives this node id -7.
 			Id = new ID(-aGpxId.Id);
+			_waypoints = new DirtyCollection<TreeViewItemBase>();
 		}
 
 		[XmlIgnore]
