@@ -228,6 +228,11 @@ namespace OMN3.Tests
             Assert.Equal("Log", tCopy.Tracks[0].name);
             Assert.Equal(new[] { 2, 1 }, tCopy.Tracks[0].trkseg.Select(s => s.TrackPoints.Count));
             Assert.Equal(tOriginal.Tracks[0].trkseg[0].TrackPoints[0].time, tCopy.Tracks[0].trkseg[0].TrackPoints[0].time);
+
+            // The metadata's extensions are written back.
+            GPX tExtended = GPX.Load(TempFile(Gpx11Track.Replace("<trk>", "<metadata><extensions><x:tag xmlns:x=\"urn:t\">1</x:tag></extensions></metadata><trk>")));
+            Assert.True(tExtended.Save(tPath));
+            Assert.Contains("urn:t", File.ReadAllText(tPath));
         }
 
         [Fact]

@@ -60,7 +60,7 @@ namespace OMN2.Map
         public static Func<Task> RefreshGEInfo;
 
         /// <summary>
-        /// Whether the metadata keeps its extensions when a file is written.
+        /// Whether the metadata drops its extensions when a file is written.
         /// </summary>
         public static bool GPXOMN1StripExtensions;
 

@@ -149,7 +149,7 @@ namespace OMN2.Map
         public extensions extensions
         {
             get {
-                if (GPXManager.GPXOMN1StripExtensions)
+                if (!GPXManager.GPXOMN1StripExtensions)
                 {
                     return extensionsField;
                 } else {
