@@ -848,7 +848,6 @@ namespace OMN2.Map
                 System.Threading.Tasks.Parallel.ForEach(Waypoints, waypoint =>
                 {
                     waypoint.LineStyle = tLineStyle;
-                    waypoint.IsSelected = true;
                 });
             }
 
@@ -860,7 +859,6 @@ namespace OMN2.Map
                     System.Threading.Tasks.Parallel.ForEach(gpxRoute.RoutePoints, routeRoutePoint =>
                     {
                         routeRoutePoint.LineStyle = tLineStyle;
-                        routeRoutePoint.IsSelected = true;
                     });
                 }
             }
@@ -877,7 +875,6 @@ namespace OMN2.Map
                         System.Threading.Tasks.Parallel.ForEach(gpxTrackSeg.TrackPoints, trksegTrackPoint =>
                         {
                             trksegTrackPoint.LineStyle = tLineStyle;
-                            trksegTrackPoint.IsSelected = true;
                         });
                     }
                 }

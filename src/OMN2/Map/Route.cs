@@ -368,7 +368,6 @@ namespace OMN2.Map
             Parallel.ForEach(this.RoutePoints, (waypoint) =>
             {
                 waypoint.LineStyle = _lineStyle;
-                waypoint.IsSelected = true;
             });
             NotifyPropertyChanged(nameof(this.BackgroundBrush));
             NotifyPropertyChanged(nameof(this.ForegroundBrush));

@@ -281,7 +281,6 @@ namespace OMN2.Map {
 				lock ( trkSeg.TrackPoints ) {
 					Parallel.ForEach ( trkSeg.TrackPoints, tp => {
 						tp.LineStyle = tLineStyle;
-						tp.IsSelected = true;
 					} );
 				}
 			}

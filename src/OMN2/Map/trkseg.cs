@@ -306,7 +306,6 @@ namespace OMN2.Map
         System.Threading.Tasks.Parallel.ForEach(TrackPoints, (Waypoint waypoint) =>
         {
             waypoint.LineStyle = tLineStyle;
-            waypoint.IsSelected = true;
         });
       }
       NotifyPropertyChanged("BackgroundBrush");
