@@ -77,15 +77,17 @@ namespace OMN2.Models
                     LineStyles.Clear();
 
                     List<string> tList = new List<string>();
+                    bool tReadFailed = false;
                     try
                     {
                         tList = await dbService.GetLineStylesOrderByNameAsync();
                     }
                     catch (Exception e)
                     {
-                        // A read error is logged and not rethrown. The list stays empty, so the
-                        // built-in set is seeded and written over whatever the database holds.
+                        // A read error is logged; the built-in set is then used for this session
+                        // only and not written over whatever the database holds.
                         omn3Functions.Shared.Suppot.Utils.LoggingHelper.LogException(e, "", "/Users/devuser/GitHub/OMN3/OMN3Core/GPX/MelvatraStyleManager.cs", 76, "LoadAsync");
+                        tReadFailed = true;
                     }
 
                     // Seeding runs on null, on an empty list and after a failed read. The first
@@ -130,7 +132,8 @@ namespace OMN2.Models
                         LineStyles.Add(tls.Name.ToLowerInvariant(), tls);
 
                         // Every seeded style is saved at once, so the next load finds them and
-                        // skips seeding.
+                        // skips seeding; after a failed read nothing is saved.
+                        if (!tReadFailed)
                         foreach (KeyValuePair<string, LineStyle> kvp in LineStyles)
                         {
                             await MelvatraStyleXMLHelper.SaveLineStyleToDatabaseAsync(kvp.Value);
@@ -173,6 +176,7 @@ namespace OMN2.Models
                     WpStyles.Clear();
 
                     List<string> tList = new List<string>();
+                    bool tReadFailed = false;
                     try
                     {
                         tList = await dbService.GetWpStylesOrderByNameAsync();
@@ -180,6 +184,7 @@ namespace OMN2.Models
                     catch (Exception e)
                     {
                         omn3Functions.Shared.Suppot.Utils.LoggingHelper.LogException(e, "", "/Users/devuser/GitHub/OMN3/OMN3Core/GPX/MelvatraStyleManager.cs", 159, "LoadAsync");
+                        tReadFailed = true;
                     }
 
                     // The first seeded waypoint style becomes the one DefaultWpStyle returns.
@@ -208,6 +213,7 @@ namespace OMN2.Models
                         tws = new WpStyle("Large Icon with Name-Text");
                         WpStyles.Add(tws.Name.ToLowerInvariant(), tws);
 
+                        if (!tReadFailed)
                         foreach (KeyValuePair<string, WpStyle> kvpw in WpStyles)
                         {
                             await MelvatraStyleXMLHelper.SaveWpStyleToDatabaseAsync(kvpw.Value);

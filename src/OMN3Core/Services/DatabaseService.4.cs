@@ -23,8 +23,8 @@ namespace OMN3Core.Services
         #region DalService...already converted
 
         /// <summary>
-        /// Returns the current user's waypoint style ids sorted by name. Returns null both when
-        /// there are none and on error, so callers cannot tell the two apart.
+        /// Returns the current user's waypoint style ids sorted by name, or null when there are
+        /// none. An error is logged and rethrown.
         /// </summary>
         public async Task<List<string>> GetWpStylesOrderByNameAsync()
         {
@@ -56,7 +56,7 @@ namespace OMN3Core.Services
             }
             catch (Exception e)
             {
-                LoggingHelper.LogException(e);
+                throw LoggingHelper.LogException(e);
             }
             finally
             {
@@ -74,8 +74,8 @@ namespace OMN3Core.Services
         }
 
         /// <summary>
-        /// Same contract as the waypoint version, for line styles: sorted ids, or null when empty
-        /// or on error.
+        /// Same contract as the waypoint version, for line styles: sorted ids, or null when empty;
+        /// an error is rethrown.
         /// </summary>
         public async Task<List<string>> GetLineStylesOrderByNameAsync()
         {
@@ -105,7 +105,7 @@ namespace OMN3Core.Services
             }
             catch (Exception e)
             {
-                LoggingHelper.LogException(e);
+                throw LoggingHelper.LogException(e);
             }
             finally
             {
