@@ -232,7 +232,7 @@ namespace OMN2Core.GPX
 
                         // Only the ShowOnMap flag of the first WaypointsNode controls whether any
                         // of the GPX file's waypoints can be hit.
-                        if (tGPX.Waypoints != null && tGPX.WaypointsNode.Count != 0 && tGPX.WaypointsNode[0].ShowOnMap)
+                        if (tGPX.Waypoints != null && tGPX.WaypointsNode != null && tGPX.WaypointsNode.Count != 0 && tGPX.WaypointsNode[0].ShowOnMap)
                         {
                             if (tGPX.WaypointsNode != null && tGPX.WaypointsNode.Count != 0 && tGPX.WaypointsNode[0].ShowOnMap)
                             {
