@@ -79,11 +79,11 @@ namespace OMN2Core.Grids.Height
                 }
                 sampledDistance3DResult.SetTotalAscend(tTotalAscend);
                 sampledDistance3DResult.SetTotalDescend(tTotalDescend);
-                // When both ends are at almost the same height, the 3D distance is set to 0.0001
-                // rather than the flat distance.
+                // When both ends are at almost the same height, the 3D distance is set to the
+                // flat distance.
                 if (Math.Abs(tH2 - tH1) < 0.0001)
                 {
-                    sampledDistance3DResult.SetTotalDistance3D(0.0001);
+                    sampledDistance3DResult.SetTotalDistance3D(distance);
                     return sampledDistance3DResult;
                 }
                 sampledDistance3DResult.SetTotalDistance3D(Math.Sqrt(a2 + b2));
