@@ -478,6 +478,7 @@ namespace OMN3.Controls
 					// changes, so touch tracking survives ordinary recentring.
 					if (_buffer is null || canvasSizeChangedTri)
 					{
+						_buffer?.Dispose();
 						_buffer = new SKBitmap(_bufferMapRect.BufferWidth, _bufferMapRect.BufferHeight);
 						bitmap = new TouchManipulationBitmap(_buffer);
 					}
