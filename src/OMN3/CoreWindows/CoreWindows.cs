@@ -527,7 +527,7 @@ namespace OMN3.CoreWindows
                     await _loginPage?.Navigation?.PopModalAsync();
                 _taskSource.SetResult("");
             }
-            catch (Exception e) { string err = e.Message; }
+            catch (Exception e) { string err = e.Message; _taskSource.TrySetResult(""); }
         }
     }
 
