@@ -323,7 +323,7 @@ namespace OMN3Core.Services
             }
             catch (Exception ex)
             {
-                throw LoggingHelper.LogException(ex);
+                LoggingHelper.LogException(ex);
             }
             finally
             {

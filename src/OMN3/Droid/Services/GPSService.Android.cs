@@ -98,7 +98,7 @@ namespace OMN3.Droid.Services
         }
 
         /// <summary>
-        /// Async void handler: an exception rethrown here is not observed by any caller.
+        /// Async void handler: an exception is logged here, as no caller observes it.
         /// </summary>
         static async void TimerOnElapsed(object sender, ElapsedEventArgs e)
         {
@@ -149,7 +149,7 @@ namespace OMN3.Droid.Services
             }
             catch (Exception ex)
             {
-                throw ex.LogException();
+                ex.LogException();
             }
             finally
             {
