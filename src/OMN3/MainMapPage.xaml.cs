@@ -599,10 +599,7 @@ namespace OMN3
         {
             try
             {
-                // The picker was opened with PushAsync, but this closes it with PopModalAsync. The
-                // call is not awaited, so the stats slot below updates before the navigation
-                // completes.
-                Navigation.PopModalAsync(false);
+                // The picker closes itself (ClosePage) once this handler returns.
 
                 // The clear entry stores an empty string, leaving the slot free without changing
                 // the size of StatsItems.
