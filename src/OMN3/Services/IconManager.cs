@@ -890,9 +890,8 @@ namespace OMN3.Services
         }
 
         /// <summary>
-        /// Rename check. It rejects a name only if an icon in another folder already uses it,
-        /// ignoring case, and shows the message itself. A duplicate inside the icon's own folder
-        /// passes this check.
+        /// Rename check. It rejects a name if any other icon in any folder already uses it,
+        /// ignoring case, and shows the message itself. Only the icon being renamed is skipped.
         /// </summary>
         private static async Task<bool> IconNameInUseAlreadyRename(MelvatraIcon aMelvatraIcon, string aDisplayName)
         {
@@ -903,7 +902,7 @@ namespace OMN3.Services
                     foreach (var icon in folder.Icons)
                     {
                         if (String.Compare(icon.DisplayName, aDisplayName, StringComparison.OrdinalIgnoreCase) == 0 &&
-                            String.Compare(icon.FolderName, aMelvatraIcon.FolderName, StringComparison.OrdinalIgnoreCase) != 0)
+                            String.Compare(icon.DisplayName, aMelvatraIcon.DisplayName, StringComparison.Ordinal) != 0)
                         {
                             await OMN3Core.Utils.MessageBoxShared.ShowAsync("The Icon name must be unique across all folders due to the GPX file standard.", "Icon import failed.");
                             return true;
