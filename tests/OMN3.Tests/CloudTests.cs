@@ -264,6 +264,13 @@ namespace OMN3.Tests
             var listedIcon = Assert.Single(icons.Items.OfType<MelvatraIcon>(), i => i.DisplayName == "Cairn");
             Assert.Equal(icons.Items.IndexOf(folder) + 1, icons.Items.IndexOf(listedIcon));
             Assert.Single(await Device.Current.Db.GetIconsAsync("Hill Icons##False##Cairn").WaitAsync(Patience));
+
+            // Made a favourite once the folders are read again, before its image is drawn, it is
+            // stored under its new name.
+            await IconManager.ReLoadAsync();
+            IconManager.IconFolders.Single(f => f.FolderName == "Hill Icons").Icons.Single(i => i.DisplayName == "Cairn").IsSelected = true;
+            await IconManager.MarkFavouriteAsync();
+            Assert.Single(await Device.Current.Db.GetIconsAsync("Hill Icons##True##Cairn").WaitAsync(Patience));
         }
 
         [Fact]

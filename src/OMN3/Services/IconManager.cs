@@ -1320,6 +1320,7 @@ namespace OMN3.Services
                     {
                         // The record is deleted under the old folder name before FolderName
                         // changes, then saved under the new one.
+                        await tToAlter.GetIcon();
                         await tToAlter.DeleteFromDatabaseAsync();
                         tToAlter.FolderName = aNewFolderName;
                         folder.Icons.Add(tToAlter);
@@ -1369,6 +1370,7 @@ namespace OMN3.Services
                     {
                         // The old record is deleted before DisplayName changes, and then saved
                         // under the new name.
+                        await tToAlter.GetIcon();
                         await tToAlter.DeleteFromDatabaseAsync();
                         tToAlter.DisplayName = tNewIconName;
                         folder.Icons.Add(tToAlter);
@@ -1423,6 +1425,7 @@ namespace OMN3.Services
                 {
                     // The database record is moved to the new folder name by deleting it and
                     // saving it again, the same way as in MoveFolderAsync.
+                    await tIcon.GetIcon();
                     await tIcon.DeleteFromDatabaseAsync();
                     tIcon.FolderName = aNewFolderName;
                     await tIcon.SaveToDatabaseAsync();

@@ -107,6 +107,8 @@ namespace OMN3.Services
 
                 FolderName = name[0];
 
+                DisplayName = name[2];
+
                 if (string.IsNullOrEmpty(name[1]))
                 {
                     await SetFavourite(false);
@@ -115,8 +117,6 @@ namespace OMN3.Services
                 {
                     await SetFavourite(Boolean.Parse(name[1]));
                 }
-
-                DisplayName = name[2];
             }
         }
         public bool Favourite
@@ -136,6 +136,7 @@ namespace OMN3.Services
             SetIconName();
             // The stored row is deleted and then saved again under the rebuilt name, and Id is
             // replaced by the value the save returns.
+            await GetIcon();
             await DeleteFromDatabaseAsync();
             await SaveToDatabaseAsync();
         }
