@@ -91,13 +91,18 @@ namespace OMN3.UI
             if (index >= 0)
             {
                 index++;
-                while (index < _ListCollection.Count && !(_ListCollection[index] is GPX))
+                while (index < _ListCollection.Count && IsDescendant(treeItem, _ListCollection[index]))
                 {
                     var child = (TreeViewItemBase) _ListCollection[index];
                     child.PropertyChanged -= NodePropertyChanged;
                     _ListCollection.RemoveAt(index);
                 }
             }
+        }
+
+        private static bool IsDescendant(TreeViewItemBase parent, object item)
+        {
+            return parent.Children.Any(c => (object) c == item || IsDescendant(c, item));
         }
 
         protected override bool OnBackButtonPressed()
