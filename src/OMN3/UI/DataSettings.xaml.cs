@@ -76,9 +76,12 @@ namespace OMN3.UI
 			// storage root to build the candidate map folders.
 			string parentDir = Startup.ServiceProvider.GetService<omn3Functions.Shared.Suppot.Interfaces.IAppSettings> ().ParentDirectory.Substring (Startup.ServiceProvider.GetService<omn3Functions.Shared.Suppot.Interfaces.IAppSettings> ().ParentDirectory.LastIndexOf ("/") + 1);
 			string omn3DirName = Startup.ServiceProvider.GetService<omn3Functions.Shared.Suppot.Interfaces.IAppSettings> ().OMN3LocalData.Substring (Startup.ServiceProvider.GetService<omn3Functions.Shared.Suppot.Interfaces.IAppSettings> ().OMN3LocalData.LastIndexOf ("/") + 1);
+			bool namedDrives = _driveNames.Count == _storageDirectories.Count + 1;
 			foreach (string loc in _storageDirectories)
 				if (System.IO.Directory.Exists (loc))
 					_validDirs.Add (Path.Combine (loc, parentDir + @"/" + omn3DirName));
+				else if (namedDrives)
+					_driveNames.RemoveAt (_validDirs.Count);
 
 			App.SharedApp.CopyFilesVM.SourceDirectory = App.SharedApp.SettingsVM.MapDataDirectory;
 			PathPicker.ItemsSource = _driveNames;
@@ -121,8 +124,8 @@ namespace OMN3.UI
 			bool set = false;
 
 
-			// _validDirs and _driveNames line up by index only when every storage directory
-			// exists, because a missing directory is skipped and later entries shift down.
+			// _validDirs and _driveNames line up by index, because a missing directory is skipped
+			// together with its drive name and later entries shift down in both lists.
 			for (int i = 0; i < _validDirs.Count; i++)
 				if (_validDirs[i].Equals (App.SharedApp.CopyFilesVM.SourceDirectory))
 				{
