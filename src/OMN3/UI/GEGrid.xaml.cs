@@ -345,7 +345,7 @@ namespace OMN3.UI
 
                 for (int i = 0; i < viewModel.TotalKeys; i++)
                 {
-                    if (StaticSettings.ColVisible[i])
+                    if (i >= StaticSettings.ColVisible.Length || StaticSettings.ColVisible[i])
                     {
                         var col = new GridTextColumn { MappingName = viewModel._allMappings[i], HeaderText = viewModel._allKeys[i] };
                         // Saved widths may be shorter than the key list if keys were added;
