@@ -44,12 +44,12 @@ namespace OMN3.UI
             return gmViewModel;
         }
 
-        private void listView_ItemTapped(object sender, ItemTappedEventArgs e)
+        private async void listView_ItemTapped(object sender, ItemTappedEventArgs e)
         {
             // ItemsSource is cleared and reassigned so the list rebuilds its rows after TapToOpen
             // changes the items; assigning the same collection again would not refresh the cells.
             listView.ItemsSource = null;
-            gmViewModel.TapToOpen(e.Item);
+            await gmViewModel.TapToOpen(e.Item);
             listView.ItemsSource = gmViewModel.Items;
             listView.ScrollTo(e.Item, ScrollToPosition.Center, false);
         }
