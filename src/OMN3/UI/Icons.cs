@@ -94,9 +94,11 @@ namespace OMN3.UI
 
         public void ClearIconClicked(object sender, EventArgs e)
         {
-            // The empty name is sent through the waypoint path even when the page was opened for a
-            // whole route.
-            _menuViewModel.ChangeWpIcon("");
+            // The empty name is sent through the path that matches the option the page was opened with.
+            if (_option == RouteEditingIconOption.WpIconOnRoute)
+                _menuViewModel.ChangeWpIconsOnRoute("");
+            else
+                _menuViewModel.ChangeWpIcon("");
             Close();
         }
 
