@@ -19,8 +19,20 @@ namespace OMN3.UI
 
             var statsViewModel = ServiceProviderServiceExtensions.GetService<StatisticsViewModel>(Startup.ServiceProvider);
             BindingContext = statsViewModel;
-            // The event is static, so every InfoPanel constructed adds its own handler.
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // The event is static, so the handler is only attached while this page is shown.
+            GPXManager.RefreshGEInfo -= RefreshInfoPanel;
             GPXManager.RefreshGEInfo += RefreshInfoPanel;
+        }
+
+        protected override void OnDisappearing()
+        {
+            GPXManager.RefreshGEInfo -= RefreshInfoPanel;
+            base.OnDisappearing();
         }
 
         private async Task RefreshInfoPanel()
