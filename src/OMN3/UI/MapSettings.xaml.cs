@@ -25,11 +25,11 @@ namespace OMN3.UI
         {
             try
             {
-                // Runs only when a value is already selected; the picker starts with no items, so
-                // an empty selection at startup leaves the list unfilled.
-                if (extendedRowsPicker.SelectedItem != null)
+                // Runs once a standard count is selected; the picker starts with no items, so an
+                // empty selection falls back to the saved expanded count.
+                if (standardRowsPicker.SelectedItem != null)
                 {
-                    string SavedExtendedRows = extendedRowsPicker.SelectedItem.ToString(), p = standardRowsPicker.SelectedItem.ToString();
+                    string SavedExtendedRows = extendedRowsPicker.SelectedItem?.ToString() ?? App.SharedApp.SettingsVM.ExtendedStatsBarRows.ToString(), p = standardRowsPicker.SelectedItem.ToString();
                     int StandardRows = Convert.ToInt32(p);
                     // Clearing the items can raise SelectedIndexChanged, so the saved value is
                     // read before this.
