@@ -280,6 +280,8 @@ namespace OMN3.UI
             // the first progress report onward.
             printingViewModel.iBitmaps = new SKBitmap[printingViewModel.Pages()];
 
+            bool gateHeld = false;
+
             try
             {
                 if (Startup.ServiceProvider == null || printingViewModel.SelectedMapTypeToPrint == null || printingViewModel.Rectangles == null)
@@ -295,6 +297,7 @@ namespace OMN3.UI
                 double[] paperPixelSizes = { StaticDataNew.PrintablePaperSizeW, StaticDataNew.PrintablePaperSizeH };
 
                 await Printing.WaitAsync();
+                gateHeld = true;
 
                 for (int i = 0; i < printingViewModel.Pages(); i++)
                 {
@@ -317,6 +320,7 @@ namespace OMN3.UI
                 // Returns the gate that was taken again after the last page, so the next print run
                 // can enter.
                 Printing.Release();
+                gateHeld = false;
 
                 // The bitmaps are disposed only after Print2 returns, so Print2 must finish all
                 // use of them before returning.
@@ -353,6 +357,12 @@ namespace OMN3.UI
 
                 LoggingHelper.LogException(ex1, "Printing Failed. Please try again.");
             }
+            finally
+            {
+                if (gateHeld) Printing.Release();
+
+                HideProgressbar();
+            }
         }
 
         /// <summary>
@@ -379,6 +389,8 @@ namespace OMN3.UI
                 // text is updated on the main thread.
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (printingViewModel?.iBitmaps == null) return;
+
                     // ++page gives a one-based page number: index 0 of a 4-page job reads
                     // "Preparing image for printing 1 of 4 ( 50 % )".
                     printingViewModel.LabelText = "Preparing image for printing " + (++page).ToString() + " of " + pages.ToString() + " ( " + progress.ToString() + " % )";
