@@ -18,6 +18,7 @@ namespace OMN3.UI
         private WaypointInfoSettings waypointInfoSettings;
         Reset resetSettings;
         Subscription subscriptionSettings;
+        private int refreshVersion;
 
 
         /// <summary>
@@ -46,10 +47,11 @@ namespace OMN3.UI
 
         /// <summary>
         /// Called without await from the constructor and the picker handler, so a second selection
-        /// can start while an earlier call is still awaiting, and both calls may add a panel.
+        /// can start while an earlier call is still awaiting; only the latest call adds a panel.
         /// </summary>
         async System.Threading.Tasks.Task Refresh()
         {
+            int version = ++refreshVersion;
             // Only one section panel is shown at a time; clearing first keeps the previous
             // section's view from staying below the picker.
             StkContainer.Children.Clear();
@@ -71,7 +73,10 @@ namespace OMN3.UI
             case SettingsType.Setting_Styles_Icons:
                             // This is the only section built asynchronously, so its panel appears
                             // after the await finishes, not at the moment of selection.
-                            iconStylesSettings = await IconStylesSettings.CreateAsync();
+                            var createdIconStyles = await IconStylesSettings.CreateAsync();
+                            if (version != refreshVersion)
+                                break;
+                            iconStylesSettings = createdIconStyles;
                 StkContainer.Children.Add(iconStylesSettings.Content);
                 break;
             case SettingsType.Setting_Waypoint_Info:
