@@ -55,7 +55,7 @@ namespace OMN3.UI
             }
             catch (Exception ex)
             {
-                throw ex.LogException();
+                ex.LogException();
             }
         }
 
