@@ -156,8 +156,14 @@ namespace OMN3.ViewModels
                 }
                 else
                 {
-                    action();
-                    dataLoadedEvent.Set();
+                    try
+                    {
+                        action();
+                    }
+                    finally
+                    {
+                        dataLoadedEvent.Set();
+                    }
                 }
             }
             catch (Exception x)
