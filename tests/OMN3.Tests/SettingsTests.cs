@@ -170,6 +170,18 @@ namespace OMN3.Tests
                 Assert.Equal(target, StaticSettings.PackagesFolder);
                 Assert.True(File.Exists(Path.Combine(target, "2", "dbs", "a.db3")));
                 Assert.Empty(Directory.GetFileSystemEntries(source));
+
+                // A file that cannot be moved fails the move, and the maps stay where they are.
+                var blocked = Path.Combine(Path.GetTempPath(), "omn3-maps-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(blocked, "2", "dbs", "a.db3"));
+                move = new CopyFilesViewModel { DestinationDirectory = blocked };
+                move.CopyCommand.Execute(null);
+                question = Syncfusion.XForms.PopupLayout.SfPopupLayout.OpenPopups.Last();
+                yes = question.PopupView.Content.Descendants().OfType<Button>().Single(b => b.Text == "Yes");
+                Android.OS.Looper.MainLooper.RunAsMain(() => ((IButtonController)yes).SendClicked());
+                Forms.RunUntil(() => move.ProgressString == "Move failed.", TimeSpan.FromSeconds(10));
+
+                Assert.Equal(target, StaticSettings.PackagesFolder);
             }
             finally
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Threading.Tasks;
 using OMN3.Commands;
 using OMN3.Util;
 using OMN3Core.Utils;
@@ -14,6 +15,7 @@ namespace OMN3.ViewModels
         private int _progress;
         private string _progressString;
         private string _sourceDirectory;
+        private HashSet<string> _movedFiles = new HashSet<string>();
 
         private readonly BackgroundWorker tBackgroundWorker = new BackgroundWorker
         {
@@ -134,7 +136,11 @@ namespace OMN3.ViewModels
         private async void bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // After a cancelled move the saved settings keep pointing at the original folder.
-            if (e.Cancelled)
+            if (e.Error != null)
+            {
+                ProgressString = "Move failed.";
+            }
+            else if (e.Cancelled)
             {
                 ProgressString = "Move cancelled.";
             }
@@ -162,7 +168,7 @@ namespace OMN3.ViewModels
             var validQuestion = await MessageBoxShared.ShowQuestionAsync(
                 "Depending on how much mapping you have, moving your map data could take a while. If you cancel the copy, we will move the copied data back to the original location. Are you sure you wish to move your map data? ",
                 "Move Map Data ?");
-            if (!validQuestion)
+            if (!validQuestion || tBackgroundWorker.IsBusy || tBackgroundWorker2.IsBusy)
                 return;
 
             // Removing each handler before adding it keeps exactly one subscription, so repeated
@@ -189,6 +195,9 @@ namespace OMN3.ViewModels
             // Cancelling does nothing unless a move has reported progress.
             if (Progress <= 0 || !tBackgroundWorker.WorkerSupportsCancellation) return;
             tBackgroundWorker.CancelAsync();
+            while (tBackgroundWorker.IsBusy)
+                await Task.Delay(50);
+            if (tBackgroundWorker2.IsBusy) return;
             tBackgroundWorker2.ProgressChanged -= bw_ProgressChanged;
             tBackgroundWorker2.RunWorkerCompleted -= bw_RunWorkerCompleted;
             tBackgroundWorker2.ProgressChanged += bw_ProgressChanged;
@@ -224,7 +233,7 @@ namespace OMN3.ViewModels
             // With no source folder, the pass ends without reporting, so Progress is left at its
             // current value.
             if (string.IsNullOrEmpty(sourceDir)) return;
-            var allFiles = GetFiles(sourceDir);
+            var allFiles = GetFiles(sourceDir).FindAll(_movedFiles.Contains);
             var numberOfFilesTotal = allFiles.Count;
             double numFiles = 0d;
             foreach (var fileLocation in allFiles.ToArray())
@@ -274,6 +283,7 @@ namespace OMN3.ViewModels
             // ReSharper disable once UnusedVariable
             var allFilesNewDir = GetFiles(Directory.CreateDirectory(destinationDir).FullName);
 
+            _movedFiles = new HashSet<string>();
             var numberOfFilesTotal = allFilesOriginalDir.Count;
             double numFiles = 0d;
             foreach (var fileLocation in allFilesOriginalDir.ToArray())
@@ -298,6 +308,7 @@ namespace OMN3.ViewModels
                     File.Move(fileLocation, subLocation);
                 else
                     File.Delete(fileLocation);
+                _movedFiles.Add(subLocation);
                 numFiles += 1d;
                 var progress = numFiles / numberOfFilesTotal * 100d;
                 // The per-file percentage is capped at 99, so MovingMapData stays true until empty
