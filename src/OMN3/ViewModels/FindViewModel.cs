@@ -181,15 +181,16 @@ namespace OMN3.ViewModels
                     var url = Flurl.Url.Combine(tmpString, tmpString2);
                     // BackgroundWorker's DoWork is synchronous, so the async download is blocked
                     // on here. The block must finish before the file is unpacked and deleted.
-                    Task.Run(async () => await Startup.ServiceProvider.GetService<IDownloadServiceNew>().GetBlobAsFileAsync(url, fileFullPath, StaticDataNew.Map.MapTypeId, true)).Wait();
+                    if (!Task.Run(async () => await Startup.ServiceProvider.GetService<IDownloadServiceNew>().GetBlobAsFileAsync(url, fileFullPath, StaticDataNew.Map.MapTypeId, true)).Result)
+                        continue;
                 }
                 catch (Exception ex)
                 {
                     var msg = ex.Message;
+                    continue;
                 }
 
-                // This runs even when the download threw, and File.OpenRead then fails if no file
-                // was written.
+                // This runs only when the download succeeded.
                 UnZipGazetteer(fileFullPath);
 
                 File.Delete(fileFullPath);
@@ -468,7 +469,6 @@ namespace OMN3.ViewModels
         private object _searchResultSelectedItem;
         private ColumnConfig _ColumnConfig;
         private System.ComponentModel.BackgroundWorker _backgroundWorker;
-        private List<Place> Places = new List<Place>();
 
         public object SearchResultSelectedItem
         {
@@ -502,8 +502,8 @@ namespace OMN3.ViewModels
             }
 
             ShowInfoPanel = false;
-            // Each search creates a new worker. An earlier search still running is not cancelled
-            // and shares the Places list.
+            // Each search creates a new worker. An earlier search still running is not cancelled,
+            // but it uses its own list and its results are discarded.
             _backgroundWorker = new System.ComponentModel.BackgroundWorker();
             _backgroundWorker.WorkerSupportsCancellation = true;
             _backgroundWorker.DoWork += backgroundWorker_DoWork;
@@ -520,7 +520,7 @@ namespace OMN3.ViewModels
             {
                 Searching = true;
 
-                Places.Clear();
+                var Places = new List<Place>();
 
                 var catalogs = await Gazetteer.GetGazetteerCatalogs(_currentOption, StaticDataNew.Map.MapTypeId);
 
@@ -534,6 +534,11 @@ namespace OMN3.ViewModels
                         Places.AddRange(r);
                     }
                 });
+
+                if (sender != _backgroundWorker)
+                {
+                    return;
+                }
 
                 // Custom column names are gathered before paging, so headers can include columns
                 // that only appear in rows dropped by the 200 cap.
