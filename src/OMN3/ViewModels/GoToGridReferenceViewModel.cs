@@ -443,10 +443,11 @@ namespace OMN3.ViewModels
         public ICommand AddWayPointCommand { get; set; }
         async Task AddWayPoint()
         {
-            // A null from GetGP throws here. Because AddWayPoint runs inside an async lambda, that
-            // exception is not caught by GetGP's handler. The map is also used without a null
-            // check.
+            // GetGP returns null when the input cannot be parsed, and the map may be missing, so
+            // both are checked before use.
             var gpCurrentMapType = await GetGP();
+            if (gpCurrentMapType == null || StaticDataNew.Map == null)
+                return;
             gpCurrentMapType.ConvertTo(GPDatum.WGS84);
             // GPGrid_WGS84 takes y (latitude) first and x (longitude) second, which is the reverse
             // of the GP x/y order.
@@ -460,7 +461,7 @@ namespace OMN3.ViewModels
             GP toReachGP = await GetGP();
 
             // The map centre is fetched only to confirm a map exists before recentring.
-            if (toReachGP != null && await StaticDataNew.Map.GetCentreAsync() != null)
+            if (toReachGP != null && StaticDataNew.Map != null && await StaticDataNew.Map.GetCentreAsync() != null)
             {
                 toReachGP.ConvertTo(GPDatum.WGS84);
                 await StaticDataNew.Map.SetCentre(new GPGrid_WGS84(toReachGP.yValue, toReachGP.xValue), SetGPSCentreOff: true); //go to position
@@ -468,8 +469,8 @@ namespace OMN3.ViewModels
         }
         /// <summary>
         /// Returns null when any step throws, such as a parse failure, an empty zone or a null
-        /// input type. Go checks for that null, but AddWayPoint and the OS Grid branch of
-        /// VerifyDataEntered use the result directly. The result is always converted to
+        /// input type. Go and AddWayPoint check for that null, but the OS Grid branch of
+        /// VerifyDataEntered uses the result directly. The result is always converted to
         /// GPCurrentMapType, so callers get map coordinates, not the input grid.
         /// </summary>
         public async Task<GP> GetGP()
@@ -851,6 +852,7 @@ namespace OMN3.ViewModels
         void SetInputTypeIrishGrid()
         {
             inputCoordinateType = GPTypeOSINatGrid;
+            TabPositionEditSelectedIndex = 3;
         }
         private void ShowCoordinateTypeExample()
         {
