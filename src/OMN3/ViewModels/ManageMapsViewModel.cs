@@ -168,11 +168,17 @@ namespace OMN3.ViewModels
                     return;
                 }
 
-                // If PostSyncAsync throws, the flag stays true and taps in OnItemTapped keep being
-                // ignored.
+                // The flag is cleared even if PostSyncAsync throws, so taps in OnItemTapped are
+                // accepted again.
                 IsSyncRunning = true;
-                await PostSyncAsync();
-                IsSyncRunning = false;
+                try
+                {
+                    await PostSyncAsync();
+                }
+                finally
+                {
+                    IsSyncRunning = false;
+                }
             }
             catch (Exception ex)
             {
@@ -231,10 +237,15 @@ namespace OMN3.ViewModels
             {
                 IsSyncRunning = true;
 
-                await RefreshMapsAsync();
-                await OnRestore();
-
-                IsSyncRunning = false;
+                try
+                {
+                    await RefreshMapsAsync();
+                    await OnRestore();
+                }
+                finally
+                {
+                    IsSyncRunning = false;
+                }
             }
             catch (Exception ex)
             {
