@@ -232,7 +232,7 @@ namespace OMN3.macOS.Map
                     // Polygon corners are tile coordinates, and 256 pixels per tile turns them
                     // into pixel coordinates for the projection. For example, tile (3,5) becomes
                     // pixel (768,1280).
-                    OPoint pt2 = new OPoint((int)pt.X * 256, (int)pt.Y * 256, mapTypeId, LvlDetail);
+                    OPoint pt2 = new OPoint((int)pt.X * 256, (int)pt.Y * 256, mapTypeId, LvlDetail + 5);
                     wgs84poly.Points.Add(await TileSystem.PixelXYToLatLong(pt2));
                 }
                 ret.Add(wgs84poly);
