@@ -110,6 +110,8 @@ namespace OMN3.macOS.Map
                 ReleaseUnmanagedResources();
                 if (disposing)
                 {
+                    _DrawTilesTimer?.Stop();
+                    _DrawTilesTimer?.Dispose();
                     _skPaint?.Dispose();
                     _bitmap?.Dispose();
                 }
@@ -126,16 +128,29 @@ namespace OMN3.macOS.Map
         /// </summary>
         async void DrawTilesTimer(System.Object sender, ElapsedEventArgs e)
         {
-            await DrawTilesAsync();
+            try
+            {
+                await DrawTilesAsync();
+            }
+            catch (Exception ex)
+            {
+                ex.LogException("");
+            }
         }
 
         /// <summary>
-        /// A newly cached tile restarts polling so it is drawn on the next pass. This assumes
-        /// CreateImageAsync has already created the timer.
+        /// A newly cached tile restarts polling so it is drawn on the next pass. The event is
+        /// ignored before CreateImageAsync creates the timer or after the timer is disposed.
         /// </summary>
         void TileCacheOnTileLoaded()
         {
-                _DrawTilesTimer.Start();
+            try
+            {
+                _DrawTilesTimer?.Start();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         public SKBitmap GetSKBitmap()
@@ -168,7 +183,7 @@ namespace OMN3.macOS.Map
                     {
                         var tDest = _mapRect.RenderQuad(cacheTile.Quad);
                         if (cacheTile.Status == EnumStatus.Loaded)
-                            Device.BeginInvokeOnMainThread(() =>
+                            await Device.InvokeOnMainThreadAsync(() =>
                             {
                                 using (var canvas = new SKCanvas(_bitmap))
                                 {
