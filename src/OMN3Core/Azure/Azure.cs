@@ -344,10 +344,10 @@ namespace OMN3Core.Azure
 
 
             String canonicalizedHeaders = String.Format("x-ms-blob-type:{0}\nx-ms-date:{1}\nx-ms-version:{2}", BlobType, msDate, xmsVersion);
-            // The query string is signed here as part of the resource path, which must match the
-            // exact form of the request sent below; altering the URL means checking the signature
+            // The query parameters are signed here as separate lines sorted by name, which must
+            // match the request sent below; altering the URL means checking the signature
             // as well.
-            String canonicalizedResource = String.Format("/{0}/{1}", Account, resource);
+            String canonicalizedResource = String.Format("/{0}/{1}\ncomp:list\nprefix:{2}\nrestype:container", Account, containerName, prefix);
 
             String stringToSign = String.Format("{0}\n\n\n{1}\n\n\n\n\n\n\n\n\n{2}\n{3}", method,
                                                blobLength, canonicalizedHeaders, canonicalizedResource);
@@ -524,7 +524,7 @@ namespace OMN3Core.Azure
                         // prefix, keeps what follows the last occurrence of the prefix plus one
                         // separator character. For prefix "a" and a URL ending "/a/b.bin", this
                         // yields "b.bin".
-                        if (prefix == null)
+                        if (string.IsNullOrEmpty(prefix))
                         {
                             cloudBlobs.Add(blob.Url.Substring(blob.Url.LastIndexOf("/") + 1));
                         }
