@@ -59,7 +59,7 @@ namespace OMN3Core.DataObject
                     bw.Write(FullCoverage);
                     // Writing a byte array adds no length prefix, so the reader has to take the
                     // rest of the stream.
-                    bw.Write(Coverage?.ToBytes());
+                    bw.Write(Coverage?.ToBytes() ?? new byte[0]);
                 }
 
                 return ms.ToArray();
@@ -82,7 +82,7 @@ namespace OMN3Core.DataObject
                     var length = ms.Length - 4 - 1;
                     var encMapCoverage = reader.ReadBytes((int)length);
 
-                    obj.Coverage = Coverage.FromBytes(encMapCoverage);
+                    obj.Coverage = length > 0 ? Coverage.FromBytes(encMapCoverage) : null;
                 }
             }
 
