@@ -92,6 +92,7 @@ namespace OMN3Core.Map
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
