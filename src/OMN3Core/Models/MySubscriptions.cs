@@ -27,9 +27,9 @@ namespace OMN3Core.Models
                 var list = await OMN3.Startup.ServiceProvider?.GetService<IDatabaseService>()?
                     .GetSubscriptionsAsync(StaticSettings.UserId);
 
-                // The collection is replaced, not refilled, so anything bound to the old instance
-                // sees only the Clear above.
-                Subscriptions = new ObservableCollection<SubscriptionObject>(list);
+                // The same collection is refilled, so anything bound to it sees the new items.
+                foreach (var item in list)
+                    Subscriptions.Add(item);
             }
             catch (Exception ex)
             {                
