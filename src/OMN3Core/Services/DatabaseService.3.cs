@@ -332,8 +332,7 @@ namespace OMN3Core.Services
         }
 
         /// <summary>
-        /// Compares the row Id with the style's Name. It only finds rows whose Id was set equal to
-        /// the name.
+        /// Compares the row Name with the style's Name, matching exactly and case-sensitively.
         /// </summary>
         public async Task<MobileServiceCollection<StyleWpDb, StyleWpDb>> GetStyleWpDbCollectionAsync(WpStyle aWpStyle)
         {
@@ -342,7 +341,7 @@ namespace OMN3Core.Services
             {
                 await CheckInitilisedLockedAsync();
                 IMobileServiceSyncTable<StyleWpDb> table = GetSyncTable<StyleWpDb>();
-                MobileServiceCollection<StyleWpDb, StyleWpDb> result = await table.Where(u => u.Id == aWpStyle.Name).ToCollectionAsync();
+                MobileServiceCollection<StyleWpDb, StyleWpDb> result = await table.Where(u => u.Name == aWpStyle.Name).ToCollectionAsync();
                 return result;
             }
             catch (Exception ex)
