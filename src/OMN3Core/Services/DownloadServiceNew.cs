@@ -419,10 +419,10 @@ public class DownloadServiceNew : IDownloadServiceNew
                             await using (fileStream)
                             {
                                 byte[] buffer = new byte[1048576];
-                                int bytesReadComplete = 0;
+                                long bytesReadComplete = 0;
                                 // A missing Content-Length gives 0, making the fraction Infinity.
                                 // Example: 524288 of 1048576 bytes gives 0.5.
-                                float bytesTotal = Convert.ToInt32(wc.ResponseHeaders["Content-Length"]);
+                                float bytesTotal = Convert.ToInt64(wc.ResponseHeaders["Content-Length"]);
                                 float percentage = 0;
 
                                 while ((bytesRead = await webStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken)) > 0)
