@@ -699,9 +699,17 @@ namespace OMN3Core.Services
 				// after this one begins.
 				_timer?.Stop();
 				_timer?.Start();
-				if (TracklogGpx != null)
+				await _addTrackPoint.WaitAsync();
+				try
 				{
-					await GPXManager.SaveAsync(TracklogGpx);
+					if (TracklogGpx != null)
+					{
+						await GPXManager.SaveAsync(TracklogGpx);
+					}
+				}
+				finally
+				{
+					_addTrackPoint.Release();
 				}
 			}
 			catch (Exception ex)
