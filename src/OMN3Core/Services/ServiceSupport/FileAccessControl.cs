@@ -137,7 +137,7 @@ namespace OMN3Core.Services.ServiceSupport
                     var accessControl = _access[fileName];
                     // A cached read-only connection cannot be upgraded, so it is closed and
                     // reopened with write access, even if other callers still hold it.
-                    if (forceWriteAccess && !accessControl.WriteAccess)
+                    if (forceWriteAccess && !accessControl.WriteAccess && !accessControl.Locked)
                     {
                         if (accessControl.References > 0)
                         {
@@ -162,6 +162,11 @@ namespace OMN3Core.Services.ServiceSupport
                     if (accessControl.SQLiteConnection == null && !fileName.EndsWith("pkg"))
                     {
                         accessControl.SQLiteConnection = new SQLiteConnection(fileName, true);
+                    }
+
+                    if (accessControl.SQLiteConnection == null)
+                    {
+                        return null;
                     }
 
                     Interlocked.Increment(ref accessControl.References);
