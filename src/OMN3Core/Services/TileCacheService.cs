@@ -271,7 +271,7 @@ public class TileCacheService : ITileCacheService
         {
             // ??= stores the coverage result on the tile, so the check runs only once per tile.
             // Tiles inside this coverage are read from local storage.
-            if (tile.CanAccessTile ??= await myMapTypeCoverage?.Intersects(tile.Quad)! == true)
+            if (tile.CanAccessTile ??= myMapTypeCoverage != null && await myMapTypeCoverage.Intersects(tile.Quad) == true)
             {
                 tile.TileExists = true;
 
@@ -283,7 +283,7 @@ public class TileCacheService : ITileCacheService
             {
                 // TileExists is also kept once set. A tile outside the coverage ends up
                 // StreamingDisabled.
-                tile.TileExists ??= await mapTypeCoverage?.Intersects(tile.Quad)! == true;
+                tile.TileExists ??= mapTypeCoverage != null && await mapTypeCoverage.Intersects(tile.Quad) == true;
                 if (tile.TileExists.HasValue)
                     tile.Status = tile.TileExists.Value ? EnumStatus.Loading : EnumStatus.StreamingDisabled;
             }
