@@ -17,6 +17,8 @@ using Timer = System.Timers.Timer;
 using Xamarin.Essentials;
 using Android.Widget;
 
+[assembly: Android.App.PermissionAttribute(Name = "signature", ProtectionLevel = Android.Content.PM.Protection.Signature)]
+
 namespace OMN3Core.Services
 {
     /// <summary>

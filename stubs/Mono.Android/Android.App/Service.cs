@@ -45,6 +45,14 @@ namespace Android.App
         public bool Exported { get; set; }
     }
 
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class PermissionAttribute : Attribute
+    {
+        public string Name { get; set; }
+
+        public Android.Content.PM.Protection ProtectionLevel { get; set; }
+    }
+
     public abstract class Service : ContextWrapper
     {
         protected Service()

@@ -1,4 +1,5 @@
-// Stand-in for Android.Content.PM: the screen orientations an activity can ask for.
+// Stand-in for Android.Content.PM: the screen orientations an activity can ask for, and the
+// protection levels a declared permission can take.
 namespace Android.Content.PM
 {
     public enum ScreenOrientation
@@ -19,5 +20,13 @@ namespace Android.Content.PM
         UserPortrait = 12,
         FullUser = 13,
         Locked = 14,
+    }
+
+    public enum Protection
+    {
+        Normal = 0,
+        Dangerous = 1,
+        Signature = 2,
+        SignatureOrSystem = 3,
     }
 }
