@@ -136,15 +136,14 @@ namespace CloudServer
         }
 
         /// <summary>
-        /// Updates the row's fields from the body; a row the server does not have yet is created
-        /// (the app's sync handler sends inserts as updates). A version in If-Match or in the body
-        /// must be the row's current one.
+        /// Updates the row's fields from the body; a row the server does not have yet is created.
+        /// A version in If-Match or in the body must be the row's current one.
         /// </summary>
         public TableResult Update(string table, int callerId, string id, JsonObject body, string ifMatch)
         {
             lock (_gate)
             {
-                // A row sent marked deleted is a delete (the client pushes its deletes this way).
+                // A row sent marked deleted is a delete.
                 if (body["deleted"] is JsonValue deleted && deleted.TryGetValue(out bool isDeleted) && isDeleted)
                 {
                     return Delete(table, callerId, id, ifMatch ?? StringOf(body["version"]));

@@ -45,6 +45,19 @@ namespace Microsoft.WindowsAzure.MobileServices
             return _client.SendAsync(HttpMethod.Patch, "tables/" + TableName + "/" + Uri.EscapeDataString(id), null, instance, version);
         }
 
+        /// <summary>POST tables/{name} with the item. Returns the row as the server stored it.</summary>
+        internal Task<JToken> InsertAsync(JObject instance)
+        {
+            return _client.SendAsync(HttpMethod.Post, "tables/" + TableName, null, instance, null);
+        }
+
+        /// <summary>DELETE tables/{name}/{id}; the item's "version", when present, goes as If-Match.</summary>
+        internal Task<JToken> DeleteAsync(JObject instance)
+        {
+            var version = instance["version"]?.Type == JTokenType.String ? instance["version"].ToString() : null;
+            return _client.SendAsync(HttpMethod.Delete, "tables/" + TableName + "/" + Uri.EscapeDataString(instance["id"].ToString()), null, null, version);
+        }
+
         /// <summary>GET tables/{name} with soft-deleted rows included: every row the caller may see.</summary>
         internal async Task<JArray> ReadAllAsync()
         {

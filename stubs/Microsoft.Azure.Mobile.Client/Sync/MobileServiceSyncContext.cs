@@ -83,8 +83,7 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
                 item = item ?? JObject.Parse(pending.Item);
                 if (kind == MobileServiceTableOperationKind.Delete)
                 {
-                    // The row goes out marked as the server marks a soft-deleted row, so that a
-                    // handler sending every operation as an update still deletes it.
+                    // The row goes out marked as the server marks a soft-deleted row.
                     item["deleted"] = true;
                 }
 

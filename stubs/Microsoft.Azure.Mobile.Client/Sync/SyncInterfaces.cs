@@ -72,6 +72,9 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         /// "deleted": true for a delete.
         /// </summary>
         JObject Item { get; }
+
+        /// <summary>Sends the operation to the server as its kind asks and returns the server's row.</summary>
+        Task<JObject> ExecuteAsync();
     }
 
     public interface IMobileServiceLocalStore : IDisposable
@@ -99,5 +102,19 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
         public IMobileServiceTable Table { get; }
 
         public JObject Item { get; }
+
+        public async Task<JObject> ExecuteAsync()
+        {
+            var table = (MobileServiceTable)Table;
+            switch (Kind)
+            {
+                case MobileServiceTableOperationKind.Insert:
+                    return await table.InsertAsync(Item) as JObject;
+                case MobileServiceTableOperationKind.Delete:
+                    return await table.DeleteAsync(Item) as JObject;
+                default:
+                    return await table.UpdateAsync(Item) as JObject;
+            }
+        }
     }
 }

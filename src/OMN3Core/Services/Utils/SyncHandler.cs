@@ -42,9 +42,9 @@ namespace OMN3Core.Services.Utils
         /// </returns>
         public async Task<JObject> ExecuteTableOperationAsync(IMobileServiceTableOperation operation)
         {
-            // The server response is returned as a JObject; if it is not one, the as cast yields
-            // null.
-            return await operation.Table.UpdateAsync(operation.Item) as JObject;
+            // The operation is executed according to its kind and the server response is
+            // returned as a JObject.
+            return await operation.ExecuteAsync();
         }
     }
 }
