@@ -64,11 +64,11 @@ namespace OMN3Core.Utils
         {
             List<DateTime> list = null;          
             //load the file from disk
-            using (FileStream fs = new FileStream(datesFilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(datesFilePath, FileMode.Open, FileAccess.Read))
             {
                 using (XmlReader reader = XmlReader.Create(fs))
                 {
-                    while (reader.Read())
+                    while (!reader.EOF)
                     {
                         if (reader.IsStartElement())
                         {
@@ -81,15 +81,16 @@ namespace OMN3Core.Utils
                                     break;
                                 case "Date":
                                     // ReadElementContentAsDateTime moves the reader past the
-                                    // element, so the following Read may land on a sibling start
-                                    // element directly.
+                                    // element, so the loop checks the next node without reading
+                                    // again.
                                     DateTime addingDate = reader.ReadElementContentAsDateTime();
                                     // A Date that appears before any Dates element hits a null
                                     // list and throws.
                                     list.Add(addingDate);
-                                    break;
+                                    continue;
                             }
                         }
+                        reader.Read();
                     }
                 }
             }
@@ -113,7 +114,7 @@ namespace OMN3Core.Utils
             {
                 using (XmlReader reader = XmlReader.Create(ms))
                 {
-                    while (reader.Read())
+                    while (!reader.EOF)
                     {
                         if (reader.IsStartElement())
                         {
@@ -125,9 +126,10 @@ namespace OMN3Core.Utils
                                 case "Date":
                                     DateTime addingDate = reader.ReadElementContentAsDateTime();
                                     list.Add(addingDate);
-                                    break;
+                                    continue;
                             }
                         }
+                        reader.Read();
                     }
                 }
             }
