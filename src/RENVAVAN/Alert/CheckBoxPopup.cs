@@ -64,7 +64,8 @@ namespace RENVAVAN.Alert
 
             });
             
-            // One button only, so OK is the sole way this popup completes the task.
+            // One button only; OK completes the task, and closing the popup any other way completes it too.
+            Closed += (sender, e) => _TaskCompletionSource?.TrySetResult(swtDontShow?.IsToggled ?? false);
             PopupView.AppearanceMode = AppearanceMode.OneButton;
             PopupView.AcceptButtonText = "Ok";
             PopupView.AcceptCommand = new Command(AcceptClicked);
