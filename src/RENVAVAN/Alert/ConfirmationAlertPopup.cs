@@ -15,8 +15,8 @@ namespace RENVAVAN.Alert
 
 
         /// <summary>
-        /// The close button is only shown when showCancel is true, and closing the popup that way
-        /// sets no result, so the caller's task stays pending.
+        /// The close button is only shown when showCancel is true, and closing the popup without
+        /// an answer completes the caller's task with false.
         /// </summary>
         public ConfirmationAlertPopup(string title,string message,TaskCompletionSource<bool> tcs,bool showCancel = false)
         {
@@ -53,6 +53,7 @@ namespace RENVAVAN.Alert
             PopupView.ShowFooter = true;
             PopupView.ShowCloseButton = showCancel;
             PopupView.ContentTemplate = customTemplate;
+            Closed += (sender, args) => _TaskCompletionSource?.TrySetResult(false);
         }
 
         private void AcceptClicked()
