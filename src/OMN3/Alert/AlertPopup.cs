@@ -81,6 +81,7 @@ namespace OMN3.Alert
             PopupView.ShowFooter = true;
             PopupView.ShowCloseButton = false;
             PopupView.ContentTemplate = template;
+            Closed += (sender, args) => _TaskCompletionSource?.TrySetResult(null);
             try
             {
                 // Shows itself as soon as it is built, so the caller only needs to construct it

@@ -58,6 +58,7 @@ namespace RENVAVAN.Alert
             PopupView.ShowHeader = true;
             PopupView.ShowFooter = true;
             PopupView.ShowCloseButton = showCancel;
+            Closed += (sender, args) => _TaskCompletionSource?.TrySetResult(null);
             PopupView.ContentTemplate = customTemplate;
         }
 
@@ -100,7 +101,7 @@ namespace RENVAVAN.Alert
 
                 if (_TaskCompletionSource != null && !_TaskCompletionSource.Task.IsCompleted)
                 {
-                    // Null marks a cancel; closing with the close button sets no result at all.
+                    // Null marks a cancel; closing with the close button also gives null.
                     _TaskCompletionSource.SetResult(null);
                 }
             }
