@@ -60,6 +60,8 @@ namespace RENVAVAN.Alert
             PopupView.ShowFooter = true;
             PopupView.ShowCloseButton = showCancel;
             PopupView.ContentTemplate = customTemplate;
+            // Any other dismissal (close button, outside tap) completes the task like Cancel.
+            Closed += (sender, e) => DeclineClicked();
         }
 
         private void AcceptClicked()
