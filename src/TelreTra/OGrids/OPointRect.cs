@@ -33,7 +33,7 @@ namespace TelreTra.OGrids
             MapTypeId = bl.MapTypeId;
             LevelOfDetail = bl.LevelOfDetail;
 
-            _skRect = new SKRect {Bottom = tr.Y, Left = bl.X, Top = bl.Y, Right = tr.X};
+            _skRect = new SKRect {Bottom = bl.Y, Left = bl.X, Top = tr.Y, Right = tr.X};
 
         }
 
