@@ -17,6 +17,8 @@ using Timer = System.Timers.Timer;
 using Xamarin.Essentials;
 using Android.Widget;
 
+[assembly: Android.App.PermissionAttribute(Name = "signature", ProtectionLevel = Android.Content.PM.Protection.Signature)]
+
 namespace OMN3Core.Services
 {
     /// <summary>
@@ -323,7 +325,7 @@ namespace OMN3Core.Services
             }
             catch (Exception ex)
             {
-                throw LoggingHelper.LogException(ex);
+                LoggingHelper.LogException(ex);
             }
             finally
             {
