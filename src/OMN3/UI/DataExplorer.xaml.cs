@@ -102,7 +102,7 @@ namespace OMN3.UI
 
         private static bool IsDescendant(TreeViewItemBase parent, object item)
         {
-            return parent.Children.Any(c => (object) c == item || IsDescendant(c, item));
+            return parent.Children.Any(c => c == item || IsDescendant(c, item));
         }
 
         protected override bool OnBackButtonPressed()
