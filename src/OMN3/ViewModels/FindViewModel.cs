@@ -520,7 +520,7 @@ namespace OMN3.ViewModels
             {
                 Searching = true;
 
-                var Places = new List<Place>();
+                var places = new List<Place>();
 
                 var catalogs = await Gazetteer.GetGazetteerCatalogs(_currentOption, StaticDataNew.Map.MapTypeId);
 
@@ -529,9 +529,9 @@ namespace OMN3.ViewModels
                 Parallel.ForEach(catalogs, (catalog) =>
                 {
                     var r = Gazetteer.FindPlace(SearchText, catalog);
-                    lock (Places)
+                    lock (places)
                     {
-                        Places.AddRange(r);
+                        places.AddRange(r);
                     }
                 });
 
@@ -542,11 +542,11 @@ namespace OMN3.ViewModels
 
                 // Custom column names are gathered before paging, so headers can include columns
                 // that only appear in rows dropped by the 200 cap.
-                var propertyNames = Places.SelectMany(p => p.CustomColumns.Select(c => c.Name)).Distinct().ToList();
+                var propertyNames = places.SelectMany(p => p.CustomColumns.Select(c => c.Name)).Distinct().ToList();
 
                 // Distinct uses Place equality, and Take(200) caps the rows before the note row is
                 // added. So a full list holds 201 entries.
-                Rows = Places.Distinct().Select(f =>
+                Rows = places.Distinct().Select(f =>
                 {
                     dynamic o = new ExpandoObject();
                     IDictionary<string, object> row = (IDictionary<string, object>)o;
