@@ -194,7 +194,11 @@ namespace OMN3Core.Models.Legacy
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
-                return Type.GetType(typeName);
+                // Only the package's own types (header, index and format) are read from a file.
+                Type type = Type.GetType(typeName);
+                if (type == null || type.Namespace != typeof(Index).Namespace)
+                    throw new SerializationException("Not a map package type: " + typeName);
+                return type;
             }
         }
     }
