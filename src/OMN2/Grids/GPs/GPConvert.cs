@@ -125,12 +125,11 @@ namespace OMN2.Grids.GPs
 
 		internal static void ConvertToSpecific(GPGrid_WGS84 sourceCoordinate, ref GPGrid_NatGridUK targetCoordinate)
 		{
-			// The transformed height is discarded and the source height is copied unchanged,
-			// unlike the Irish path, which keeps the transformed height.
+			// The transformed height is kept, as on the Irish path and the way back to WGS84.
 			TransformOS.WGS84ToNatGridUK(out double x, out double y, out double resultheight, sourceCoordinate.latitudeValue, sourceCoordinate.longitudeValue, sourceCoordinate.heightValue);
 			targetCoordinate.xValue = x;
 			targetCoordinate.yValue = y;
-			targetCoordinate.heightValue = sourceCoordinate.heightValue;
+			targetCoordinate.heightValue = resultheight;
 		}
 
 		internal static void ConvertToSpecific(GPGrid_WGS84 sourceCoordinate, ref GPGrid_OSGB targetCoordinate)
