@@ -210,8 +210,8 @@ namespace OMN2.Grids.GPs
         }
         
         /// <summary>
-        /// Returns the converted point only for the listed target types; any other target comes
-        /// back unchanged, with no conversion done.
+        /// Converts directly to the listed target types; any other target is reached through
+        /// WGS84.
         /// </summary>
         public IGP ConvertToGeneric(ref IGP targetPoint)
         {
@@ -234,7 +234,9 @@ namespace OMN2.Grids.GPs
                 return aTargetPoint;
             }
 
-            return targetPoint;            
+            GPGrid_WGS84 temp = new GPGrid_WGS84();
+            GPConvert.ConvertToSpecific(this, ref temp);
+            return temp.ConvertToGeneric(ref targetPoint);
         }
 
         // Implement the Interface method

@@ -200,7 +200,8 @@ namespace OMN2.Grids.GPs
         }
         
         /// <summary>
-        /// Only the three listed targets are converted; any other target comes back unchanged.
+        /// The three listed targets are converted directly; any other target is reached through
+        /// WGS84.
         /// </summary>
         public IGP ConvertToGeneric(ref IGP targetPoint)
         {
@@ -223,7 +224,9 @@ namespace OMN2.Grids.GPs
                 return aTargetPoint;
             }
 
-            return targetPoint;            
+            GPGrid_WGS84 temp = new GPGrid_WGS84();
+            GPConvert.ConvertToSpecific(this, ref temp);
+            return temp.ConvertToGeneric(ref targetPoint);
         }
 
         // Implement the Interface method
