@@ -33,6 +33,12 @@ namespace OMN3.Tests
             gp.ConvertTo(GPDatum.NatGridUK);
             Assert.InRange(gp.xValue, 651408.5, 651409.5);
             Assert.InRange(gp.yValue, 313176.5, 313177.5);
+
+            // A height goes to the grid and comes back as it was.
+            var high = new GP(new GPGrid_WGS84(Dms(52, 39, 28.8282), Dms(1, 42, 57.8663), 108.05));
+            high.ConvertTo(GPDatum.NatGridUK);
+            high.ConvertTo(GPDatum.WGS84);
+            Assert.InRange(high.heightValue, 108.0, 108.1);
         }
 
         [Fact]
@@ -60,6 +66,12 @@ namespace OMN3.Tests
             Assert.True(utm.IsNorth);
             Assert.InRange(utm.xValue, 395201.31 - 0.5, 395201.31 + 0.5);
             Assert.InRange(utm.yValue, 5673135.24 - 0.5, 5673135.24 + 0.5);
+
+            // An OS latitude/longitude (Go To on a UTM map) reaches UTM too, a datum shift away.
+            var os = new GP(new GPGrid_OSGBLatLon(51.2, 7.5));
+            os.ConvertTo(GPDatum.UTM);
+            Assert.Equal(32, ((GPGrid_UTM)os.coordinatePoint).Zone);
+            Assert.InRange(os.xValue, 395201.31 - 1000, 395201.31 + 1000);
         }
 
         [Fact]
