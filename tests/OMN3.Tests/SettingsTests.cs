@@ -114,6 +114,12 @@ namespace OMN3.Tests
 
             Assert.StartsWith("TQ30028038", app.MainVM.MousePositionText);
             Assert.Contains(StaticSettings.OsgbPrecision, app.SettingsVM.Precision);
+
+            // The Irish grid keeps its precision too: 10 m, five digits each, in Dublin.
+            StaticSettings.Datum = GPDatum.NatGridIreland;
+            await app.MainVM.MousePositionChanged(new GPGrid_WGS84(53.3498, -6.2603), false);
+            StaticSettings.Datum = GPDatum.OSGB;
+            Assert.StartsWith("3159023467", app.MainVM.MousePositionText);
         }
 
         [Fact]

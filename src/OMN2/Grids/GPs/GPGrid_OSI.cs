@@ -100,8 +100,8 @@ namespace OMN2.Grids.GPs
 
         public override string ToString()
         {
-            int aPrecision = 2;
-            bool aSpaces = true;
+            int aPrecision = OMN3.Util.StaticSettings.IngPrecision;
+            bool aSpaces = OMN3.Util.StaticSettings.IngUseSpaces;
             string aEasting, aNorthing, aStringOut;
             string aStr;
 
@@ -114,8 +114,7 @@ namespace OMN2.Grids.GPs
             aNorthing = aEasting.Substring(aEasting.Length / 2, aEasting.Length / 2);
 
             aEasting = aEasting.Substring(0, aEasting.Length / 2);
-            // With the fixed precision of 2 the digit length is (2 - 2) / 2 = 0, so only the
-            // letter is shown, followed by two empty parts.
+            // The Irish grid precision gives (precision - 2) / 2 digits of each: 10 gives 4.
             aEasting = aEasting.Substring(0, (aPrecision - 2) / 2);
 
             aNorthing = aNorthing.Substring(0, (aPrecision - 2) / 2);

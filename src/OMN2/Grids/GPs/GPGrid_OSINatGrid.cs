@@ -200,8 +200,8 @@ namespace OMN2.Grids.GPs
 
             string tempEasting, tempNorthing;
 
-            int aPrecision = 2;
-            bool aSpaces = true;
+            int aPrecision = OMN3.Util.StaticSettings.IngPrecision;
+            bool aSpaces = OMN3.Util.StaticSettings.IngUseSpaces;
             string aEastNorth;
 
             aEast = x;
@@ -223,8 +223,8 @@ namespace OMN2.Grids.GPs
 
             try
             {
-                // With the fixed precision of 2 this keeps one leading digit of each; a northing
-                // longer than six digits keeps the extra digits, so 1234567 gives "12".
+                // The Irish grid precision keeps precision / 2 leading digits of each (10 gives
+                // 5); a northing longer than six digits keeps the extra digits.
                 if (aSpaces)
                     aEastNorth = tempEasting.Substring(0, aPrecision / 2) + " " + tempNorthing.Substring(0, (aPrecision / 2) + tempNorthing.Length - 6);
                 else
