@@ -30,8 +30,8 @@ namespace OMN3.Map
                 var firstPt = await TileSystem.PixelXYToLatLong(new OPoint(tmpTile.X*256f, tmpTile.Y*256f,
                     tmpTile.MapTypeId, tmpTile.LevelOfDetail));
 
-                // Always five points: the origin corner, the corners offset by 256 in Y, in X, and
-                // in both, then the origin corner again.
+                // Always five points, going round the square: the origin corner, the corners offset
+                // by 256 in Y, in both and in X, then the origin corner again.
                 retVal = new wgs84Polygon
                 {
                     Points = new List<wgs84Pt>
@@ -39,9 +39,9 @@ namespace OMN3.Map
                         firstPt,
                         await TileSystem.PixelXYToLatLong(new OPoint(tmpTile.X*256f, tmpTile.Y*256f + 256f,
                             tmpTile.MapTypeId, tmpTile.LevelOfDetail)),
-                        await TileSystem.PixelXYToLatLong(new OPoint(tmpTile.X*256f + 256f, tmpTile.Y*256f,
-                            tmpTile.MapTypeId, tmpTile.LevelOfDetail)),
                         await TileSystem.PixelXYToLatLong(new OPoint(tmpTile.X*256f + 256f, tmpTile.Y*256f + 256f,
+                            tmpTile.MapTypeId, tmpTile.LevelOfDetail)),
+                        await TileSystem.PixelXYToLatLong(new OPoint(tmpTile.X*256f + 256f, tmpTile.Y*256f,
                             tmpTile.MapTypeId, tmpTile.LevelOfDetail)),
                         firstPt
                     }
