@@ -264,8 +264,9 @@ namespace OMN3.UI
 
         private void DetailClicked(object sender, ToggledEventArgs e)
         {
-            // Update the stats view
+            // Update the stats view from the toggle's row item
             var view = Startup.ServiceProvider.GetService<StatisticsViewModel>();
+            sender = ((BindableObject)sender).BindingContext;
 
             if (sender is Route) view.Set((Route) sender);
             if (sender is trkseg) view.Set((trkseg) sender);

@@ -129,8 +129,9 @@ namespace OMN3.UI
 			// First, get reference to the statisticviewmodel
 			var svm = Startup.ServiceProvider.GetService<OMN2.ViewModels.StatisticsViewModel>();
 
-			// The sender's runtime type decides which overload fills the statistics model; a
-			// sender of none of these types leaves it unchanged.
+			// The toggle's row item's runtime type decides which overload fills the statistics
+			// model; an item of none of these types leaves it unchanged.
+			sender = ((BindableObject)sender).BindingContext;
 			if (sender is OMN2.Map.Route)
 			{
 				// set the selected route into the view model
