@@ -1693,7 +1693,7 @@ namespace OMN2.Map
                 {
                     if (route != null)
                     {
-                        route.Reverse();
+                        await route.Reverse();
                         await route.CalculateStats();
                     }
                 }
