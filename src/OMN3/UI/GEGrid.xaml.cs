@@ -47,7 +47,7 @@ namespace OMN3.UI
             dataGrid.GridStyle = new GridStyle();
             dataGrid.AutoGenerateColumns = false;
             dataGrid.AllowResizingColumn = true;
-            dataGrid.SelectionMode = Syncfusion.SfDataGrid.XForms.SelectionMode.None;
+            dataGrid.SelectionMode = Syncfusion.SfDataGrid.XForms.SelectionMode.Single;
             dataGrid.ScrollingMode = ScrollingMode.PixelLine;
             dataGrid.EnableDataVirtualization = true;
 
